@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Solrovik {
+    /// <summary>
+    /// Holds no code of its own.
+    /// </summary>
+    public sealed class SceneCameraSearch : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,233 @@
+using Interfaces;
+using Steamworks;
+using System.Collections.Generic;
+using UnityEngine;
+
+#if !VISUAL_STUDIO
+#pragma warning disable CS1591
+#endif
+
+namespace Solrovik
+{
+    public class SteamAchivementController : Singleton<SteamAchivementController>
+    {
+        [SerializeField] private List<string> achiveCollection = new List<string>();
+        [SerializeField] private List<Achive> _achives = new List<Achive>();
+
+        [Header("DEBUG")]
+        [SerializeField] private bool isAchivesUpdated = false;
+        public bool ClearAchivesAndStatistic = false;
+
+        // Get current steam status of [SteamUserStats.cs] class
+
+        private bool _isStatRecived => SteamUserStats.RequestCurrentStats();
+        public bool IsStatRecived => _isStatRecived;
+
+        private void Update()
+        {
+            UpdateAchives();
+            SetAchivesByStatistics();
+
+            if (ClearAchivesAndStatistic)
+            {
+                StatisticsManager.SetToZeroStatisticsForGame();
+                StatisticsManager.SetToZeroTotalStatistics();
+                _achives.ForEach((achive)=>{if (achive.State) SetAchivementState(achive.Name, AchivementState.CLEAR); });
+                ClearAchivesAndStatistic = false;
+            }
+        }
+
+        private void SetAchivesByStatistics()
+        {
+            Achive tempAchive = default;
+
+            _achives.ForEach((achive) =>
+            {
+                if (!achive.State)
+                {
+                    tempAchive = achive;
+#pragma warning disable IDE0054
+                    bool cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 1;
+                    // Kill
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("kill", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 10;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill10" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("kill10", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 50;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill50" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("kill50", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 100;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill100" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("kill100", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 250;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill250" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("kill250", AchivementState.SET);
+                    }
+
+                    // Money
+
+                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 1000;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "money1000" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("money1000", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 10000;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "money10000" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("money10000", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 50000;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "money50000" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("money50000", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 100000;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "money100000" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("money100000", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 500000;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "money500000" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("money500000", AchivementState.SET);
+                    }
+
+                    // Headshot
+                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 1;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("sniper", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 10;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper10" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("sniper10", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 50;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper50" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("sniper50", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 100;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper100" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("sniper100", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 200;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper200" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("sniper200", AchivementState.SET);
+                    }
+
+                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 500;
+                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper500" ? true : false;
+                    if (cv_1)
+                    {
+                        SetAchivementState("sniper500", AchivementState.SET);
+                    }
+#pragma warning restore IDE0054
+                }
+            });
+        }
+        public enum AchivementState { SET, CLEAR }
+
+        public void UpdateAchiveState() => isAchivesUpdated = false;
+
+        public void SetAchivementState(string achName, AchivementState state)
+        {
+            if (_isStatRecived)
+            {
+                // Get status of SteamAchive Is it receved?
+                if (!SteamUserStats.GetAchievement(achName, out bool steamAchiveState)) return;
+
+                switch (state)
+                {
+                    case AchivementState.SET:
+                        if (!steamAchiveState)
+                            SteamUserStats.SetAchievement(achName);
+                        break;
+                    case AchivementState.CLEAR:
+                        SteamUserStats.ClearAchievement(achName);
+                        break;
+                    default:
+                        break;
+                }
+
+                SaveStoreStats();
+                UpdateAchiveState();
+            }
+        }
+
+
+        public void SaveStoreStats()
+        {
+            if (_isStatRecived) SteamUserStats.StoreStats();
+        }
+
+        private void UpdateAchives()
+        {
+            if (_isStatRecived && !isAchivesUpdated)
+            {
+                _achives.Clear();
+                foreach (string achive in achiveCollection)
+                {
+                    if (SteamUserStats.GetAchievement(achive, out bool state))
+                        _achives.Add(new Achive(achive, state));
+                }
+
+                isAchivesUpdated = true;
+            }
+        }
+
+        [System.Serializable]
+        public struct Achive
+        {
+            public string Name;
+            public bool State;
+
+
+            public Achive(string achName, bool state)
+            {
+                this.Name = achName;
+                this.State = state;
+            }
+        }
+    }
+}
