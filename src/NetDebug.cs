@@ -26,10 +26,19 @@ namespace Solrovik
         }
 
         /// <summary>
-        /// Body is empty, so every Log call in the game currently produces no output.
+        /// Writes to the log and, when shown on the canvas, scrolls the text fields up with the
+        /// newest message last.
         /// </summary>
         public static void Log(string text)
         {
+            Debug.Log(text);
+            if (Instance == null || !Instance._doDebugOnCanvas)
+                return;
+            var fields = Instance._debugTextFields;
+            for (var i = 0; i < fields.Length - 1; i++)
+                fields[i].text = fields[i + 1].text;
+            if (fields.Length > 0)
+                fields[fields.Length - 1].text = text;
         }
     }
 }

@@ -20,6 +20,19 @@ namespace Solrovik
 
         #region Public Fields
 
+        public enum NetStatuses
+        {
+            Disconnected,
+            Disconnecting,
+            ConnectingToMaster,
+            ConnectedToMaster,
+            ConnectingToLobby,
+            LeavingLobby,
+            ConnectingToRoom,
+            ConnectedToRoom,
+            LeavingRoom
+        }
+
         /// <summary>
         /// These codes are the wire protocol between players. Every client must agree on each
         /// value, so renumbering one breaks play with older builds.
@@ -356,13 +369,13 @@ namespace Solrovik
 
 		private void LaunchPreloadMenu()
 		{
+			TryInitPrefabPool();
 		}
 
 		private void UpdatePreloadMenuUI(int currentPrefab, int allPrefabs)
 		{
-			// The index is passed before the increment, so the last value is (n-1)/n and never
-			// 100%. For example, with 4 prefabs the bar shows 0, 25, 50 and 75%. A zero count
-			// gives NaN.
+			// Called with the count of prefabs added so far, so the last value is 100%. A zero
+			// count gives NaN.
 			var progress = (float)currentPrefab / (float)allPrefabs;
 			_sceneLoadingManager.progressText.text = $"{(int)(progress * 100):F0} %";
 			_sceneLoadingManager.progressBar.value = progress;
@@ -403,7 +416,7 @@ namespace Solrovik
 				// Prefabs are keyed by name. Two prefabs with the same name make Add throw and
 				// stop filling.
 				pool.ResourceCache.Add(_prefabHolder.NetworkPrefabs[i].name, _prefabHolder.NetworkPrefabs[i]);
-				UpdatePreloadMenuUI(i, _prefabHolder.NetworkPrefabs.Length);
+				UpdatePreloadMenuUI(i + 1, _prefabHolder.NetworkPrefabs.Length);
 			}
 			return true;
 		}

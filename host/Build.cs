@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// What a scene or prefab file does: objects, components and their serialized fields.
+    /// </summary>
+    public static class Build
+    {
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        public static GameObject Object(string name, Transform parent = null, params Type[] components)
+        {
+            var gameObject = new GameObject(name, components);
+            gameObject.transform.SetParent(parent, false);
+            return gameObject;
+        }
+
+        public static T Add<T>(string name, Transform parent = null) where T : Component => Object(name, parent).AddComponent<T>();
+
+        /// <summary>Sets a field, private ones too, as the inspector would.</summary>
+        public static T Set<T>(this T target, string field, object value)
+        {
+            FieldOf(target.GetType(), field).SetValue(target, value);
+            return target;
+        }
+
+        public static Transform Canvas(string name = "Canvas") => Object(name, null, typeof(RectTransform), typeof(Canvas)).transform;
+
+        public static Text Text(string name, Transform parent, string text = "")
+        {
+            var label = Object(name, parent, typeof(RectTransform)).AddComponent<Text>();
+            label.text = text;
+            return label;
+        }
+
+        public static Button Button(string name, Transform parent, UnityAction onClick)
+        {
+            var button = Object(name, parent, typeof(RectTransform)).AddComponent<Button>();
+            button.onClick.AddListener(onClick);
+            return button;
+        }
+
+        public static Slider Slider(string name, Transform parent) => Object(name, parent, typeof(RectTransform)).AddComponent<Slider>();
+
+        /// <summary>
+        /// Gives every unset view or art reference of the game's components a blank object named
+        /// after the field, under the component's object.
+        /// </summary>
+        public static void FillPlaceholders(GameObject root)
+        {
+            foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Assembly != typeof(Engine).Assembly))
+            {
+                for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                {
+                    foreach (var field in type.GetFields(Fields | BindingFlags.DeclaredOnly))
+                    {
+                        var serialized = field.IsPublic || field.IsDefined(typeof(SerializeField));
+                        if (serialized && IsView(field.FieldType) && field.GetValue(component) as UnityEngine.Object == null)
+                            field.SetValue(component, Placeholder(field.Name, field.FieldType, component.transform));
+                    }
+                }
+            }
+        }
+
+        private static bool IsView(Type type)
+            => type == typeof(GameObject) || type.Assembly == typeof(Engine).Assembly && typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract;
+
+        private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
+        {
+            if (type == typeof(GameObject))
+                return Object(name, parent);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                var holder = Object(name, parent, typeof(RectTransform).IsAssignableFrom(type) ? typeof(RectTransform) : typeof(Transform));
+                return typeof(Transform).IsAssignableFrom(type) ? holder.transform : holder.AddComponent(type);
+            }
+            var asset = type.IsSubclassOf(typeof(ScriptableObject)) ? ScriptableObject.CreateInstance(type) : (UnityEngine.Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+
+        private static FieldInfo FieldOf(Type type, string name)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var field = t.GetField(name, Fields | BindingFlags.DeclaredOnly);
+                if (field != null)
+                    return field;
+            }
+            throw new MissingFieldException(type.Name, name);
+        }
+    }
+}
