@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Solrovik;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -46,11 +47,50 @@ namespace Host
             return button;
         }
 
-        public static Slider Slider(string name, Transform parent) => Object(name, parent, typeof(RectTransform)).AddComponent<Slider>();
+        public static Slider Slider(string name, Transform parent, float min = 0f, float max = 1f)
+        {
+            var slider = Object(name, parent, typeof(RectTransform)).AddComponent<Slider>();
+            slider.minValue = min;
+            slider.maxValue = max;
+            return slider;
+        }
+
+        public static Toggle Toggle(string name, Transform parent, params UnityAction<bool>[] onValueChanged)
+        {
+            var toggle = Object(name, parent, typeof(RectTransform)).AddComponent<Toggle>();
+            foreach (var call in onValueChanged)
+                toggle.onValueChanged.AddListener(call);
+            return toggle;
+        }
+
+        public static Transform Panel(string name, Transform parent, bool active = true)
+        {
+            var panel = Object(name, parent, typeof(RectTransform));
+            panel.SetActive(active);
+            return panel.transform;
+        }
+
+        /// <summary>A selector row: previous and next buttons around a label, as the switch buttons use them.</summary>
+        public static T Switch<T>(string name, Transform parent) where T : SwitchButton
+        {
+            var selector = Object(name, parent, typeof(RectTransform)).AddComponent<T>();
+            Button("Previous", selector.transform, selector.SelectPreviousElement);
+            Button("Next", selector.transform, selector.SelectNextElement);
+            return selector.Set("changedText", Text("Label", selector.transform));
+        }
+
+        /// <summary>A label that LocalizationController keeps in the current language.</summary>
+        public static Text Label(string name, Transform parent, int id)
+        {
+            var label = Text(name, parent);
+            label.gameObject.AddComponent<LocalizationController>().ID = id;
+            return label;
+        }
 
         /// <summary>
         /// Gives every unset view or art reference of the game's components a blank object named
-        /// after the field, under the component's object.
+        /// after the field, under the component's object; unset arrays and lists are empty, as
+        /// Unity reads them from a scene.
         /// </summary>
         public static void FillPlaceholders(GameObject root)
         {
@@ -61,12 +101,18 @@ namespace Host
                     foreach (var field in type.GetFields(Fields | BindingFlags.DeclaredOnly))
                     {
                         var serialized = field.IsPublic || field.IsDefined(typeof(SerializeField));
-                        if (serialized && IsView(field.FieldType) && field.GetValue(component) as UnityEngine.Object == null)
+                        if (!serialized || field.IsInitOnly)
+                            continue;
+                        if (IsView(field.FieldType) && field.GetValue(component) as UnityEngine.Object == null)
                             field.SetValue(component, Placeholder(field.Name, field.FieldType, component.transform));
+                        else if (field.GetValue(component) == null && (field.FieldType.IsArray || IsList(field.FieldType)))
+                            field.SetValue(component, field.FieldType.IsArray ? Array.CreateInstance(field.FieldType.GetElementType(), 0) : Activator.CreateInstance(field.FieldType));
                     }
                 }
             }
         }
+
+        private static bool IsList(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>);
 
         private static bool IsView(Type type)
             => type == typeof(GameObject) || type.Assembly == typeof(Engine).Assembly && typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract;

@@ -5,6 +5,7 @@ using System.Linq;
 using Photon.Pun;
 using Solrovik;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -21,12 +22,9 @@ namespace Host
         public void Start()
         {
             Engine.Reset();
-            Register(SceneNames.Preload, Scenes.Preload);
-            Register(SceneNames.MainMenu, Scenes.MainMenu);
-            Engine.MakingAssets = true;
-            var players = new[] { "Johnson", "Alice", "Margo", "Michael" }.Select(name => new GameObject(name)).ToArray();
-            Engine.MakingAssets = false;
-            Resources.Register(nameof(NetworkPrefabsHolder), ScriptableObject.CreateInstance<NetworkPrefabsHolder>().Set("_networkPrefabs", players));
+            var scenes = new Scenes(new Assets());
+            Register(SceneNames.Preload, scenes.Preload);
+            Register(SceneNames.MainMenu, scenes.MainMenu);
             Engine.LoadScene(0);
         }
 
@@ -55,6 +53,26 @@ namespace Host
                     break;
                 case "click":
                     Click(words[1]);
+                    break;
+                case "type":
+                    var field = Find(words[1])?.GetComponent<InputField>();
+                    field.text = rest;
+                    field.onEndEdit.Invoke(field.text);
+                    Run(1);
+                    break;
+                case "set":
+                    Set(Find(words[1]), words[2]);
+                    Run(1);
+                    break;
+                case "pointer":
+                    foreach (var handler in Find(words[1]).GetComponents<MonoBehaviour>())
+                    {
+                        if (words[2] == "enter")
+                            (handler as IPointerEnterHandler)?.OnPointerEnter(new PointerEventData());
+                        else
+                            (handler as IPointerExitHandler)?.OnPointerExit(new PointerEventData());
+                    }
+                    Run(1);
                     break;
                 case "show":
                     Show(words[1]);
@@ -94,6 +112,16 @@ namespace Host
                 Build.FillPlaceholders(root);
         });
 
+        private static void Set(GameObject target, string value)
+        {
+            if (target.TryGetComponent(out Slider slider))
+                slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+            else if (target.TryGetComponent(out Toggle toggle))
+                toggle.isOn = value == "on";
+            else
+                target.GetComponent<Dropdown>().value = int.Parse(value);
+        }
+
         private void Click(string path)
         {
             var button = Find(path)?.GetComponent<Button>();
@@ -123,8 +151,13 @@ namespace Host
 
         private static string Value(Component component) => component switch
         {
-            Text text => $"\"{text.text}\"",
+            Text text => $"\"{text.text}\"" + (text.color == Color.white ? string.Empty : $" {text.color}"),
             Slider slider => $"slider {slider.value.ToString(CultureInfo.InvariantCulture)}",
+            Toggle toggle => toggle.isOn ? "on" : "off",
+            InputField field => $"field \"{field.text}\"",
+            Dropdown dropdown => $"dropdown {dropdown.value}",
+            AudioSource audio => $"{audio.clip?.name ?? "no clip"} {(audio.isPlaying ? "playing" : "stopped")} at {audio.time:F1} s, volume {audio.volume:F2}, pitch {audio.pitch}",
+            RectTransform rect when rect.localScale != Vector3.one || rect.anchoredPosition != Vector2.zero => $"at {rect.anchoredPosition}, scale {rect.localScale}",
             _ => null
         };
 

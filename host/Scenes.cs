@@ -1,3 +1,4 @@
+using System.Linq;
 using Solrovik;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,21 +8,99 @@ namespace Host
     /// <summary>
     /// The scenes, built as their scene files would hold them.
     /// </summary>
-    public static class Scenes
+    public sealed class Scenes
     {
-        public static void Preload()
+        private readonly Assets _assets;
+
+        public Scenes(Assets assets) => _assets = assets;
+
+        public void Preload()
         {
             var canvas = Build.Canvas();
             Common(canvas, Build.Slider("ProgressBar", canvas), Build.Text("ProgressText", canvas));
         }
 
-        public static void MainMenu()
+        public void MainMenu()
         {
+            Build.Add<LocalizationManager>("LocalizationManager").pathToFile = "Localization";
+            Build.Add<AudioManager>("AudioManager").Set("audioMixer", _assets.Mixer);
+            Build.Add<LocalUserData>("LocalUserData");
+            var music = Build.Add<MusicPlayer>("MusicPlayer").Set("_clips", _assets.Music).Set("_blendTime", 2f).Set("_blendOffset", 1f);
+            music.Set("_mainMusicSource", Build.Add<AudioSource>("Main", music.transform)).Set("_blendingMusicSource", Build.Add<AudioSource>("Blending", music.transform));
+            var settingsMenu = Build.Add<SettingsMenu>("SettingsMenu");
+            settingsMenu.audioMixer = _assets.Mixer;
+            var graphicsLevels = Build.Add<ChangingGraphicsLevels>("ChangingGraphicsLevels");
+
             var canvas = Build.Canvas();
-            var window = Build.Object("LoadingWindow", canvas, typeof(RectTransform)).transform;
+            var window = Build.Panel("LoadingWindow", canvas);
             Common(canvas, Build.Slider("ProgressBar", window), Build.Text("ProgressText", window));
-            var menu = Build.Add<MainMenu>("MainMenu");
-            Build.Button("Quit", canvas, menu.ExitGame);
+
+            var lobby = Build.Object("Lobby", canvas, typeof(RectTransform), typeof(NetworkLobbyContoller), typeof(RoomsUpdater)).GetComponent<NetworkLobbyContoller>();
+            foreach (var panel in new[] { "_creatingRoomPanel", "_choosingLevelPanel", "_findingRoomPanel", "_connectingToRoomPanel", "_disconnectMenuPanel" })
+                lobby.Set(panel, Build.Panel(panel.TrimStart('_'), lobby.transform, false).gameObject);
+
+            var menu = Build.Panel("Menu", canvas);
+            var settings = Build.Panel("Settings", canvas, false);
+            Build.Label("Label", Build.Button("Quit", menu, Build.Add<MainMenu>("MainMenu").ExitGame).transform, 3);
+            var open = Build.Button("Settings", menu, () =>
+            {
+                settings.gameObject.SetActive(true);
+                menu.gameObject.SetActive(false);
+            });
+            open.gameObject.AddComponent<GoToButtonController>().buttonText = Build.Label("Label", open.transform, 2);
+            open.gameObject.AddComponent<HighlighitController>().maxScale = Vector3.one * 1.2f;
+            Build.Object("Username", menu, typeof(RectTransform), typeof(InputField), typeof(UsernameSaver));
+            var credits = Pages<ChangingScreen>("Credits", menu);
+            Build.Button("Left", credits.transform, credits.SctollLeft);
+            Build.Button("Right", credits.transform, credits.SctollRight);
+            var levels = Pages<FlippingButtons>("Levels", menu);
+            Build.Button("Left", levels.transform, levels.SctollLeft);
+            Build.Button("Right", levels.transform, levels.SctollRight);
+
+            Build.Button("Close", settings, settings.gameObject.AddComponent<WindowExiter>().Set("openedWindow", menu.gameObject).Close);
+            Build.Label("SoundLabel", settings, 5);
+            foreach (var volume in new[] { AudioManager.eAudioVolume.Master, AudioManager.eAudioVolume.Music, AudioManager.eAudioVolume.Effects })
+            {
+                var slider = Build.Slider(volume.ToString(), settings, -80f, 0f);
+                slider.gameObject.AddComponent<AudioSlider>().Set("_audioMixer", _assets.Mixer).Set("volumePreference", volume);
+            }
+            var playback = Build.Panel("Playback", settings);
+            Build.Button("Pause", playback, music.PauseMusic);
+            Build.Button("Continue", playback, music.ContinueMusic);
+            Build.Button("Stop", playback, music.StopMusic);
+            Build.Label("LanguageLabel", settings, 4);
+            Build.Switch<LanguageSelection>("Language", settings);
+            Build.Label("GraphicsLabel", settings, 6);
+            Build.Switch<QualitySelection>("Quality", settings).Set("_qualityNames", QualitySettings.names);
+            var graphicsLevel = Build.Object("GraphicsLevel", settings, typeof(RectTransform), typeof(Dropdown)).GetComponent<Dropdown>();
+            graphicsLevel.AddOptions(QualitySettings.names.Select(name => new Dropdown.OptionData(name)).ToList());
+            graphicsLevel.onValueChanged.AddListener(graphicsLevels.SetQuality);
+            Build.Toggle("VSync", settings, settingsMenu.ChangeFrameRate).SetIsOnWithoutNotify(true);
+            var resolution = Build.Switch<ScreenSizeSelection>("Resolution", settings);
+            Build.Toggle("Fullscreen", settings, resolution.SetFullScreen, settingsMenu.SetFullScreen).SetIsOnWithoutNotify(true);
+            Build.Label("ControlsLabel", settings, 7);
+            Build.Slider("Sensitivity", settings, 1f, 10f).gameObject.AddComponent<SensitivitySlider>();
+            Build.Toggle("InvertY", settings).gameObject.AddComponent<MouseInversionToggle>();
+            var keys = Build.Panel("Keys", settings);
+            foreach (var action in KeySelection.Keys.Keys.ToList())
+            {
+                var select = Build.Object("Select", Build.Panel(action.Replace(" ", string.Empty), keys), typeof(RectTransform), typeof(Button));
+                var key = select.AddComponent<KeySelection>();
+                key.text = Build.Text("Key", select.transform);
+                select.GetComponent<Button>().onClick.AddListener(key.StartSelectKey);
+            }
+            Build.Label("DifficultyLabel", settings, 8);
+            Build.Switch<DifficultySelection>("Difficulty", settings).Set("difficultyDatas", _assets.Difficulties);
+        }
+
+        /// <summary>A scrolled panel: its content and a page 40 wide.</summary>
+        private static T Pages<T>(string name, Transform parent) where T : MonoBehaviour
+        {
+            var pages = Build.Object(name, parent, typeof(RectTransform), typeof(T)).GetComponent<T>();
+            var content = (RectTransform)Build.Panel("Content", pages.transform);
+            var page = (RectTransform)Build.Panel("Page", content);
+            page.sizeDelta = new Vector2(40f, 20f);
+            return pages.Set("content", content).Set("textPanel", page);
         }
 
         /// <summary>What every scene holds: the loading manager, the network controller and the net debug view.</summary>

@@ -70,12 +70,13 @@ namespace Solrovik
                 else if (Input.GetKeyDown(KeyCode.RightShift)) keyName = "RightShift";
                 else if (Input.GetKeyDown(KeyCode.RightControl)) keyName = "RightControl";
 
-                // Typed letters are upper-cased to match KeyCode names, for example "w" becomes W.
-                // Multi-word names are skipped because "LEFTSHIFT" would not parse. The
-                // case-sensitive Enum.Parse throws on any text that matches no KeyCode name.
+                // Typed letters are upper-cased to match KeyCode names, for example "w" becomes W,
+                // a digit becomes its Alpha key and a space Space. Multi-word names are skipped
+                // because "LEFTSHIFT" would not parse. The case-sensitive Enum.Parse throws on any
+                // text that matches no KeyCode name.
                 if (keyName != "LeftShift" && keyName != "LeftControl" && keyName != "RightShift" && keyName != "RightControl" &&
                     keyName != "Mouse0" && keyName != "Mouse1" && keyName != "Mouse2")
-                    keyName = keyName.ToUpper();
+                    keyName = keyName == " " ? "Space" : keyName.Length == 1 && char.IsDigit(keyName[0]) ? "Alpha" + keyName : keyName.ToUpper();
 
                 KeyCode keyPressed = (KeyCode) Enum.Parse(typeof(KeyCode), keyName);
                 

@@ -30,8 +30,9 @@ namespace Solrovik
         private void Update()
         {
             // Picks up language changes made elsewhere, so the next switch starts from the real
-            // current language.
+            // current language, and shows it.
             UpdateCurrentIndexLanguage();
+            UpdateUI();
         }
 
         public void SwitchLanguage(int index)

@@ -43,6 +43,7 @@ namespace Solrovik {
         #region Monobehaviour callbacks
         private void Start()
         {
+            _previousTimeStamp = Time.realtimeSinceStartup;
             ChangeMusic();
         }
 
@@ -107,13 +108,14 @@ namespace Solrovik {
         }
         private void CountMusicTime()
         {
+            // Uses real time so the timer ignores time scale. The stamp moves while paused too, so
+            // a pause does not count against the track.
+            _deltaTime = Time.realtimeSinceStartup - _previousTimeStamp;
+            _previousTimeStamp = Time.realtimeSinceStartup;
             if (IsPaused) 
                 return;
 
-            // Uses real time so the timer ignores time scale.
-            _deltaTime = Time.realtimeSinceStartup - _previousTimeStamp;
             _timer -= _deltaTime;
-            _previousTimeStamp = Time.realtimeSinceStartup;
             if (_timer <= 0.0f)
                 ChangeMusic();
         }

@@ -62,6 +62,8 @@ namespace UnityEngine
             Input.Reset();
             PlayerPrefs.Reload();
             Resources.Reset();
+            QualitySettings.Reset();
+            Screen.Reset();
             Resetting?.Invoke();
         }
 

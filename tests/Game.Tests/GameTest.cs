@@ -26,6 +26,11 @@ namespace Game.Tests
 
         protected Host.Game Game { get; }
 
+        /// <summary>Runs the start until the main menu stands.</summary>
+        protected void ReachMainMenu() => Game.Execute("frames 20");
+
+        protected static string TextAt(string path) => Host.Game.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+
         public void Dispose()
         {
             if (Directory.Exists(_folder))

@@ -38,7 +38,7 @@ namespace Game.Tests
         {
             Game.Execute("frames 20");
 
-            Assert.False(Game.Execute("click Canvas/Quit"));
+            Assert.False(Game.Execute("click Canvas/Menu/Quit"));
             Assert.True(Engine.IsQuitting);
             Assert.False(PhotonNetwork.IsConnected);
             Assert.Equal(NetStatuses.Disconnecting, NetworkMainController.CurrentNetStatus);
