@@ -2,6 +2,7 @@ using System.Linq;
 using Solrovik;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -14,11 +15,18 @@ namespace Host
         {
             Engine.MakingAssets = true;
             Players = new[] { "Johnson", "Alice", "Margo", "Michael" }.Select(name => new GameObject(name)).ToArray();
+            RoomRow = Build.Object("RoomRow", null, typeof(RectTransform), typeof(Image), typeof(Button));
+            foreach (var column in new[] { "Index", "Name", "Map", "Wave", "Players", "Region" })
+                Build.Text(column, RoomRow.transform);
+            Build.Object("Lock", RoomRow.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>().enabled = false;
             Engine.MakingAssets = false;
             Resources.Register(nameof(NetworkPrefabsHolder), ScriptableObject.CreateInstance<NetworkPrefabsHolder>().Set("_networkPrefabs", Players));
         }
 
         public GameObject[] Players { get; }
+
+        /// <summary>A row of the rooms list: six texts and the password lock.</summary>
+        public GameObject RoomRow { get; }
 
         public AudioMixer Mixer { get; } = new AudioMixer { name = "Mixer" };
 

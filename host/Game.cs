@@ -2,7 +2,12 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using ExitGames.Client.Photon;
+using Photon;
 using Photon.Pun;
+using Photon.Realtime;
 using Solrovik;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -15,6 +20,11 @@ namespace Host
     /// </summary>
     public sealed class Game
     {
+        /// <summary>The lobby's test level, built like the others.</summary>
+        private const int TEST_LEVEL = 12;
+
+        private static readonly string[] PathCommands = { "click", "type", "set", "pointer", "show", "tree" };
+
         private readonly TextWriter _output;
 
         public Game(TextWriter output) => _output = output;
@@ -23,8 +33,10 @@ namespace Host
         {
             Engine.Reset();
             var scenes = new Scenes(new Assets());
-            Register(SceneNames.Preload, scenes.Preload);
-            Register(SceneNames.MainMenu, scenes.MainMenu);
+            Register((int)SceneNames.Preload, nameof(SceneNames.Preload), scenes.Preload);
+            Register((int)SceneNames.MainMenu, nameof(SceneNames.MainMenu), scenes.MainMenu);
+            Register((int)SceneNames.NewYork, nameof(SceneNames.NewYork), scenes.Level);
+            Register(TEST_LEVEL, "TestLevel", scenes.Level);
             Engine.LoadScene(0);
         }
 
@@ -35,6 +47,12 @@ namespace Host
             if (words.Length == 0)
                 return true;
             var rest = words.Length > 2 ? string.Join(" ", words.Skip(2)) : string.Empty;
+            var target = words.Length > 1 && PathCommands.Contains(words[0]) ? Find(words[1]) : null;
+            if (words.Length > 1 && PathCommands.Contains(words[0]) && target == null)
+            {
+                _output.WriteLine($"Nothing at {words[1]}");
+                return true;
+            }
             switch (words[0])
             {
                 case "frames":
@@ -52,20 +70,20 @@ namespace Host
                     Run(1);
                     break;
                 case "click":
-                    Click(words[1]);
+                    Click(target);
                     break;
                 case "type":
-                    var field = Find(words[1])?.GetComponent<InputField>();
+                    var field = target.GetComponent<InputField>();
                     field.text = rest;
                     field.onEndEdit.Invoke(field.text);
                     Run(1);
                     break;
                 case "set":
-                    Set(Find(words[1]), words[2]);
+                    Set(target, words[2]);
                     Run(1);
                     break;
                 case "pointer":
-                    foreach (var handler in Find(words[1]).GetComponents<MonoBehaviour>())
+                    foreach (var handler in target.GetComponents<MonoBehaviour>())
                     {
                         if (words[2] == "enter")
                             (handler as IPointerEnterHandler)?.OnPointerEnter(new PointerEventData());
@@ -75,11 +93,14 @@ namespace Host
                     Run(1);
                     break;
                 case "show":
-                    Show(words[1]);
+                    Show(words[1], target);
                     break;
                 case "tree":
-                    foreach (var root in words.Length > 1 ? new[] { Find(words[1]) } : Engine.Roots().ToArray())
+                    foreach (var root in words.Length > 1 ? new[] { target } : Engine.Roots().ToArray())
                         Tree(root, 0);
+                    break;
+                case "net":
+                    Net(words.Skip(1).ToArray());
                     break;
                 case "quit":
                     return false;
@@ -97,20 +118,59 @@ namespace Host
         }
 
         /// <summary>The object at a path of names from a root, active or not.</summary>
+        /// <remarks>"Name[i]" is the i-th of the objects of that name side by side, from 0.</remarks>
         public static GameObject Find(string path)
         {
-            var names = path.Split('/', 2);
-            return Engine.Roots().Where(r => r.name == names[0])
-                .Select(r => names.Length == 1 ? r.transform : r.transform.Find(names[1]))
-                .FirstOrDefault(t => t != null)?.gameObject;
+            var level = Engine.Roots().Select(r => r.transform);
+            Transform found = null;
+            foreach (var part in path.Split('/'))
+            {
+                var indexed = Regex.Match(part, @"^(.*)\[(\d+)\]$");
+                var name = indexed.Success ? indexed.Groups[1].Value : part;
+                found = level.Where(t => t.name == name).ElementAtOrDefault(indexed.Success ? int.Parse(indexed.Groups[2].Value) : 0);
+                if (found == null)
+                    return null;
+                level = found.Cast<Transform>();
+            }
+            return found.gameObject;
         }
 
-        private static void Register(SceneNames scene, Action build) => Engine.RegisterScene((int)scene, scene.ToString(), () =>
+        private static void Register(int buildIndex, string name, Action build) => Engine.RegisterScene(buildIndex, name, () =>
         {
             build();
             foreach (var root in Engine.Roots().ToList())
                 Build.FillPlaceholders(root);
         });
+
+        /// <summary>The other clients of the network stand-in, and its server.</summary>
+        private void Net(string[] words)
+        {
+            switch (words[0])
+            {
+                case "room":
+                    var map = int.TryParse(words[3], out var index) ? index : (int)Enum.Parse<SceneNames>(words[3]);
+                    var password = words.Length > 4 ? words[4] : string.Empty;
+                    PhotonServer.OpenRoom(words[1], words[2], new Hashtable
+                    {
+                        { NetworkLobbyContoller.GAME_SCENE_KEY, map },
+                        { NetworkLobbyContoller.PASSWORD_KEY, Convert.ToBase64String(Encoding.UTF8.GetBytes(password)) },
+                        { NetworkLobbyContoller.GAME_WAVE_KEY, 1 },
+                        { NetworkLobbyContoller.REGION_KEY, NetworkLobbyContoller.REGION_LOCALIZATION_KEYS[Array.IndexOf(NetworkLobbyContoller.REGION_SHORT_NAMES, words[2])] },
+                        { "curScn", map }
+                    }, 4, "Host");
+                    break;
+                case "drop":
+                    PhotonServer.Drop(DisconnectCause.ServerTimeout);
+                    break;
+                case "down":
+                case "up":
+                    PhotonServer.Down = words[0] == "down";
+                    break;
+                default:
+                    _output.WriteLine($"Unknown net command: {words[0]}");
+                    break;
+            }
+        }
 
         private static void Set(GameObject target, string value)
         {
@@ -122,24 +182,18 @@ namespace Host
                 target.GetComponent<Dropdown>().value = int.Parse(value);
         }
 
-        private void Click(string path)
+        private void Click(GameObject target)
         {
-            var button = Find(path)?.GetComponent<Button>();
+            var button = target.GetComponent<Button>();
             if (button != null && button.IsActive() && button.interactable)
                 button.onClick.Invoke();
             else
-                _output.WriteLine($"Nothing to click at {path}");
+                _output.WriteLine($"Nothing to click at {target.name}");
             Run(1);
         }
 
-        private void Show(string path)
+        private void Show(string path, GameObject target)
         {
-            var target = Find(path);
-            if (target == null)
-            {
-                _output.WriteLine($"Nothing at {path}");
-                return;
-            }
             _output.WriteLine($"{path} [{(target.activeInHierarchy ? "active" : "inactive")}]");
             foreach (var component in target.GetComponentsInChildren<Component>(true))
             {

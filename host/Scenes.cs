@@ -33,13 +33,19 @@ namespace Host
 
             var canvas = Build.Canvas();
             var window = Build.Panel("LoadingWindow", canvas);
-            Common(canvas, Build.Slider("ProgressBar", window), Build.Text("ProgressText", window));
+            var loading = Common(canvas, Build.Slider("ProgressBar", window), Build.Text("ProgressText", window));
 
-            var lobby = Build.Object("Lobby", canvas, typeof(RectTransform), typeof(NetworkLobbyContoller), typeof(RoomsUpdater)).GetComponent<NetworkLobbyContoller>();
-            foreach (var panel in new[] { "_creatingRoomPanel", "_choosingLevelPanel", "_findingRoomPanel", "_connectingToRoomPanel", "_disconnectMenuPanel" })
-                lobby.Set(panel, Build.Panel(panel.TrimStart('_'), lobby.transform, false).gameObject);
-
+            var lobby = Lobby(canvas);
             var menu = Build.Panel("Menu", canvas);
+            Build.Button("Host", menu, () => lobby.Find("Creating").gameObject.SetActive(true));
+            Build.Button("Find", menu, () =>
+            {
+                lobby.Find("Finding").gameObject.SetActive(true);
+                NetworkMainController.JoinLobby();
+            });
+            var zone = Build.Object("NewYork", Build.Panel("Zones", menu), typeof(RectTransform), typeof(Button)).AddComponent<ZoneSelection>().Set("_selected", true);
+            zone.GetComponent<Button>().onClick.AddListener(zone.Select);
+            Build.Button("Play", menu, loading.LoadLevelAsyncByScriptBySceneName);
             var settings = Build.Panel("Settings", canvas, false);
             Build.Label("Label", Build.Button("Quit", menu, Build.Add<MainMenu>("MainMenu").ExitGame).transform, 3);
             var open = Build.Button("Settings", menu, () =>
@@ -93,6 +99,52 @@ namespace Host
             Build.Switch<DifficultySelection>("Difficulty", settings).Set("difficultyDatas", _assets.Difficulties);
         }
 
+        /// <summary>A level: issue by issue it gets its flags, player and the rest.</summary>
+        public void Level()
+        {
+            var canvas = Build.Canvas();
+            var window = Build.Panel("LoadingWindow", canvas);
+            Common(canvas, Build.Slider("ProgressBar", window), Build.Text("ProgressText", window));
+            Build.Object("Exit", canvas, typeof(RectTransform), typeof(Button), typeof(RoomExiterButton));
+        }
+
+        /// <summary>The lobby: creating a room, choosing its level, finding and joining rooms, the disconnect notice.</summary>
+        private Transform Lobby(Transform canvas)
+        {
+            var lobby = Build.Object("Lobby", canvas, typeof(RectTransform), typeof(NetworkLobbyContoller), typeof(RoomsUpdater));
+            var creating = Build.Panel("Creating", lobby.transform, false);
+            var levels = Build.Panel("Levels", lobby.transform, false);
+            var finding = Build.Panel("Finding", lobby.transform, false);
+            var connecting = Build.Panel("Connecting", lobby.transform, false);
+            var disconnected = Build.Panel("Disconnected", lobby.transform, false);
+            Build.Button("Back", finding, () =>
+            {
+                finding.gameObject.SetActive(false);
+                NetworkMainController.LeaveLobby();
+            });
+            Build.Button("Ok", disconnected, () => disconnected.gameObject.SetActive(false));
+            object newYork = new LevelData();
+            newYork.Set("_sceneName", SceneNames.NewYork).Set("_levelStartButton", Build.Button("NewYork", levels, () => { }));
+            lobby.GetComponent<NetworkLobbyContoller>()
+                .Set("_creatingRoomPanel", creating.gameObject)
+                .Set("_serverRegionDropDown", Build.Object("Region", creating, typeof(RectTransform), typeof(Dropdown)).GetComponent<Dropdown>())
+                .Set("_creatingRoomNameField", Build.Object("Name", creating, typeof(RectTransform), typeof(InputField)).GetComponent<InputField>())
+                .Set("_creatingRoomPasswordField", Build.Object("Password", creating, typeof(RectTransform), typeof(InputField)).GetComponent<InputField>())
+                .Set("_creatingRoomNewGameButton", Build.Button("NewGame", creating, () => { }))
+                .Set("_choosingLevelPanel", levels.gameObject)
+                .Set("_startTestLevelButton", Build.Button("TestLevel", levels, () => { }))
+                .Set("_levelDatasMultiplayer", new[] { (LevelData)newYork })
+                .Set("_lobbyConnectionInfo", Build.Text("Info", finding))
+                .Set("_findingRoomPanel", finding.gameObject)
+                .Set("_connectingToRoomPanel", connecting.gameObject)
+                .Set("_connectingToRoomNameField", Build.Object("Name", connecting, typeof(RectTransform), typeof(InputField)).GetComponent<InputField>())
+                .Set("_connectingToRoomPasswordFiel", Build.Object("Password", connecting, typeof(RectTransform), typeof(InputField)).GetComponent<InputField>())
+                .Set("_connectingToRoomButton", Build.Button("Connect", connecting, () => { }))
+                .Set("_disconnectMenuPanel", disconnected.gameObject);
+            lobby.GetComponent<RoomsUpdater>().Set("_roomsContent", Build.Panel("Rooms", finding)).Set("_roomRowPrefab", _assets.RoomRow);
+            return lobby.transform;
+        }
+
         /// <summary>A scrolled panel: its content and a page 40 wide.</summary>
         private static T Pages<T>(string name, Transform parent) where T : MonoBehaviour
         {
@@ -104,7 +156,7 @@ namespace Host
         }
 
         /// <summary>What every scene holds: the loading manager, the network controller and the net debug view.</summary>
-        private static void Common(Transform canvas, Slider progressBar, Text progressText)
+        private static SceneLoadingManager Common(Transform canvas, Slider progressBar, Text progressText)
         {
             var loading = Build.Add<SceneLoadingManager>("SceneLoadingManager");
             loading.loadingWindow = canvas.Find("LoadingWindow")?.gameObject ?? Build.Object("LoadingWindow", canvas, typeof(RectTransform));
@@ -115,6 +167,7 @@ namespace Host
             var debugCanvas = Build.Canvas("DebugCanvas");
             debugCanvas.SetParent(debug.transform, false);
             debug.Set("_debugTextFields", new[] { Build.Text("Line1", debugCanvas), Build.Text("Line2", debugCanvas), Build.Text("Line3", debugCanvas) });
+            return loading;
         }
     }
 }

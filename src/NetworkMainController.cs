@@ -115,9 +115,9 @@ namespace Solrovik
 		public static string BestRegionSummary => PhotonNetwork.BestRegionSummaryInPreferences;
 		/// <summary>
 		/// The summary is semicolon-separated and the part before the first ';' is taken. For
-		/// example "eu;12;..." gives "eu".
+		/// example "eu;12;..." gives "eu". Null until a first connection has found the best region.
 		/// </summary>
-		public static string BestRegion => BestRegionSummary.Split($";".ToCharArray())[0].ToString();
+		public static string BestRegion => BestRegionSummary?.Split($";".ToCharArray())[0].ToString();
 		public static string CurrentNetNickname => PhotonNetwork.NickName;
 		public static bool IsConnectedToMaster => PhotonNetwork.IsConnected;
 		public static bool IsConnectingToRoom => CurrentNetStatus == NetStatuses.ConnectingToRoom;
@@ -187,6 +187,11 @@ namespace Solrovik
 		/// </summary>
 		private static bool _isLeavingRoomOnPurpose = false;
 
+		/// <summary>
+		/// A region asked for while the old connection was still closing, connected to once it has.
+		/// </summary>
+		private static string _regionToConnect;
+
 		#endregion
 
 		#region UnityMethods
@@ -240,12 +245,12 @@ namespace Solrovik
 
 		public static void ConnectToRegion(string regionName)
 		{
-			// Disconnect is asynchronous, so the region connect is issued while the old connection
-			// may still be closing.
+			// Disconnect is asynchronous, so a connect issued while the old connection is still
+			// closing is refused; the region is then kept for the reconnect in OnDisconnected.
 			Disconnect();
 			CurrentNetStatus = NetStatuses.ConnectingToMaster;
 			NetDebug.Log($"Connecting to region: {regionName}");
-			PhotonNetwork.ConnectToRegion(regionName);
+			_regionToConnect = PhotonNetwork.ConnectToRegion(regionName) ? null : regionName;
 		}
 
 		public static void JoinLobby()
@@ -318,9 +323,10 @@ namespace Solrovik
 
 		private void CheckIfWereDisconnected()
 		{
-			// The Disconnected event is raised only if the app has run more than 10 seconds. The
-			// flag is cleared only then, so an early check keeps it for a later one.
-			if (WereDisconnected && Time.realtimeSinceStartup>TIME_TO_START_APP)
+			// The Disconnected event is raised only if the app has run more than 10 seconds and a
+			// scene listens for it. The flag is cleared only then, so an early check, or one in a
+			// scene passed through, keeps it for a later one.
+			if (WereDisconnected && Time.realtimeSinceStartup>TIME_TO_START_APP && Disconnected != null)
 			{
                 Disconnected?.Invoke();
 				WereDisconnected = false;
@@ -350,13 +356,18 @@ namespace Solrovik
 			NetDebug.Log($"Trying to connect to master server with settings");
 			if (!IsConnectedToMaster)
 			{
-				PhotonNetwork.ConnectUsingSettings();
+				if (_regionToConnect != null)
+					PhotonNetwork.ConnectToRegion(_regionToConnect);
+				else
+					PhotonNetwork.ConnectUsingSettings();
+				_regionToConnect = null;
 			}
 		}
 
 		private void TryInitPrefabPool()
 		{
-			// The pool is filled once. A non-DefaultPool or an already filled cache only logs.
+			// The pool is filled once. A non-DefaultPool or an already filled cache only logs; on
+			// the first scene, reloaded to leave a level, the main menu follows at once.
 			if (PhotonNetwork.PrefabPool is DefaultPool pool && pool.ResourceCache.Count == 0)
 			{
 				LoadPrefabHolder();
@@ -364,6 +375,8 @@ namespace Solrovik
 			else 
 			{
 				NetDebug.Log($"Prefab pool is null");
+				if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == 0)
+					Singleton<SceneLoadingManager>.Instance.LoadLevel(SceneNames.MainMenu);
 			}
 		}
 
@@ -716,6 +729,21 @@ namespace Solrovik
 			NetDebug.Log($"Left room");
 			CurrentNetStatus = NetStatuses.ConnectedToMaster;
 			Singleton<SceneLoadingManager>.Instance?.LoadNetworkLevelAsync(SceneNames.MainMenu);
+		}
+
+		/// <summary>
+		/// A refused create or join leaves the client on the master server.
+		/// </summary>
+		public override void OnCreateRoomFailed(short returnCode, string message)
+		{
+			NetDebug.Log($"Creating room failed: {message}");
+			CurrentNetStatus = NetStatuses.ConnectedToMaster;
+		}
+
+		public override void OnJoinRoomFailed(short returnCode, string message)
+		{
+			NetDebug.Log($"Joining room failed: {message}");
+			CurrentNetStatus = NetStatuses.ConnectedToMaster;
 		}
 
 		public override void OnCreatedRoom()

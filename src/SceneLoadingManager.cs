@@ -252,7 +252,7 @@ namespace Solrovik
 
         /// <summary>
         /// Only non-host clients show the loading window while joining a room, because the host
-        /// starts the load itself.
+        /// starts the load itself. A refused create or join, back on the master server, hides it.
         /// </summary>
         private void                            OnNetStatusChanged(NetStatuses currentStatus)
         {
@@ -267,6 +267,15 @@ namespace Solrovik
 
                     IsLoading = true;
                 }
+            }
+            else if (currentStatus == NetStatuses.ConnectedToMaster && IsLoading && async == null)
+            {
+                if (loadingWindow != null)
+                {
+                    loadingWindow.SetActive(false);
+                }
+
+                IsLoading = false;
             }
         }
     }

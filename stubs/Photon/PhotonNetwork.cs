@@ -1,5 +1,5 @@
-// Stand-in for Photon PUN's client and the game server it talks to: an in-process server with a few named regions,
-// rooms per region, and callbacks that reach every enabled MonoBehaviourPunCallbacks on a later frame.
+// Stand-in for Photon PUN's client: it connects to the in-process server (PhotonServer), and its callbacks reach every
+// enabled MonoBehaviourPunCallbacks on a later frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,12 +12,19 @@ namespace Photon.Pun
 {
     public static class PhotonNetwork
     {
-        /// <summary>The stand-in server's regions, nearest first.</summary>
-        internal static readonly string[] Regions = { "eu", "ru", "rue", "tr", "za", "in", "asia", "jp", "kr", "au", "us", "usw", "cae", "sa" };
         internal const string BEST_REGION_KEY = "PUNCloudBestRegion";
+        private const string CURRENT_SCENE_KEY = "curScn";
+
+        private enum State
+        {
+            Disconnected,
+            Connecting,
+            Connected,
+            Disconnecting
+        }
 
         private static readonly List<(int frame, Action call)> _pending = new List<(int, Action)>();
-        internal static readonly List<Room> Rooms = new List<Room>();
+        private static State _state;
         private static string _region;
         private static bool _inLobby;
         private static AsyncOperation _levelLoading;
@@ -44,53 +51,54 @@ namespace Photon.Pun
 
         public static Player LocalPlayer { get; private set; } = new Player(-1, null, true);
 
-        public static bool IsConnected { get; private set; }
+        /// <summary>True from the start of a connection until its disconnect has completed.</summary>
+        public static bool IsConnected => _state != State.Disconnected;
 
-        public static bool IsConnectedAndReady => IsConnected && _region != null;
+        public static bool IsConnectedAndReady => _state == State.Connected;
 
         public static string CloudRegion => _region == null ? null : _region + "/*";
 
-        /// <summary>"region;ping;all regions", kept like Photon keeps it once a first connection found the best region.</summary>
+        /// <summary>"region;ping;all regions", kept once a first connection has pinged the regions.</summary>
         public static string BestRegionSummaryInPreferences => PlayerPrefs.GetString(BEST_REGION_KEY, null);
 
         public static Room CurrentRoom { get; private set; }
 
         public static bool InLobby => _inLobby;
 
-        public static bool IsMasterClient => CurrentRoom == null || CurrentRoom.MasterClient == LocalPlayer;
+        public static bool IsMasterClient => CurrentRoom != null && CurrentRoom.MasterClient == LocalPlayer;
 
         public static float LevelLoadingProgress => _levelLoading?.progress ?? 0f;
 
         public static bool ConnectUsingSettings()
         {
-            if (IsConnected)
-                return false;
-            if (BestRegionSummaryInPreferences == null)
-                PlayerPrefs.SetString(BEST_REGION_KEY, $"{Regions[0]};{Ping(Regions[0])};{string.Join(",", Regions)}");
-            return ConnectToRegion(BestRegionSummaryInPreferences.Split(';')[0]);
-        }
-
-        public static bool ConnectToRegion(string region)
-        {
-            if (IsConnected || !Regions.Contains(region))
-                return false;
-            IsConnected = true;
-            Later(() =>
+            var best = BestRegionSummaryInPreferences?.Split(';')[0] ?? PhotonServer.Regions.OrderBy(PhotonServer.Ping).First();
+            return Connect(best, () =>
             {
-                _region = region;
-                Callback(c => c.OnConnectedToMaster());
+                if (BestRegionSummaryInPreferences == null)
+                    PlayerPrefs.SetString(BEST_REGION_KEY, $"{best};{PhotonServer.Ping(best)};{string.Join(",", PhotonServer.Regions)}");
             });
-            return true;
         }
 
-        public static void Disconnect() => Drop(DisconnectCause.DisconnectByClientLogic);
+        public static bool ConnectToRegion(string region) => PhotonServer.Regions.Contains(region) && Connect(region, null);
+
+        public static void Disconnect()
+        {
+            if (_state == State.Disconnected || _state == State.Disconnecting)
+                return;
+            _state = State.Disconnecting;
+            Later(() => Close(DisconnectCause.DisconnectByClientLogic));
+        }
 
         public static bool JoinLobby()
         {
             if (!IsConnectedAndReady || CurrentRoom != null)
                 return false;
             _inLobby = true;
-            Later(() => Callback(c => c.OnRoomListUpdate(RoomList())));
+            Later(() =>
+            {
+                if (_inLobby && _state == State.Connected)
+                    Callback(c => c.OnRoomListUpdate(RoomList()));
+            });
             return true;
         }
 
@@ -103,24 +111,47 @@ namespace Photon.Pun
 
         public static bool CreateRoom(string roomName, RoomOptions roomOptions)
         {
-            if (!IsConnectedAndReady || CurrentRoom != null || Rooms.Any(r => r.Name == roomName && r.Region == _region))
+            if (!IsConnectedAndReady || CurrentRoom != null)
                 return false;
-            var room = new Room(roomName, roomOptions ?? new RoomOptions(), _region);
-            Rooms.Add(room);
-            Enter(room);
-            Later(() => Callback(c => c.OnCreatedRoom()));
-            Later(() => Callback(c => c.OnJoinedRoom()));
+            var region = _region;
+            Later(() =>
+            {
+                if (_state != State.Connected)
+                    return;
+                if (PhotonServer.Rooms.Any(r => r.Name == roomName && r.Region == region))
+                {
+                    Callback(c => c.OnCreateRoomFailed(ErrorCode.GameIdAlreadyExists, "A game with the specified id already exist."));
+                    return;
+                }
+                var room = new Room(roomName, roomOptions ?? new RoomOptions(), region);
+                PhotonServer.Rooms.Add(room);
+                Enter(room);
+                Callback(c => c.OnCreatedRoom());
+                Callback(c => c.OnJoinedRoom());
+            });
             return true;
         }
 
         public static bool JoinRoom(string roomName)
         {
-            var room = Rooms.FirstOrDefault(r => r.Name == roomName && r.Region == _region);
-            if (!IsConnectedAndReady || CurrentRoom != null || room == null || !room.IsOpen
-                || room.MaxPlayers > 0 && room.PlayerCount >= room.MaxPlayers)
+            if (!IsConnectedAndReady || CurrentRoom != null)
                 return false;
-            Enter(room);
-            Later(() => Callback(c => c.OnJoinedRoom()));
+            var region = _region;
+            Later(() =>
+            {
+                if (_state != State.Connected)
+                    return;
+                var room = PhotonServer.Rooms.FirstOrDefault(r => r.Name == roomName && r.Region == region);
+                if (room == null || !room.IsOpen || room.MaxPlayers > 0 && room.PlayerCount >= room.MaxPlayers)
+                {
+                    Callback(c => c.OnJoinRoomFailed(room == null ? ErrorCode.GameDoesNotExist : ErrorCode.GameFull, "The game can't be joined."));
+                    return;
+                }
+                Enter(room);
+                Callback(c => c.OnJoinedRoom());
+                if (AutomaticallySyncScene && !IsMasterClient && room.CustomProperties[CURRENT_SCENE_KEY] is int scene)
+                    LoadLevel(scene);
+            });
             return true;
         }
 
@@ -148,8 +179,8 @@ namespace Photon.Pun
 
         public static void LoadLevel(int levelNumber)
         {
-            if (AutomaticallySyncScene && CurrentRoom != null && IsMasterClient)
-                CurrentRoom.CustomProperties["curScn"] = levelNumber;
+            if (AutomaticallySyncScene && IsMasterClient)
+                CurrentRoom.CustomProperties[CURRENT_SCENE_KEY] = levelNumber;
             _levelLoading = SceneManager.LoadSceneAsync(levelNumber);
         }
 
@@ -157,11 +188,11 @@ namespace Photon.Pun
             => CurrentRoom == null ? null : Spawn(prefabName, position, rotation, LocalPlayer);
 
         public static GameObject InstantiateRoomObject(string prefabName, Vector3 position, Quaternion rotation)
-            => CurrentRoom == null || !IsMasterClient ? null : Spawn(prefabName, position, rotation, null);
+            => IsMasterClient ? Spawn(prefabName, position, rotation, null) : null;
 
         public static void Destroy(GameObject targetGo) => PrefabPool.Destroy(targetGo);
 
-        // The server's side
+        // The client's side of the server
 
         internal static void Later(Action call) => _pending.Add((Time.frameCount, call));
 
@@ -170,14 +201,10 @@ namespace Photon.Pun
 
         internal static void Drop(DisconnectCause cause)
         {
-            if (!IsConnected)
+            if (_state == State.Disconnected)
                 return;
-            if (CurrentRoom != null)
-                Exit(CurrentRoom, LocalPlayer);
-            CurrentRoom = null;
-            IsConnected = _inLobby = false;
-            _region = null;
-            Later(() => Callback(c => c.OnDisconnected(cause)));
+            _state = State.Disconnecting;
+            Close(cause);
         }
 
         internal static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, Player owner)
@@ -207,22 +234,12 @@ namespace Photon.Pun
             }
         }
 
-        internal static List<RoomInfo> RoomList() => Rooms.Where(r => r.Region == _region && r.IsVisible).Cast<RoomInfo>().ToList();
-
-        private static void Enter(Room room)
-        {
-            LocalPlayer.ActorNumber = room.nextActor++;
-            room.players.Add(LocalPlayer);
-            CurrentRoom = room;
-            _inLobby = false;
-        }
-
         internal static void Exit(Room room, Player player)
         {
             var wasMaster = room.MasterClient == player;
             room.players.Remove(player);
             if (room.PlayerCount == 0)
-                Rooms.Remove(room);
+                PhotonServer.Rooms.Remove(room);
             else if (room == CurrentRoom && player != LocalPlayer)
             {
                 Later(() => Callback(c => c.OnPlayerLeftRoom(player)));
@@ -231,7 +248,52 @@ namespace Photon.Pun
             }
         }
 
-        private static int Ping(string region) => 20 + 15 * Array.IndexOf(Regions, region);
+        private static bool Connect(string region, Action onConnected)
+        {
+            if (_state != State.Disconnected)
+            {
+                Debug.LogError($"Connect to {region} failed: the client is {_state}, not disconnected.");
+                return false;
+            }
+            _state = State.Connecting;
+            Later(() =>
+            {
+                if (_state != State.Connecting)
+                    return;
+                if (PhotonServer.Down)
+                {
+                    Close(DisconnectCause.DnsExceptionOnConnect);
+                    return;
+                }
+                _state = State.Connected;
+                _region = region;
+                onConnected?.Invoke();
+                Callback(c => c.OnConnectedToMaster());
+            });
+            return true;
+        }
+
+        private static void Close(DisconnectCause cause)
+        {
+            if (CurrentRoom != null)
+                Exit(CurrentRoom, LocalPlayer);
+            CurrentRoom = null;
+            LocalPlayer.ActorNumber = -1;
+            _state = State.Disconnected;
+            _inLobby = false;
+            _region = null;
+            Callback(c => c.OnDisconnected(cause));
+        }
+
+        private static List<RoomInfo> RoomList() => PhotonServer.Rooms.Where(r => r.Region == _region && r.IsVisible).Cast<RoomInfo>().ToList();
+
+        private static void Enter(Room room)
+        {
+            LocalPlayer.ActorNumber = room.nextActor++;
+            room.players.Add(LocalPlayer);
+            CurrentRoom = room;
+            _inLobby = false;
+        }
 
         private static void Dispatch()
         {
@@ -244,11 +306,11 @@ namespace Photon.Pun
         private static void Reset()
         {
             _pending.Clear();
-            Rooms.Clear();
+            PhotonServer.Reset();
+            _state = State.Disconnected;
             _region = null;
             _inLobby = false;
             _levelLoading = null;
-            IsConnected = false;
             CurrentRoom = null;
             NickName = string.Empty;
             LocalPlayer = new Player(-1, null, true);

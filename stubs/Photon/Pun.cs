@@ -23,6 +23,14 @@ namespace Photon.Pun
         {
         }
 
+        public virtual void OnCreateRoomFailed(short returnCode, string message)
+        {
+        }
+
+        public virtual void OnJoinRoomFailed(short returnCode, string message)
+        {
+        }
+
         public virtual void OnJoinedRoom()
         {
         }

@@ -39,8 +39,16 @@ namespace Photon.Realtime
     {
         None,
         DnsExceptionOnConnect,
+        ServerTimeout,
         DisconnectByServerLogic,
         DisconnectByClientLogic
+    }
+
+    internal static class ErrorCode
+    {
+        public const short GameFull = 32765;
+        public const short GameDoesNotExist = 32758;
+        public const short GameIdAlreadyExists = 32766;
     }
 
     public enum ReceiverGroup

@@ -40,7 +40,6 @@ namespace Game.Tests
 
             Assert.False(Game.Execute("click Canvas/Menu/Quit"));
             Assert.True(Engine.IsQuitting);
-            Assert.False(PhotonNetwork.IsConnected);
             Assert.Equal(NetStatuses.Disconnecting, NetworkMainController.CurrentNetStatus);
         }
 

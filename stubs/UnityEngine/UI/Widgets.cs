@@ -139,7 +139,7 @@ namespace UnityEngine.UI
 
         public void ClearOptions() => options.Clear();
 
-        public void SetValueWithoutNotify(int input) => _value = input;
+        public void SetValueWithoutNotify(int input) => _value = Mathf.Clamp(input, 0, Math.Max(0, options.Count - 1));
 
         [Serializable]
         public class OptionData
