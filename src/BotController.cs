@@ -144,7 +144,7 @@ namespace Solrovik
             set
             {
                 SetErrorThought();
-                PlayAudioClip((int)AudioClipNames.Error);
+                PlayAudioClip(STUPIDITY_ATTACK_SFX_ID);
                 _isStupidityAttack = value;
                 // The nav agent is switched off for the whole episode, so the bot stands still;
                 // CaptureFlag checks Agent.enabled before SetDestination for this reason.
@@ -260,7 +260,7 @@ namespace Solrovik
                     Died?.Invoke(this);
                     Dispose();
                     NpcAnimatorController.OnDead();
-                    PlayAudioClip((int)AudioClipNames.Death);
+                    PlayAudioClip(DEAD_SFX_ID);
                     Animator.enabled = false;
                     Agent.enabled = false;
                     UnparentedTransforms();
@@ -272,7 +272,7 @@ namespace Solrovik
                 else
                 {
                     NpcAnimatorController.OnGetHit();
-                    PlayAudioClip((int)AudioClipNames.Damage);
+                    PlayAudioClip(GET_HIT_SFX_ID);
                     // Fire starts below half health; the isEmitting check stops repeated hits from
                     // restarting the effect. With MaxHealth 100, hits that leave 49 or less turn
                     // it on.
@@ -469,7 +469,7 @@ namespace Solrovik
         {
             _oilParticles?.Play();
             SetAfraidThought();
-            PlayAudioClip((int)AudioClipNames.TakeDamage);
+            PlayAudioClip(CRAZY_RUN_SFX_ID);
             // Each step re-shows the afraid bubble and sound before counting down.
             _crazyRunTimesCount--;
 
@@ -524,12 +524,12 @@ namespace Solrovik
                 switch (commandType)
                 {
                     case BotCommandType.AttackTarget:
-                        PlayAudioClip((int)AudioClipNames.Enemy);
+                        PlayAudioClip(ATTACK_SCREAM_SFX_ID);
                         SetAttackingThought();
                         break;
 
                     case BotCommandType.CaptureFlag:
-                        PlayAudioClip((int)AudioClipNames.Flag);
+                        PlayAudioClip(CAPTURE_FLAG_SFX_ID);
                         SetFlagThought();
                         break;
 
@@ -680,7 +680,7 @@ namespace Solrovik
                 if (CurrentAttackTarget.Target != null)
                 {
                     CreateBullet();
-                    PlayAudioClip((int)AudioClipNames.Shoot);
+                    PlayAudioClip(SHOOT_SFX_ID);
                 }
             }
         }

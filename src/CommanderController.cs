@@ -1,3 +1,4 @@
+using DG.Tweening;
 using Photon.Pun;
 using Photon.Realtime;
 using RootMotion.FinalIK;

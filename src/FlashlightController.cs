@@ -56,7 +56,7 @@ namespace Solrovik
 
 			if (NetworkMainController.IsPlayingNet)
 			{
-				NetworkMainController.CallSimplePhotonEvent(NetPhotonEvent.FlashlightActivated,
+				NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_ACTIVATED_FLASHLIGHT,
 					new [] { _playerState.PlayerView.Owner.ActorNumber, IsTernOn ? 1 : 0 });
 			}
 		}

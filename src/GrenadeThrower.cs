@@ -77,7 +77,7 @@ namespace Solrovik
             grenade.AddForceToGrenade(throwDirection, throwForce);
             // The actor number is sent so other clients pick the matching thrower.
             if (NetworkMainController.IsPlayingNet)
-                NetworkMainController.CallSimplePhotonEvent((byte)OutgoingSimpleEvents.OnPlayerTrowedGrenade, _playerState.PlayerView.Owner.ActorNumber);
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_THREW_GRENADE, _playerState.PlayerView.Owner.ActorNumber);
         }
 
         public void EndThrowing()

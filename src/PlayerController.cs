@@ -232,9 +232,9 @@ namespace Solrovik
                 NetworkGameController.AddPlayer(gameObject);
                 int[] data1 = { NetworkGameController.LocalPlayerPhotonViewID, NetworkGameController.LocalPlayerController.CurrentWeapon.WeaponIndex };
                 NetDebug.Log($"Calling player weapon change event with id {data1[0]} and weapon index {data1[1]}");
-                NetworkMainController.CallSimplePhotonEvent((byte)RaiseEventCode.WeaponChanged, data1);
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_WEAPON_CHANGE_EVENT_CODE, data1);
                 int[] data2 = { NetworkGameController.LocalPlayerPhotonViewID, NetworkGameController.LocalPlayerController.Flashlight.IsTernOn ? 1 : 0 };
-                NetworkMainController.CallSimplePhotonEvent((byte)RaiseEventCode.FlashlightChanged, data2);
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_ACTIVATED_FLASHLIGHT, data2);
                 // Order is viewID, max health, current health, max armor, current armor; receivers
                 // must read it in that order.
                 int[] data3 = { NetworkGameController.LocalPlayerPhotonViewID, 
@@ -242,10 +242,10 @@ namespace Solrovik
                     NetworkGameController.LocalPlayerState.CurrentHealth,
                     NetworkGameController.LocalPlayerState.MaxArmor,
                     NetworkGameController.LocalPlayerState.CurrentArmor, };
-                NetworkMainController.CallSimplePhotonEvent((byte)RaiseEventCode.HealthChanged, data3);
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_START_HEALTH_AND_ARMOR, data3);
                 // A string array is sent here, so the view ID is sent as text.
                 string[] data4 = { NetworkGameController.LocalPlayerPhotonViewID.ToString(), NetworkMainController.CurrentNetNickname };
-                NetworkMainController.CallSimplePhotonEvent((byte)RaiseEventCode.PlayerNicknameChanged, data4);
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_START_NAME, data4);
                 GrenadeThrower grenadeThrower = GetComponentInChildren<GrenadeThrower>(true);
                 grenadeThrower.Initialize();
             }

@@ -219,7 +219,7 @@ namespace Solrovik
 
             NetDebug.Log(string.Format("Calling player weapon change event with id {0} and weapon index {1}", eventData[0], eventData[1]));
 
-            NetworkMainController.CallSimplePhotonEvent((byte)NetworkEventKeys.SetWeapon, eventData);
+            NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_WEAPON_CHANGE_EVENT_CODE, eventData);
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace Solrovik
                     /*actorNumber*/ _photonView.Owner.ActorNumber
                 };
 
-                NetworkMainController.CallSimplePhotonEvent((byte)NetworkEventKeys.SetIKValue, eventDataIK);
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_SET_HANDS_IK_VALUE, eventDataIK);
             }
         }
 
@@ -376,7 +376,7 @@ namespace Solrovik
                     /*actorNumber*/ _photonView.Owner.ActorNumber
             };
 
-            NetworkMainController.CallSimplePhotonEvent((byte)NetworkEventKeys.SetIKValueByWeapon, eventDataIK);
+            NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_SET_HANDS_IK_VALUE_BY_WEAPON, eventDataIK);
         }
 
         /// <summary>

@@ -313,7 +313,7 @@ namespace Solrovik
                 // client.
                 if (NetworkMainController.IsHost)
                 {
-                    NetworkMainController.CallSimplePhotonEvent((byte)PhotonEvents.PLAYER_TAKE_DAMAGE, new int[] { PlayerView.Owner.ActorNumber, damage.DamageValue });
+                    NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_GOT_DAMAGED_EVENT_CODE, new int[] { PlayerView.Owner.ActorNumber, damage.DamageValue });
                 }
 
                 // Any hit restarts the wait before armour and health start regaining.
@@ -501,7 +501,7 @@ namespace Solrovik
 
             if (NetworkMainController.IsPlayingNet && _playerView.IsMine)
             {
-                NetworkMainController.CallSimplePhotonEvent((byte)PhotonEvents.PLAYER_CHANGE_HEALTH_ARMOR,
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_HEALTH_OR_ARMOR_UPGRADED,
                     new int[] { _playerView.Owner.ActorNumber, MaxHealth, CurrentHealth, MaxArmor, CurrentArmor});
             }
         }
@@ -530,7 +530,7 @@ namespace Solrovik
 
             if (NetworkMainController.IsPlayingNet && _playerView.IsMine)
             {
-                NetworkMainController.CallSimplePhotonEvent((byte)PhotonEvents.PLAYER_CHANGE_HEALTH_ARMOR,
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_HEALTH_OR_ARMOR_UPGRADED,
                     new int[] { _playerView.Owner.ActorNumber, MaxHealth, CurrentHealth, MaxArmor, CurrentArmor });
             }
         }
@@ -546,7 +546,7 @@ namespace Solrovik
 
             if (NetworkMainController.IsPlayingNet && _playerView.IsMine)
             {
-                NetworkMainController.CallSimplePhotonEvent((byte)PhotonEvents.PLAYER_CHANGE_HEALTH_ARMOR,
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_HEALTH_OR_ARMOR_UPGRADED,
                     new int[] { _playerView.Owner.ActorNumber, MaxHealth, CurrentHealth, MaxArmor, CurrentArmor });
             }
         }
@@ -611,7 +611,7 @@ namespace Solrovik
 
             if (NetworkMainController.IsPlayingNet && _playerView.IsMine)
             {
-                NetworkMainController.CallSimplePhotonEvent((byte)PhotonEvents.PLAYER_CHANGE_HEALTH_ARMOR,
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_HEALTH_OR_ARMOR_UPGRADED,
                     new int[] { _playerView.Owner.ActorNumber, MaxHealth, CurrentHealth, MaxArmor, CurrentArmor });
             }
         }

@@ -1,4 +1,3 @@
-using Interfaces;
 using Steamworks;
 using System.Collections.Generic;
 using UnityEngine;

@@ -34,7 +34,7 @@ namespace UnityEngine
 
         internal static Scene ActiveScene { get; private set; }
 
-        /// <summary>Other stand-ins' per-frame work (tweens, network callbacks), run after the coroutines.</summary>
+        /// <summary>Other stand-ins' per-frame work (tweens, network callbacks), run after the coroutines and before animators, agents and physics.</summary>
         internal static event Action Ticked;
 
         /// <summary>Other stand-ins' static state, cleared by <see cref="Reset"/>.</summary>
@@ -63,6 +63,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Resources.Reset();
             QualitySettings.Reset();
+            Physics.Reset();
             Screen.Reset();
             Resetting?.Invoke();
         }
@@ -83,6 +84,9 @@ namespace UnityEngine
                 Advance(coroutine);
             _coroutines.RemoveAll(c => c.done);
             Ticked?.Invoke();
+            Animator.StepAll();
+            UnityEngine.AI.NavMeshAgent.StepAll();
+            Physics.Step();
             Broadcast("LateUpdate");
             foreach (var operation in _operations.ToList())
                 Step(operation);

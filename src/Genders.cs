@@ -1,0 +1,11 @@
+namespace Solrovik
+{
+    /// <summary>
+    /// A character's voice.
+    /// </summary>
+    public enum Genders
+    {
+        MALE,
+        FEMALE
+    }
+}

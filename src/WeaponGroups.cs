@@ -1,0 +1,11 @@
+namespace Solrovik
+{
+    /// <summary>
+    /// The inventory slot a weapon takes.
+    /// </summary>
+    public enum WeaponGroups
+    {
+        MainWeapons,
+        SecondaryWeapons
+    }
+}

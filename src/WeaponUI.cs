@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace Solrovik
+{
+    /// <summary>
+    /// Shows a weapon in its HUD inventory slot: its picture and the rounds in its clip.
+    /// </summary>
+    [RequireComponent(typeof(ShootingWeaponBehaviour))]
+    public class WeaponUI : MonoBehaviour
+    {
+        [SerializeField] private Sprite _weaponSprite;
+
+        [HideInInspector] public WeaponState weaponStateUI;
+
+        private ShootingWeaponBehaviour _weapon;
+
+        public void Initialize()
+        {
+            _weapon = GetComponent<ShootingWeaponBehaviour>();
+            weaponStateUI.weaponImage.sprite = _weaponSprite;
+        }
+
+        public void RefreshUIInformation()
+        {
+            weaponStateUI.currentAmmunitionText.text = _weapon.CurrentAmmunition.ToString();
+            weaponStateUI.spareAmmunitionText.text = _weapon.MaxAmmunitionInClip.ToString();
+        }
+
+        /// <summary>
+        /// The slot of the weapon in hand is shown selected, the other one dimmed.
+        /// </summary>
+        public void Enable(bool enable) => FindObjectOfType<EntityInventoryController>(true).WeaponStateEnable(enable, weaponStateUI);
+    }
+}
