@@ -3,6 +3,7 @@ using Solrovik;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
+using TMPro;
 
 namespace Host
 {
@@ -14,16 +15,52 @@ namespace Host
         public Assets()
         {
             Engine.MakingAssets = true;
-            Players = new[] { "Johnson", "Alice", "Margo", "Michael" }.Select(name => new GameObject(name)).ToArray();
+            Bullet = Build.Object("Bullet", null, typeof(SphereCollider), typeof(Rigidbody), typeof(Bullet)).GetComponent<Bullet>();
+            Bullet.GetComponent<SphereCollider>().radius = 0.05f;
+            Bullet.GetComponent<Rigidbody>().useGravity = false;
+            Players = new[] { Level.Player("Johnson", this) }.Concat(new[] { "Alice", "Margo", "Michael" }.Select(name => new GameObject(name))).ToArray();
+            FlagElement = Build.Object("FlagElement", null, typeof(RectTransform), typeof(PointPossessionUI));
+            FlagElement.GetComponent<PointPossessionUI>().Set("_background", Image("Background", FlagElement)).Set("_icon", Image("Icon", FlagElement)).Set("_frame", Image("Frame", FlagElement));
+            PointsElement = Build.Object("PointsElement", null, typeof(RectTransform), typeof(PlayerPointsProgressUI));
+            PointsElement.GetComponent<PlayerPointsProgressUI>().Set("_background", Image("Background", PointsElement))
+                .Set("_text", Build.Object("Text", PointsElement.transform, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
             RoomRow = Build.Object("RoomRow", null, typeof(RectTransform), typeof(Image), typeof(Button));
             foreach (var column in new[] { "Index", "Name", "Map", "Wave", "Players", "Region" })
                 Build.Text(column, RoomRow.transform);
             Build.Object("Lock", RoomRow.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>().enabled = false;
+            foreach (var prefab in Players.Concat(new[] { Bullet.gameObject, FlagElement, PointsElement, RoomRow }))
+                Build.FillPlaceholders(prefab);
             Engine.MakingAssets = false;
+            Resources.Register(nameof(TeamsData), ScriptableObject.CreateInstance<TeamsData>().Set("_teamDatas", Teams())
+                .Set("_turretPrefabs", new BuildingState[0]).Set("_botPrefabs", new BotController[0]).Set("_commanderPrefabs", new CommanderController[0]));
             Resources.Register(nameof(NetworkPrefabsHolder), ScriptableObject.CreateInstance<NetworkPrefabsHolder>().Set("_networkPrefabs", Players));
         }
 
         public GameObject[] Players { get; }
+
+        public Bullet Bullet { get; }
+
+        /// <summary>The weapons' data: their kick, their aim and where the arms hold them.</summary>
+        public WeaponSpreadData Spread { get; } = Data<WeaponSpreadData>(d => d.spreadData.deltaSpread = new[] { new Vector2(0.5f, 1f), new Vector2(1f, 1.5f), new Vector2(1.5f, 2f) });
+        public WeaponAimPreset AimPreset { get; } = Data<WeaponAimPreset>(d => d.aimPreset.aimPosition = new Vector3(0f, -0.1f, 0.2f));
+        public WeaponBodyPositionData BodyPosition { get; } = Data<WeaponBodyPositionData>(d => { });
+
+        /// <summary>HUD elements of a flag and of a team's points.</summary>
+        public GameObject FlagElement { get; }
+        public GameObject PointsElement { get; }
+
+        /// <summary>The player's animator controllers: the camera root's death and resurrection, the arms, the body.</summary>
+        public AnimatorController RootController { get; } = Controller("Root", c => c
+            .State("Idle", 1f, loop: true)
+            .State("RootDead", 2f).Event(0f, "OnDeadStart").Event(2f, "OnDeadEnd")
+            .State("RootResurrect", 1.5f).Event(0f, "OnResurrectStart").Event(1.5f, "OnResurrectEnd").Then("Idle"));
+        public AnimatorController ArmsController { get; } = Controller("Arms", c => c
+            .State("Idle", 1f, loop: true));
+        public AnimatorController BodyController { get; } = Controller("Body", c => c
+            .State("Idle", 1f, loop: true)
+            .State("Death", 1f).When(CharacterAnimatorController.DEAD, true).Then("Dead")
+            .State("Dead", 1f)
+            .State("Resurrect", 1f).When(CharacterAnimatorController.RESURRECTED, true).Then("Idle"));
 
         /// <summary>A row of the rooms list: six texts and the password lock.</summary>
         public GameObject RoomRow { get; }
@@ -35,6 +72,31 @@ namespace Host
 
         public DifficultyData[] Difficulties { get; } = new (string name, sbyte percent)[] { ("Easy", -25), ("Normal", 0), ("Hard", 25) }
             .Select(d => Difficulty(d.name, d.percent)).ToArray();
+
+        /// <summary>Team 0 is nobody's, 1 the player's, 2 to 4 the commanders'.</summary>
+        private static TeamData[] Teams() => new[] { Color.gray, Color.blue, Color.red, Color.green, Color.yellow }.Select((color, index) =>
+        {
+            object team = new TeamData();
+            team.Set("_teamIndex", index).Set("_teamColor", color).Set("_botThoughtsColor", color)
+                .Set("_teamFlagMaterial", new Material(Shader.Find("Flag")) { color = color });
+            return (TeamData)team;
+        }).ToArray();
+
+        private static T Data<T>(System.Action<T> fill) where T : ScriptableObject
+        {
+            var data = ScriptableObject.CreateInstance<T>();
+            fill(data);
+            return data;
+        }
+
+        private static AnimatorController Controller(string name, System.Action<AnimatorController> states)
+        {
+            var controller = new AnimatorController(name);
+            states(controller);
+            return controller;
+        }
+
+        private static Image Image(string name, GameObject parent) => Build.Object(name, parent.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
 
         private static DifficultyData Difficulty(string name, sbyte percent)
         {

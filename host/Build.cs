@@ -115,10 +115,12 @@ namespace Host
         private static bool IsList(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>);
 
         private static bool IsView(Type type)
-            => type == typeof(GameObject) || type.Assembly == typeof(Engine).Assembly && typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract;
+            => type == typeof(GameObject) || type.Assembly == typeof(Engine).Assembly && typeof(UnityEngine.Object).IsAssignableFrom(type);
 
         private static UnityEngine.Object Placeholder(string name, Type type, Transform parent)
         {
+            if (type.IsAbstract)
+                type = typeof(Engine).Assembly.GetTypes().First(t => type.IsAssignableFrom(t) && !t.IsAbstract);
             if (type == typeof(GameObject))
                 return Object(name, parent);
             if (typeof(Component).IsAssignableFrom(type))

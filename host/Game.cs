@@ -9,6 +9,7 @@ using Photon;
 using Photon.Pun;
 using Photon.Realtime;
 using Solrovik;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -22,6 +23,12 @@ namespace Host
     {
         /// <summary>The lobby's test level, built like the others.</summary>
         private const int TEST_LEVEL = 12;
+
+        /// <summary>The project's input settings: buttons that a key also presses.</summary>
+        private static readonly (string key, string button)[] Buttons =
+        {
+            ("Escape", "Cancel"), ("Space", "Jump"), ("LeftShift", "Sprint"), ("F", "Flashlight Switch"), ("E", "Interact")
+        };
 
         private static readonly string[] PathCommands = { "click", "type", "set", "pointer", "show", "tree" };
 
@@ -62,11 +69,12 @@ namespace Host
                     Run((int)Math.Round(float.Parse(words[1], CultureInfo.InvariantCulture) / Time.STEP));
                     break;
                 case "key":
-                    Input.SetKey(words[1], words[2] == "down");
+                    foreach (var name in Buttons.Where(b => b.key == Name(words)).Select(b => b.button).Append(Name(words)))
+                        Input.SetKey(name, words[words.Length - 1] == "down");
                     Run(1);
                     break;
                 case "axis":
-                    Input.SetAxis(words[1], float.Parse(words[2], CultureInfo.InvariantCulture));
+                    Input.SetAxis(Name(words), float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture));
                     Run(1);
                     break;
                 case "click":
@@ -110,6 +118,9 @@ namespace Host
             }
             return !Engine.IsQuitting;
         }
+
+        /// <summary>A key's or axis's name between the command and its last word; it may hold spaces ("Mouse X").</summary>
+        private static string Name(string[] words) => string.Join(" ", words.Skip(1).Take(words.Length - 2));
 
         public void Run(int frames)
         {
@@ -194,7 +205,8 @@ namespace Host
 
         private void Show(string path, GameObject target)
         {
-            _output.WriteLine($"{path} [{(target.activeInHierarchy ? "active" : "inactive")}]");
+            var place = target.transform is RectTransform ? string.Empty : $" at {target.transform.position}, facing {target.transform.eulerAngles}";
+            _output.WriteLine($"{path} [{(target.activeInHierarchy ? "active" : "inactive")}]{place}");
             foreach (var component in target.GetComponentsInChildren<Component>(true))
             {
                 var value = Value(component);
@@ -206,8 +218,10 @@ namespace Host
         private static string Value(Component component) => component switch
         {
             Text text => $"\"{text.text}\"" + (text.color == Color.white ? string.Empty : $" {text.color}"),
+            TMP_Text text => $"\"{text.text}\"",
             Slider slider => $"slider {slider.value.ToString(CultureInfo.InvariantCulture)}",
             Toggle toggle => toggle.isOn ? "on" : "off",
+            Image image when image.fillAmount < 1f => $"fill {image.fillAmount:F2}",
             InputField field => $"field \"{field.text}\"",
             Dropdown dropdown => $"dropdown {dropdown.value}",
             AudioSource audio => $"{audio.clip?.name ?? "no clip"} {(audio.isPlaying ? "playing" : "stopped")} at {audio.time:F1} s, volume {audio.volume:F2}, pitch {audio.pitch}",

@@ -104,8 +104,7 @@ namespace Host
         {
             var canvas = Build.Canvas();
             var window = Build.Panel("LoadingWindow", canvas);
-            Common(canvas, Build.Slider("ProgressBar", window), Build.Text("ProgressText", window));
-            Build.Object("Exit", canvas, typeof(RectTransform), typeof(Button), typeof(RoomExiterButton));
+            Host.Level.Build(_assets, Common(canvas, Build.Slider("ProgressBar", window), Build.Text("ProgressText", window)), canvas);
         }
 
         /// <summary>The lobby: creating a room, choosing its level, finding and joining rooms, the disconnect notice.</summary>

@@ -31,6 +31,8 @@ namespace Solrovik
         
         public const string DEAD = "IsDead";
         public const string RESURRECTED = "IsResurrected";
+
+        private const float WEAPON_CHANGE_TIME = 0.5f;
         
         private Animator _armsAnimator;
         private Animator _bodyAnimator;
@@ -73,11 +75,12 @@ namespace Solrovik
             _bodyAnimator.SetInteger(WEAPON_INDEX, weaponIndex);
             _bodyAnimator.SetBool(WEAPON_CHANGE, true);
             // Kills any pending change tween so an older delayed callback cannot clear the flag
-            // for this newer change.
+            // for this newer change, which clears it after WEAPON_CHANGE_TIME.
             if (_weaponChangeTween != null)
             {
                 _weaponChangeTween.Kill();
             }
+            _weaponChangeTween = DOVirtual.DelayedCall(WEAPON_CHANGE_TIME, OnWeaponChanged);
         }
 
         private void OnWeaponChanged()

@@ -350,16 +350,17 @@ namespace Solrovik
         #endregion
 
         /// <summary>
-        /// Seconds are not zero-padded. For example, 125.4 s left gives 2 minutes and
-        /// RoundToInt(5.4) = 5, shown as "2:5". At 59.6 s the rounding gives "0:60".
+        /// The time left is rounded to whole seconds, shown zero-padded: 125.4 s left is "2:05"
+        /// and 59.6 s is "1:00".
         /// </summary>
         private void UpdateRoundTime()
         {
             if (!_pointsCounter.IsRoundEnded)
             {
-                _minutesLeft = Mathf.FloorToInt(_pointsCounter.TimeLeftTillRoundEnd / 60f);
-                _secondsLeft = Mathf.RoundToInt(_pointsCounter.TimeLeftTillRoundEnd - _minutesLeft * 60);
-                _roundTime.text = $"{_minutesLeft}:{_secondsLeft}";
+                var timeLeft = Mathf.RoundToInt(_pointsCounter.TimeLeftTillRoundEnd);
+                _minutesLeft = timeLeft / 60;
+                _secondsLeft = timeLeft % 60;
+                _roundTime.text = $"{_minutesLeft}:{_secondsLeft:00}";
             }
         }
 

@@ -271,15 +271,14 @@ namespace Solrovik
             fullBodyAnimatorController.SetHorizontalMovement(horizontal);
             fullBodyAnimatorController.SetVerticalMovement(vertical);
 
-            // Sprinting disables hands IK. Forward sprint speed only applies with positive input;
-            // sideways or backward sprint leaves the previous speed ramping. Every branch raises
-            // SwitchHandsIk each frame; PlayerInfo drops repeated values.
+            // Sprinting disables hands IK. Sprint speed applies with input in any direction.
+            // Every branch raises SwitchHandsIk each frame; PlayerInfo drops repeated values.
             if (!isCrouching && Input.GetButton("Sprint"))
             {
                 SwitchHandsIk?.Invoke(false, NetworkMainController.IsPlayingNet ? playerController.PhotonView.Owner.ActorNumber : -1);
 
                 PlayRandomAudioClip(sprintClips);
-                if (horizontal > 0 || vertical > 0)
+                if (horizontal != 0 || vertical != 0)
                 {
                     currentMoveSpeed = sprintSpeed;
                 }
@@ -356,6 +355,21 @@ namespace Solrovik
                             return;
                         }
                     }
+                    else
+                    {
+                        // Jump alone: OnJump crouches for jumpMinimizeTimer, then pushes up.
+                        isJump = true;
+                        _defaultCameraRotationY = cameraRoot.RotationY;
+                        _heightBeforeJump = transform.position.y;
+                        fullBodyAnimatorController.SetBool("IsJump", true);
+                        return;
+                    }
+                }
+
+                // Landing ends the fall.
+                if (characterController.isGrounded && movementY < 0)
+                {
+                    movementY = 0;
                 }
 
                 fullBodyAnimatorController.SetBool("IsJump", false);
@@ -366,8 +380,7 @@ namespace Solrovik
                 {
                     _heightAfterJump = transform.position.y;
                 }
-                // Gravity builds up in movementY every airborne frame. It is not reset on landing
-                // here.
+                // Gravity builds up in movementY every airborne frame, until the landing.
                 movementY += Physics.gravity.y * fallingSpeed * Time.deltaTime;
             }
         }
@@ -512,7 +525,7 @@ namespace Solrovik
         
         private void SetAxisInput()
         {
-            _deltaRotationY = _horizontalCamera.deltaRotationY;
+            _deltaRotationY = _horizontalCamera.deltaRotationX;
 
             fullBodyAnimatorController.SetAxisY(cameraRoot.RotationY);
             fullBodyAnimatorController.SetAxisX(currentDeltaRotationY);

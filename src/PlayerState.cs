@@ -282,11 +282,14 @@ namespace Solrovik
 
                 if (CurrentArmor > 0)
                 {
+                    var beyondArmor = damage.DamageValue - CurrentArmor;
                     ChangeArmorAmount(-damage.DamageValue);
                     // The hit ratio is taken after the armour changes, so a hit that empties the
                     // armour gives a ratio of 0 and a full-strength blood overlay. Damage beyond
-                    // the remaining armour never reaches health.
+                    // the remaining armour reaches health.
                     healthRate = (float)CurrentArmor / MaxArmor;
+                    if (beyondArmor > 0)
+                        TakeDamageOld(beyondArmor);
                 }
                 else
                 {
@@ -411,6 +414,7 @@ namespace Solrovik
             _weaponToDisableWhileDead.SetActive(false);
             _deathCameraAnimator.enabled = true;
             _deathCameraAnimator.Play("RootDead");
+            _fullBodyAnimatorController.OnDead();
             HUDController.Instance.TemporaryDeathScreen.SetActive(true);
             // Counts the on-screen timer down from 10 to 0 over RESURRECTION_TIME seconds at a
             // steady rate, then tries to respawn. The tween is killed in OnDestroy so TryResurrect
@@ -433,6 +437,7 @@ namespace Solrovik
             _playerController.WeaponCamera.enabled = false;
             _deathCameraAnimator.enabled = true;
             _deathCameraAnimator.Play("RootDead");
+            _fullBodyAnimatorController.OnDead();
             HUDController.Instance.LoseScreen.SetActive(true);
             _inputController.SpacePressed += RepeatGame;
             _inputController.CancelPressed += ExitGame;
@@ -465,6 +470,7 @@ namespace Solrovik
             transform.position = _respawnFlag.SpawnObject.position;
             _deathCameraAnimator.enabled = true;
             _deathCameraAnimator.Play("RootResurrect");
+            _fullBodyAnimatorController.OnResurrect();
             // A very large heal fills health in one call, since TakeHealing clamps to MaxHealth
             // and also sends the new values to the other players.
             TakeHealing(10000000);
@@ -677,7 +683,7 @@ namespace Solrovik
                 _armorRegainTimer -= Time.deltaTime;
             }
 
-            if(IsAlive == false || _armorRegainTimer > 0 || CurrentArmor >= MaxArmor)
+            if(IsAlive == false || _armorRegainTimer > 0 || CurrentArmor >= MaxArmor && CurrentHealth >= MaxHealth)
             {
                 return;
             }

@@ -35,7 +35,8 @@ namespace Solrovik
         {
             if (window.IsOpen && Singleton<WindowManager>.Instance.HasControl)
             {
-                _openTime += Time.deltaTime;
+                // Counted in unscaled time, so a window opened with time stopped can be closed.
+                _openTime += Time.unscaledDeltaTime;
 
                 if (Input.GetButtonDown("Cancel")
                     || (useOpenButtonToCloseWindow && Input.GetKeyDown(openButton)))

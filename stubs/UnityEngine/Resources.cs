@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Resources: assets the host registers, else files from the Resources folder beside the game
-// (text as TextAsset).
+// (text as TextAsset, JSON as a filled ScriptableObject).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +30,15 @@ namespace UnityEngine
                 : null;
             if (file == null)
                 return null;
-            asset = new TextAsset(File.ReadAllText(file));
+            if (Path.GetExtension(file) == ".json" && typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                asset = ScriptableObject.CreateInstance(type);
+                JsonAsset.FromJsonOverwrite(File.ReadAllText(file), asset);
+            }
+            else
+            {
+                asset = new TextAsset(File.ReadAllText(file));
+            }
             asset.name = Path.GetFileNameWithoutExtension(file);
             _loaded[path] = asset;
             return type.IsInstanceOfType(asset) ? asset : null;

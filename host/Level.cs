@@ -1,0 +1,151 @@
+using System.Linq;
+using Photon.Pun;
+using RootMotion.Demos;
+using RootMotion.FinalIK;
+using Solrovik;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The level scene and the player prefab, with what the level's jobs use of them.
+    /// </summary>
+    public static class Level
+    {
+        /// <summary>Flags: the player's start flag and two enemy flags, on a ground 200 m across.</summary>
+        public static void Build(Assets assets, SceneLoadingManager loading, Transform canvas)
+        {
+            Host.Build.Object("Ground", null, typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+            GameObject.Find("Ground").transform.position = new Vector3(0f, -0.5f, 0f);
+            Flag("Flag1", 0, 1, new Vector3(0f, 0f, 0f));
+            Flag("Flag2", 1, 2, new Vector3(60f, 0f, 0f));
+            Flag("Flag3", 2, 3, new Vector3(0f, 0f, 60f));
+            Host.Build.Add<InputController>("InputController");
+            Host.Build.Add<GamePointsCounter>("GamePointsCounter").Set("_pointsPerSecond", 1).Set("_roundTime", 600f);
+            var game = Host.Build.Add<GameManager>("GameManager");
+            game.delayBeforeVictoryScreen = 2f;
+            Host.Build.Add<WindowManager>("WindowManager");
+
+            var hud = Host.Build.Object("HUD", canvas, typeof(RectTransform), typeof(HUDController), typeof(WindowController), typeof(GameplayCanvasContext),
+                typeof(EntityInventoryController), typeof(WeaponSelector));
+            var inventory = hud.GetComponent<EntityInventoryController>();
+            inventory.secondaryWeaponState = Slot("Secondary", hud.transform);
+            inventory.mainWeaponState = Slot("Main", hud.transform);
+            hud.GetComponent<WeaponSelector>().inventory = inventory;
+            hud.GetComponent<WindowController>().defaultWindow = true;
+            hud.GetComponent<HUDController>()
+                .Set("_flagElementPrefab", assets.FlagElement)
+                .Set("_pointsElementPrefab", assets.PointsElement)
+                .Set("_flagSprites", Enumerable.Range(1, 3).Select(i => new Sprite { name = $"Flag{i}" }).ToArray())
+                .Set("_botIcons", Enumerable.Range(1, 7).Select(i => Host.Build.Object($"BotIcon{i}", hud.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>()).ToArray())
+                .Set("_botFillableIcons", Enumerable.Range(1, 7).Select(i => Host.Build.Object($"BotFill{i}", hud.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>()).ToArray());
+            Host.Build.Object("BotShop", canvas, typeof(RectTransform), typeof(BotShopController), typeof(WindowController)).GetComponent<WindowController>().openButton = KeyCode.B;
+            var pause = Host.Build.Object("PauseMenu", canvas, typeof(RectTransform), typeof(PauseMenuController), typeof(WindowController));
+            var pauseWindow = pause.GetComponent<WindowController>();
+            pauseWindow.openButton = KeyCode.Escape;
+            pauseWindow.singleOpeningWindow = true;
+            pause.GetComponent<PauseMenuController>().Set("menuInterface", Host.Build.Panel("Menu", pause.transform, false).gameObject);
+
+            var network = Host.Build.Add<NetworkGameController>("NetworkGameController")
+                .Set("_baseNetworkGameDifficulty", assets.Difficulties[1])
+                .Set("_cooperatibeNetworkGameDifficulty", assets.Difficulties[2])
+                .Set("_playerPrefabJohnson", assets.Players[0]);
+            Host.Build.Object("Exit", canvas, typeof(RectTransform), typeof(Button), typeof(RoomExiterButton));
+        }
+
+        /// <summary>An inventory slot of the HUD: the weapon's picture, its rounds and the slot's background.</summary>
+        private static WeaponState Slot(string name, Transform hud)
+        {
+            var slot = Host.Build.Object(name, hud, typeof(RectTransform), typeof(Image)).transform;
+            return new WeaponState(Host.Build.Object("Weapon", slot, typeof(RectTransform), typeof(Image)).GetComponent<Image>(),
+                Host.Build.Text("Rounds", slot), Host.Build.Text("Clip", slot), slot.GetComponent<Image>());
+        }
+
+        private static void Flag(string name, int index, int owner, Vector3 position)
+        {
+            var flag = Host.Build.Object(name, null, typeof(BoxCollider), typeof(Flag));
+            flag.transform.position = position;
+            var trigger = flag.GetComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector3(10f, 4f, 10f);
+            var mesh = Host.Build.Object("FlagObject", flag.transform, typeof(MeshRenderer));
+            var spawn = Host.Build.Object("Spawn", flag.transform);
+            spawn.transform.localPosition = new Vector3(2f, 1f, 2f);
+            flag.GetComponent<Flag>().Set("_flagObject", mesh.transform).Set("_spawnObject", spawn.transform)
+                .Set("_pointIndex", index).Set("_startingOwner", owner).Set("_moneyPerSecond", 5)
+                .Set("_speedPerUnitDown", 0.1f).Set("_speedPerUnitUp", 0.1f).Set("_isMainBase", owner == 1);
+        }
+
+        /// <summary>A first-person weapon under the arms, with its sounds, HUD slot and data assets.</summary>
+        private static ShootingWeaponBehaviour Weapon(string name, int index, Transform arms, Assets assets, int clip, int damage)
+        {
+            var weapon = Host.Build.Object(name, arms, typeof(AudioSource), typeof(ShootingWeaponBehaviour), typeof(WeaponInfo), typeof(WeaponSoundManager), typeof(WeaponUI));
+            var info = weapon.GetComponent<WeaponInfo>();
+            info.weaponName = name;
+            info.WeaponIndex = index;
+            var shot = AudioClip.Create(name + "Shot", 11025, 1, 44100, false);
+            weapon.GetComponent<WeaponSoundManager>().Set("shotClip", shot).Set("_reloadClip", shot).Set("_getWeaponClip", shot).Set("_audioSource", weapon.GetComponent<AudioSource>());
+            var muzzle = Host.Build.Object("Muzzle", weapon.transform);
+            muzzle.transform.localPosition = new Vector3(0f, 0f, 1f);
+            return weapon.GetComponent<ShootingWeaponBehaviour>()
+                .Set("_weaponIndex", index).Set("_gunType", index == 0 ? ShootingWeaponBehaviour.GunTypes.Pistol : ShootingWeaponBehaviour.GunTypes.Auto)
+                .Set("_weaponSpreadData", assets.Spread).Set("_weaponAimPreset", assets.AimPreset).Set("_weaponBodyPositionPreset", assets.BodyPosition)
+                .Set("_crosshairType", CrosshairTypes.AutomaticRifle).Set("_rayHitLayers", (LayerMask)(-1)).Set("_aimingTimer", 0.2f)
+                .Set("_maxAmmunitionInClip", clip).Set("CurrentAmmunition", clip).Set("_bulletSpawnPoint", muzzle.transform).Set("_bulletAimingSpawnPoint", muzzle.transform)
+                .Set("_bulletPrefab", assets.Bullet).Set("_bulletDamage", damage).Set("_bulletForce", 2000).Set("_bulletAmount", 1).Set("_bulletMaxDistance", 200);
+        }
+
+        /// <summary>The player as NetworkGameController instantiates it.</summary>
+        public static GameObject Player(string name, Assets assets)
+        {
+            var player = Host.Build.Object(name, null, typeof(PhotonView), typeof(CharacterController), typeof(Rigidbody), typeof(AudioSource),
+                typeof(MouseLook), typeof(PlayerController), typeof(PlayerInfo), typeof(PlayerState), typeof(PlayerMovement),
+                typeof(NpcSpawnerController), typeof(WeaponInfoContainer));
+            player.tag = TagManager.Player;
+            player.GetComponent<Rigidbody>().isKinematic = true;
+            player.GetComponent<MouseLook>().lookAxis = MouseLook.LookAxes.Horizontal;
+
+            var cameraRoot = Host.Build.Object("CameraRoot", player.transform, typeof(Animator), typeof(AnimationRootReciever), typeof(MouseLook));
+            cameraRoot.transform.localPosition = new Vector3(0f, 0.7f, 0f);
+            cameraRoot.GetComponent<MouseLook>().lookAxis = MouseLook.LookAxes.Vertical;
+            var rootAnimator = cameraRoot.GetComponent<Animator>();
+            rootAnimator.runtimeAnimatorController = assets.RootController;
+            rootAnimator.enabled = false;
+            var mainCamera = Host.Build.Object("MainCamera", cameraRoot.transform, typeof(Camera), typeof(AudioListener));
+            mainCamera.tag = "MainCamera";
+            var weaponCamera = Host.Build.Object("WeaponCamera", cameraRoot.transform, typeof(Camera));
+            var arms = Host.Build.Object("Arms", weaponCamera.transform, typeof(Animator), typeof(AnimationEventBehaviour));
+            arms.GetComponent<Animator>().runtimeAnimatorController = assets.ArmsController;
+            arms.GetComponent<AnimationEventBehaviour>().Set("_isCallingEvents", true);
+            var weapons = new[] { Weapon("Samurai", 0, arms.transform, assets, 12, 25), Weapon("Killer", 1, arms.transform, assets, 30, 20) };
+            weapons[0].gameObject.SetActive(false);
+            foreach (var weapon in weapons)
+                weapon.Set("_mainCamera", mainCamera.GetComponent<Camera>()).Set("_weaponCamera", weaponCamera.GetComponent<Camera>());
+            player.GetComponent<WeaponInfoContainer>().weapons = weapons.Select(w => w.GetComponent<WeaponInfo>()).ToList();
+            var bloodCamera = Host.Build.Object("BloodCamera", cameraRoot.transform, typeof(Camera), typeof(BloodScreen), typeof(BloodContainer));
+            bloodCamera.GetComponent<BloodScreen>().bloodMaterial = new Material(Shader.Find("Blood"));
+
+            var model = Host.Build.Object("Model", player.transform, typeof(Animator), typeof(AnimationEventBehaviour), typeof(AimIK), typeof(LimbIK), typeof(SecondHandOnGun));
+            model.GetComponent<Animator>().runtimeAnimatorController = assets.BodyController;
+            var mesh = Host.Build.Object("Mesh", model.transform, typeof(SkinnedMeshRenderer));
+            var weaponContainer = Host.Build.Object("WeaponContainer", model.transform);
+            var thirdPersonWeapons = new[] { Host.Build.Object("Samurai", weaponContainer.transform), Host.Build.Object("Killer", weaponContainer.transform) };
+
+            var clips = new[] { AudioClip.Create("Step", 22050, 1, 44100, false) };
+            player.GetComponent<PlayerMovement>().Set("cameraRoot", cameraRoot.GetComponent<MouseLook>()).Set("audioSource", player.GetComponent<AudioSource>())
+                .Set("walkClips", clips).Set("sprintClips", clips).Set("crouchClips", clips).Set("jumpClips", clips)
+                .Set("_dashForce", 20f).Set("_dashTime", 0.2f).Set("_dashCooldown", 2f);
+            player.GetComponent<PlayerController>()
+                .Set("_mainCamera", mainCamera.GetComponent<Camera>()).Set("_weaponCamera", weaponCamera.GetComponent<Camera>())
+                .Set("_bloodCamera", bloodCamera.GetComponent<Camera>()).Set("_audioListener", mainCamera.GetComponent<AudioListener>());
+            player.GetComponent<PlayerInfo>().Set("_charModel", model).Set("_charMeshes", new[] { mesh }).Set("_localWeaponCamera", weaponCamera)
+                .Set("_localMainCamera", mainCamera).Set("_localBloodCamera", bloodCamera).Set("_charWeaponContainer", weaponContainer)
+                .Set("_charWeapons", thirdPersonWeapons);
+            player.GetComponent<PlayerState>().Set("_characterName", "Johnson").Set("_handsToDisableWhileDead", arms).Set("_weaponToDisableWhileDead", weaponContainer)
+                .Set("_timeBeforeRegain", 3).Set("_healthRegaintPerSecond", 5).Set("_armorRegainPerSecond", 10)
+                .Set("cameraToShake", mainCamera.GetComponent<Camera>()).Set("audioSource", player.GetComponent<AudioSource>());
+            return player;
+        }
+    }
+}
