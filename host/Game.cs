@@ -43,7 +43,7 @@ namespace Host
             Register((int)SceneNames.Preload, nameof(SceneNames.Preload), scenes.Preload);
             Register((int)SceneNames.MainMenu, nameof(SceneNames.MainMenu), scenes.MainMenu);
             Register((int)SceneNames.NewYork, nameof(SceneNames.NewYork), scenes.Level);
-            Register(TEST_LEVEL, "TestLevel", scenes.Level);
+            Register(TEST_LEVEL, "TestLevel", scenes.TestLevel);
             Engine.LoadScene(0);
         }
 
@@ -209,7 +209,7 @@ namespace Host
             _output.WriteLine($"{path} [{(target.activeInHierarchy ? "active" : "inactive")}]{place}");
             foreach (var component in target.GetComponentsInChildren<Component>(true))
             {
-                var value = Value(component);
+                var value = component is Transform && !component.gameObject.activeSelf ? "off" : Value(component);
                 if (value != null)
                     _output.WriteLine($"  {Path(component.transform, target.transform)}: {value}");
             }

@@ -13,14 +13,29 @@ namespace Host
     /// </summary>
     public static class Level
     {
-        /// <summary>Flags: the player's start flag and two enemy flags, on a ground 200 m across.</summary>
-        public static void Build(Assets assets, SceneLoadingManager loading, Transform canvas)
+        /// <summary>
+        /// Flags: the player's start flag and two enemy flags, on a ground 100 m across with a
+        /// falling-prevention trigger under it, and stairs beside the start flag.
+        /// </summary>
+        /// <remarks>The test level also has a key that stops time.</remarks>
+        public static void Build(Assets assets, Transform canvas, bool isTestLevel)
         {
-            Host.Build.Object("Ground", null, typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
-            GameObject.Find("Ground").transform.position = new Vector3(0f, -0.5f, 0f);
+            var ground = Host.Build.Object("Ground", null, typeof(BoxCollider));
+            ground.GetComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            var fall = Host.Build.Object("FallingPrevention", null, typeof(BoxCollider), typeof(FallingPreventionTrigger));
+            fall.transform.position = new Vector3(0f, -20f, 0f);
+            fall.GetComponent<BoxCollider>().size = new Vector3(400f, 2f, 400f);
+            fall.GetComponent<BoxCollider>().isTrigger = true;
+            fall.GetComponent<FallingPreventionTrigger>().Set("_groundLayer", (LayerMask)1);
+            var stairs = Host.Build.Object("Stairs", null, typeof(BoxCollider), typeof(BuildingState), typeof(StairsController));
+            stairs.transform.position = new Vector3(6f, 0f, 2f);
+            stairs.GetComponent<BoxCollider>().isTrigger = true;
+            stairs.GetComponent<BoxCollider>().size = new Vector3(2f, 12f, 2f);
+            stairs.GetComponent<BoxCollider>().center = new Vector3(0f, 6f, 0f);
             Flag("Flag1", 0, 1, new Vector3(0f, 0f, 0f));
-            Flag("Flag2", 1, 2, new Vector3(60f, 0f, 0f));
-            Flag("Flag3", 2, 3, new Vector3(0f, 0f, 60f));
+            Flag("Flag2", 1, 2, new Vector3(40f, 0f, 0f));
+            Flag("Flag3", 2, 3, new Vector3(0f, 0f, 40f));
             Host.Build.Add<InputController>("InputController");
             Host.Build.Add<GamePointsCounter>("GamePointsCounter").Set("_pointsPerSecond", 1).Set("_roundTime", 600f);
             var game = Host.Build.Add<GameManager>("GameManager");
@@ -45,13 +60,21 @@ namespace Host
             var pauseWindow = pause.GetComponent<WindowController>();
             pauseWindow.openButton = KeyCode.Escape;
             pauseWindow.singleOpeningWindow = true;
-            pause.GetComponent<PauseMenuController>().Set("menuInterface", Host.Build.Panel("Menu", pause.transform, false).gameObject);
+            var pauseMenu = Host.Build.Panel("Menu", pause.transform, false);
+            pause.GetComponent<PauseMenuController>().Set("menuInterface", pauseMenu.gameObject);
+            Host.Build.Object("Exit", canvas, typeof(RectTransform), typeof(Button), typeof(RoomExiterButton));
+            var info = Host.Build.Object("Info", canvas, typeof(RectTransform), typeof(WindowSetActive)).GetComponent<WindowSetActive>();
+            info.openButton = KeyCode.I;
+            info.window = Host.Build.Panel("Panel", info.transform, false).gameObject;
+            var damageType = Host.Build.Object("DamageType", hud.transform, typeof(RectTransform), typeof(DamageTypeController));
+            damageType.GetComponent<DamageTypeController>()._baseImage = Host.Build.Object("Icon", damageType.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            if (isTestLevel)
+                Host.Build.Add<GameTimeStopper>("GameTimeStopper").Key = KeyCode.P;
 
             var network = Host.Build.Add<NetworkGameController>("NetworkGameController")
                 .Set("_baseNetworkGameDifficulty", assets.Difficulties[1])
                 .Set("_cooperatibeNetworkGameDifficulty", assets.Difficulties[2])
                 .Set("_playerPrefabJohnson", assets.Players[0]);
-            Host.Build.Object("Exit", canvas, typeof(RectTransform), typeof(Button), typeof(RoomExiterButton));
         }
 
         /// <summary>An inventory slot of the HUD: the weapon's picture, its rounds and the slot's background.</summary>

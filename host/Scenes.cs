@@ -99,12 +99,17 @@ namespace Host
             Build.Switch<DifficultySelection>("Difficulty", settings).Set("difficultyDatas", _assets.Difficulties);
         }
 
-        /// <summary>A level: issue by issue it gets its flags, player and the rest.</summary>
-        public void Level()
+        /// <summary>A level, built by Level.</summary>
+        public void Level() => Level(false);
+
+        public void TestLevel() => Level(true);
+
+        private void Level(bool isTestLevel)
         {
             var canvas = Build.Canvas();
             var window = Build.Panel("LoadingWindow", canvas);
-            Host.Level.Build(_assets, Common(canvas, Build.Slider("ProgressBar", window), Build.Text("ProgressText", window)), canvas);
+            Common(canvas, Build.Slider("ProgressBar", window), Build.Text("ProgressText", window));
+            Host.Level.Build(_assets, canvas, isTestLevel);
         }
 
         /// <summary>The lobby: creating a room, choosing its level, finding and joining rooms, the disconnect notice.</summary>

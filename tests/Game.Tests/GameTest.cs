@@ -29,7 +29,8 @@ namespace Game.Tests
         /// <summary>Runs the start until the main menu stands.</summary>
         protected void ReachMainMenu() => Game.Execute("frames 20");
 
-        protected static string TextAt(string path) => Host.Game.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+        protected static string TextAt(string path)
+            => Host.Game.Find(path).GetComponent<UnityEngine.UI.Text>()?.text ?? Host.Game.Find(path).GetComponent<TMPro.TMP_Text>().text;
 
         public void Dispose()
         {
