@@ -55,7 +55,11 @@ namespace Host
             .State("RootDead", 2f).Event(0f, "OnDeadStart").Event(2f, "OnDeadEnd")
             .State("RootResurrect", 1.5f).Event(0f, "OnResurrectStart").Event(1.5f, "OnResurrectEnd").Then("Idle"));
         public AnimatorController ArmsController { get; } = Controller("Arms", c => c
-            .State("Idle", 1f, loop: true));
+            .State("Idle", 1f, loop: true).When("IsShooting", false).When("IsReload", false)
+            .State("Shoot", 0.12f, loop: true).When("IsShooting", true).When("IsReload", false).Event(0.02f, "ShootStart").Event(0.1f, "ShootEnd")
+            .State("Reload", 1.5f).When("IsReload", true).Event(0.05f, "ReloadStart").Event(1.4f, "ReloadEnd").Then("Idle")
+            .State("Hide", 0.4f).When("IsHide", true).Event(0.3f, "HideWeapon").Then("Get")
+            .State("Get", 0.3f).Event(0.2f, "GetWeapon").Then("Idle"));
         public AnimatorController BodyController { get; } = Controller("Body", c => c
             .State("Idle", 1f, loop: true)
             .State("Death", 1f).When(CharacterAnimatorController.DEAD, true).Then("Dead")

@@ -137,6 +137,7 @@ namespace Host
             rootAnimator.enabled = false;
             var mainCamera = Host.Build.Object("MainCamera", cameraRoot.transform, typeof(Camera), typeof(AudioListener));
             mainCamera.tag = "MainCamera";
+            Host.Build.Object("Flashlight", mainCamera.transform, typeof(Light), typeof(FlashlightController));
             var weaponCamera = Host.Build.Object("WeaponCamera", cameraRoot.transform, typeof(Camera));
             var arms = Host.Build.Object("Arms", weaponCamera.transform, typeof(Animator), typeof(AnimationEventBehaviour));
             arms.GetComponent<Animator>().runtimeAnimatorController = assets.ArmsController;

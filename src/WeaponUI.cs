@@ -3,7 +3,8 @@ using UnityEngine;
 namespace Solrovik
 {
     /// <summary>
-    /// Shows a weapon in its HUD inventory slot: its picture and the rounds in its clip.
+    /// Shows a weapon in its HUD inventory slot: its picture and the rounds in its clip, kept
+    /// current while the weapon is held.
     /// </summary>
     [RequireComponent(typeof(ShootingWeaponBehaviour))]
     public class WeaponUI : MonoBehaviour
@@ -13,6 +14,12 @@ namespace Solrovik
         [HideInInspector] public WeaponState weaponStateUI;
 
         private ShootingWeaponBehaviour _weapon;
+
+        private void LateUpdate()
+        {
+            if (_weapon != null)
+                RefreshUIInformation();
+        }
 
         public void Initialize()
         {

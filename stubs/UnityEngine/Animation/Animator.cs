@@ -20,6 +20,7 @@ namespace UnityEngine
         [NonSerialized] private readonly HashSet<string> _triggers = new HashSet<string>();
         [NonSerialized] private AnimatorController _playing;
         [NonSerialized] private AnimatorState _state;
+        [NonSerialized] private readonly HashSet<AnimatorState> _spent = new HashSet<AnimatorState>();
         [NonSerialized] private float _time;
         [NonSerialized] private bool _entering;
         [NonSerialized] private int _entries;
@@ -105,11 +106,14 @@ namespace UnityEngine
                 return;
             if (!ReferenceEquals(_playing, controller) || !controller.states.Contains(_state))
                 Enter(controller, controller.states[0]);
+            _spent.RemoveWhere(s => !BoolsHold(s));
             var taken = controller.states.FirstOrDefault(s => s != _state && Holds(s));
             if (taken != null)
             {
                 foreach (var condition in taken.conditions.Where(c => c.isTrigger))
                     _triggers.Remove(condition.parameter);
+                if (taken.conditions.All(c => !c.isTrigger))
+                    _spent.Add(taken);
                 Enter(controller, taken);
             }
             Advance(controller, Time.deltaTime * speed);
@@ -118,31 +122,19 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// All its conditions hold. A state held by bools alone is not entered again from the states that its end
-        /// leads to (Death → Dead while IsDead stays true); a set trigger is a new request each time.
+        /// All its conditions hold. A state entered by bools alone is spent until they stop holding, so it is not
+        /// entered again while they stay set (Death → Dead while IsDead stays true); a set trigger is a new request.
         /// </summary>
         private bool Holds(AnimatorState state)
         {
-            if (state.conditions.Count == 0)
+            if (state.conditions.Count == 0 || !BoolsHold(state))
                 return false;
-            foreach (var condition in state.conditions)
-            {
-                if (condition.isTrigger ? !_triggers.Contains(condition.parameter) : GetBool(condition.parameter) != condition.value)
-                    return false;
-            }
-            return state.conditions.Any(c => c.isTrigger) || !LeadsTo(_playing, state, _state);
+            return state.conditions.Any(c => c.isTrigger)
+                ? state.conditions.Where(c => c.isTrigger).All(c => _triggers.Contains(c.parameter))
+                : !_spent.Contains(state);
         }
 
-        private static bool LeadsTo(AnimatorController controller, AnimatorState from, AnimatorState to)
-        {
-            var seen = new HashSet<AnimatorState>();
-            for (var s = from; s != null && seen.Add(s); s = s.loop ? null : controller.Find(s.next))
-            {
-                if (s != from && s == to)
-                    return true;
-            }
-            return false;
-        }
+        private bool BoolsHold(AnimatorState state) => state.conditions.Where(c => !c.isTrigger).All(c => GetBool(c.parameter) == c.value);
 
         private void Enter(AnimatorController controller, AnimatorState state)
         {
