@@ -18,6 +18,11 @@ namespace Host
             Bullet = Build.Object("Bullet", null, typeof(SphereCollider), typeof(Rigidbody), typeof(Bullet)).GetComponent<Bullet>();
             Bullet.GetComponent<SphereCollider>().radius = 0.05f;
             Bullet.GetComponent<Rigidbody>().useGravity = false;
+            Bullet.gameObject.layer = BULLET_LAYER;
+            Grenade = Build.Object("Grenade", null, typeof(SphereCollider), typeof(Rigidbody), typeof(GrenadeController)).GetComponent<GrenadeController>();
+            Grenade.GetComponent<SphereCollider>().radius = 0.1f;
+            Grenade.explosionEffect = Build.Object("Explosion", null, typeof(ParticleSystem));
+            Grenade.detonationTime = 3f;
             Players = new[] { Level.Player("Johnson", this) }.Concat(new[] { "Alice", "Margo", "Michael" }.Select(name => new GameObject(name))).ToArray();
             FlagElement = Build.Object("FlagElement", null, typeof(RectTransform), typeof(PointPossessionUI));
             FlagElement.GetComponent<PointPossessionUI>().Set("_background", Image("Background", FlagElement)).Set("_icon", Image("Icon", FlagElement)).Set("_frame", Image("Frame", FlagElement));
@@ -28,7 +33,7 @@ namespace Host
             foreach (var column in new[] { "Index", "Name", "Map", "Wave", "Players", "Region" })
                 Build.Text(column, RoomRow.transform);
             Build.Object("Lock", RoomRow.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>().enabled = false;
-            foreach (var prefab in Players.Concat(new[] { Bullet.gameObject, FlagElement, PointsElement, RoomRow }))
+            foreach (var prefab in Players.Concat(new[] { Bullet.gameObject, Grenade.gameObject, Grenade.explosionEffect, FlagElement, PointsElement, RoomRow }))
                 Build.FillPlaceholders(prefab);
             Engine.MakingAssets = false;
             Resources.Register(nameof(TeamsData), ScriptableObject.CreateInstance<TeamsData>().Set("_teamDatas", Teams())
@@ -38,7 +43,13 @@ namespace Host
 
         public GameObject[] Players { get; }
 
+        /// <summary>The layer of bullets, which aiming rays leave out.</summary>
+        public const int BULLET_LAYER = 9;
+
         public Bullet Bullet { get; }
+
+        /// <summary>A grenade with a 3 s fuse, and its explosion.</summary>
+        public GrenadeController Grenade { get; }
 
         /// <summary>The weapons' data: their kick, their aim and where the arms hold them.</summary>
         public WeaponSpreadData Spread { get; } = Data<WeaponSpreadData>(d => d.spreadData.deltaSpread = new[] { new Vector2(0.5f, 1f), new Vector2(1f, 1.5f), new Vector2(1.5f, 2f) });
@@ -60,6 +71,8 @@ namespace Host
             .State("Reload", 1.5f).When("IsReload", true).Event(0.05f, "ReloadStart").Event(1.4f, "ReloadEnd").Then("Idle")
             .State("Hide", 0.4f).When("IsHide", true).Event(0.3f, "HideWeapon").Then("Get")
             .State("Get", 0.3f).Event(0.2f, "GetWeapon").Then("Idle"));
+        public AnimatorController ThrowController { get; } = Controller("Throw", c => c
+            .State("Throw", 1.2f).Event(0.1f, "OnGrenadeActivate").Event(0.5f, "OnGrenadeTrowing").Event(0.6f, "GenerateGrenade").Event(1.1f, "EndThrowing"));
         public AnimatorController BodyController { get; } = Controller("Body", c => c
             .State("Idle", 1f, loop: true)
             .State("Death", 1f).When(CharacterAnimatorController.DEAD, true).Then("Dead")

@@ -71,10 +71,67 @@ namespace Host
             if (isTestLevel)
                 Host.Build.Add<GameTimeStopper>("GameTimeStopper").Key = KeyCode.P;
 
+            WeaponShop(canvas, inventory);
+
             var network = Host.Build.Add<NetworkGameController>("NetworkGameController")
                 .Set("_baseNetworkGameDifficulty", assets.Difficulties[1])
                 .Set("_cooperatibeNetworkGameDifficulty", assets.Difficulties[2])
                 .Set("_playerPrefabJohnson", assets.Players[0]);
+        }
+
+        /// <summary>
+        /// The weapon shop window: a header per weapon group over a scrolled list of the weapons,
+        /// then the upgrades.
+        /// </summary>
+        private static void WeaponShop(Transform canvas, EntityInventoryController inventory)
+        {
+            var shop = Host.Build.Object("WeaponShop", canvas, typeof(RectTransform), typeof(WeaponShopController), typeof(WindowController));
+            var window = shop.GetComponent<WindowController>();
+            window.openButton = KeyCode.Tab;
+            window.useOpenButtonToCloseWindow = true;
+            var ui = Host.Build.Panel("Interface", shop.transform, false);
+            var controller = shop.GetComponent<WeaponShopController>();
+            controller.shopInterface = ui.gameObject;
+            controller.moneyAmountText = Host.Build.Text("Money", ui);
+            controller.buttonSprites = new ButtonStateSprites(new Sprite { name = "Buy" }, new Sprite { name = "Select" }, new Sprite { name = "CannotBuy" }, new Sprite { name = "Selected" },
+                new ShopItemsColors { canByeColor = Color.white, canNotByeColor = Color.gray, canByeColorForMoneyImage = Color.green, canNotByeColorForMoneyImage = Color.red });
+            controller.Set("_shopItems", new System.Collections.Generic.List<BaseShopItem>());
+            var list = Host.Build.Object("List", ui, typeof(RectTransform), typeof(ScrollRect), typeof(WeaponShopScrollerController));
+            var content = (RectTransform)Host.Build.Panel("Content", list.transform);
+            list.GetComponent<ScrollRect>().content = content;
+            var scroller = list.GetComponent<WeaponShopScrollerController>();
+            var headers = Host.Build.Panel("Headers", ui);
+            foreach (var (group, y) in new[] { ("Secondary", 0f), ("Main", -120f), ("Upgrades", -400f) })
+            {
+                var header = (RectTransform)Host.Build.Panel(group, content);
+                header.anchoredPosition = new Vector2(0f, y);
+                Host.Build.Button(group, headers, () => scroller.SelectWeaponHeader(header));
+            }
+            WeaponItem(content, "Samurai", WeaponGroups.SecondaryWeapons, 300);
+            WeaponItem(content, "Killer", WeaponGroups.MainWeapons, 800);
+            WeaponItem(content, "Sniper", WeaponGroups.MainWeapons, 5000);
+            foreach (var (group, cost) in new[] { (DefaultShopItemController.BaseShopGroup.MaxHealth, 500), (DefaultShopItemController.BaseShopGroup.MaxArmor, 500),
+                (DefaultShopItemController.BaseShopGroup.Health, 200), (DefaultShopItemController.BaseShopGroup.Armor, 200),
+                (DefaultShopItemController.BaseShopGroup.MaxCartridges, 400), (DefaultShopItemController.BaseShopGroup.Grenade, 150) })
+            {
+                var item = Host.Build.Object(group.ToString(), content, typeof(RectTransform), typeof(DefaultShopItemController)).GetComponent<DefaultShopItemController>();
+                item.groupName = group;
+                item.cost = cost;
+                item.button = Host.Build.Button("Buy", item.transform, () => { });
+                item.buttonImage = item.button.gameObject.AddComponent<Image>();
+                Host.Build.Object("Label", item.button.transform, typeof(RectTransform), typeof(Image));
+            }
+        }
+
+        private static void WeaponItem(Transform content, string weapon, WeaponGroups group, int cost)
+        {
+            var item = Host.Build.Object(weapon, content, typeof(RectTransform), typeof(WeaponItemController)).GetComponent<WeaponItemController>();
+            item.weaponName = weapon;
+            item.weaponGroup = group;
+            item.cost = cost;
+            item.button = Host.Build.Button("Buy", item.transform, () => { });
+            item.button.image = item.button.gameObject.AddComponent<Image>();
+            item.priceText = Host.Build.Text("Price", item.transform);
         }
 
         /// <summary>An inventory slot of the HUD: the weapon's picture, its rounds and the slot's background.</summary>
@@ -114,7 +171,7 @@ namespace Host
             return weapon.GetComponent<ShootingWeaponBehaviour>()
                 .Set("_weaponIndex", index).Set("_gunType", index == 0 ? ShootingWeaponBehaviour.GunTypes.Pistol : ShootingWeaponBehaviour.GunTypes.Auto)
                 .Set("_weaponSpreadData", assets.Spread).Set("_weaponAimPreset", assets.AimPreset).Set("_weaponBodyPositionPreset", assets.BodyPosition)
-                .Set("_crosshairType", CrosshairTypes.AutomaticRifle).Set("_rayHitLayers", (LayerMask)(-1)).Set("_aimingTimer", 0.2f)
+                .Set("_crosshairType", CrosshairTypes.AutomaticRifle).Set("_rayHitLayers", (LayerMask)~(1 << Assets.BULLET_LAYER)).Set("_aimingTimer", 0.2f)
                 .Set("_maxAmmunitionInClip", clip).Set("CurrentAmmunition", clip).Set("_bulletSpawnPoint", muzzle.transform).Set("_bulletAimingSpawnPoint", muzzle.transform)
                 .Set("_bulletPrefab", assets.Bullet).Set("_bulletDamage", damage).Set("_bulletForce", 2000).Set("_bulletAmount", 1).Set("_bulletMaxDistance", 200);
         }
@@ -138,12 +195,25 @@ namespace Host
             var mainCamera = Host.Build.Object("MainCamera", cameraRoot.transform, typeof(Camera), typeof(AudioListener));
             mainCamera.tag = "MainCamera";
             Host.Build.Object("Flashlight", mainCamera.transform, typeof(Light), typeof(FlashlightController));
+            var thrower = Host.Build.Object("GrenadeThrower", mainCamera.transform, typeof(Animator), typeof(AudioSource), typeof(GrenadeThrower));
+            thrower.GetComponent<Animator>().runtimeAnimatorController = assets.ThrowController;
+            var hand = Host.Build.Object("Hand", thrower.transform);
+            var throwPoint = Host.Build.Object("GrenadePoint", hand.transform);
+            throwPoint.transform.localPosition = new Vector3(0.3f, 0f, 1f);
+            var grenadeThrower = thrower.GetComponent<GrenadeThrower>();
+            grenadeThrower.grenageSpawnPoint = throwPoint.transform;
+            grenadeThrower.grenadePrefab = assets.Grenade;
+            grenadeThrower.throwForce = 400f;
+            grenadeThrower.audioSource = thrower.GetComponent<AudioSource>();
+            thrower.SetActive(false);
             var weaponCamera = Host.Build.Object("WeaponCamera", cameraRoot.transform, typeof(Camera));
             var arms = Host.Build.Object("Arms", weaponCamera.transform, typeof(Animator), typeof(AnimationEventBehaviour));
             arms.GetComponent<Animator>().runtimeAnimatorController = assets.ArmsController;
             arms.GetComponent<AnimationEventBehaviour>().Set("_isCallingEvents", true);
-            var weapons = new[] { Weapon("Samurai", 0, arms.transform, assets, 12, 25), Weapon("Killer", 1, arms.transform, assets, 30, 20) };
+            var weapons = new[] { Weapon("Samurai", 0, arms.transform, assets, 12, 25), Weapon("Killer", 1, arms.transform, assets, 30, 20), Weapon("Sniper", 2, arms.transform, assets, 5, 90) };
             weapons[0].gameObject.SetActive(false);
+            weapons[2].gameObject.SetActive(false);
+            weapons[2].Set("_crosshairType", CrosshairTypes.Sniper).Set("_gunType", ShootingWeaponBehaviour.GunTypes.Sniper);
             foreach (var weapon in weapons)
                 weapon.Set("_mainCamera", mainCamera.GetComponent<Camera>()).Set("_weaponCamera", weaponCamera.GetComponent<Camera>());
             player.GetComponent<WeaponInfoContainer>().weapons = weapons.Select(w => w.GetComponent<WeaponInfo>()).ToList();
@@ -154,7 +224,7 @@ namespace Host
             model.GetComponent<Animator>().runtimeAnimatorController = assets.BodyController;
             var mesh = Host.Build.Object("Mesh", model.transform, typeof(SkinnedMeshRenderer));
             var weaponContainer = Host.Build.Object("WeaponContainer", model.transform);
-            var thirdPersonWeapons = new[] { Host.Build.Object("Samurai", weaponContainer.transform), Host.Build.Object("Killer", weaponContainer.transform) };
+            var thirdPersonWeapons = new[] { "Samurai", "Killer", "Sniper" }.Select(w => Host.Build.Object(w, weaponContainer.transform)).ToArray();
 
             var clips = new[] { AudioClip.Create("Step", 22050, 1, 44100, false) };
             player.GetComponent<PlayerMovement>().Set("cameraRoot", cameraRoot.GetComponent<MouseLook>()).Set("audioSource", player.GetComponent<AudioSource>())
@@ -162,7 +232,8 @@ namespace Host
                 .Set("_dashForce", 20f).Set("_dashTime", 0.2f).Set("_dashCooldown", 2f);
             player.GetComponent<PlayerController>()
                 .Set("_mainCamera", mainCamera.GetComponent<Camera>()).Set("_weaponCamera", weaponCamera.GetComponent<Camera>())
-                .Set("_bloodCamera", bloodCamera.GetComponent<Camera>()).Set("_audioListener", mainCamera.GetComponent<AudioListener>());
+                .Set("_bloodCamera", bloodCamera.GetComponent<Camera>()).Set("_audioListener", mainCamera.GetComponent<AudioListener>())
+                .Set("grenadeThrower", grenadeThrower).Set("_crosshairReactionLayers", (LayerMask)~(1 << Assets.BULLET_LAYER));
             player.GetComponent<PlayerInfo>().Set("_charModel", model).Set("_charMeshes", new[] { mesh }).Set("_localWeaponCamera", weaponCamera)
                 .Set("_localMainCamera", mainCamera).Set("_localBloodCamera", bloodCamera).Set("_charWeaponContainer", weaponContainer)
                 .Set("_charWeapons", thirdPersonWeapons);

@@ -24,8 +24,11 @@ namespace Solrovik
 
         protected virtual void Initialize()
         {
-            // Reads the singleton only to touch it; the result is discarded.
-            _ = (bool)WeaponShopController.Instance;
+            // Registers with the shop, which then updates and lists this item.
+            if ((bool)WeaponShopController.Instance)
+            {
+                WeaponShopController.Instance.RegisterShopItem(this);
+            }
         }
     }
 }

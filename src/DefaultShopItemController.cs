@@ -70,11 +70,9 @@ namespace Solrovik
 
         public override void UpdateUI()
         {
-            // PriceText is dereferenced here, before the null check below.
-            PriceText.text = string.Format("{0}$", cost);
-            
             if(PriceText)
             {
+                PriceText.text = string.Format("{0}$", cost);
                 PriceText.color = (PlayerState.Instance.PlayerMoney >= cost) ? WeaponShopController.Instance.buttonSprites.colors.canByeColorForMoneyImage : WeaponShopController.Instance.buttonSprites.colors.canNotByeColorForMoneyImage;
             }
 

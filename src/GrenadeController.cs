@@ -18,6 +18,11 @@ namespace Solrovik
 
         private Rigidbody _rigidbody;
 
+        /// <summary>
+        /// The player who threw it, credited with its explosion.
+        /// </summary>
+        public ITakeDamage Owner { get; set; }
+
         private void Awake()
         {
             _rigidbody = GetComponent<Rigidbody>();
@@ -40,9 +45,7 @@ namespace Solrovik
 
         public void MakeExplosion()
         {
-            // Damage is always credited to the local PlayerState, also for copies thrown by remote
-            // players.
-            ExplosionController.MakeExplosion(explosionEffect, transform.position, explosionRadius, explosionDamage, effectLifeTime, PlayerState.Instance, explosionSoundSource);
+            ExplosionController.MakeExplosion(explosionEffect, transform.position, explosionRadius, explosionDamage, effectLifeTime, Owner, explosionSoundSource);
             Destroy(gameObject);
         }
     }

@@ -45,6 +45,7 @@ namespace Solrovik
             if (playerIndex == _playerState.PlayerView.Owner.ActorNumber)
             {
                 var grenade = Instantiate(grenadePrefab, grenageSpawnPoint.position, grenageSpawnPoint.rotation);
+                grenade.Owner = _playerState;
                 // Adds tan(angle) of up to forward to lift the throw; 30° adds about 0.58.
                 Vector3 throwDirection = _playerController.MainCamera.transform.forward + Mathf.Tan(startFlyingAngle * Mathf.Deg2Rad) * _playerController.MainCamera.transform.up;
                 grenade.AddForceToGrenade(throwDirection, throwForce);
@@ -73,6 +74,7 @@ namespace Solrovik
             // The held grenade model is hidden at the moment the real one is spawned.
             grenageSpawnPoint.parent.gameObject.SetActive(false);
             var grenade = Instantiate(grenadePrefab, grenageSpawnPoint.position, grenageSpawnPoint.rotation);
+            grenade.Owner = _playerState;
             Vector3 throwDirection = Camera.main.transform.forward + Mathf.Tan(startFlyingAngle * Mathf.Deg2Rad) * Camera.main.transform.up;
             grenade.AddForceToGrenade(throwDirection, throwForce);
             // The actor number is sent so other clients pick the matching thrower.

@@ -270,6 +270,8 @@ namespace Solrovik
             UpdateBotBuyingProcess();
             UpdateBoyBuyingAvailable();
             WeaponScrollWheel();
+            if (!IsControlLocked && Input.GetKeyDown(KeySelection.Keys["Grenade"]))
+                grenadeThrower.ThrowGrenade();
             WeaponAmmoBoosterUpdater?.Invoke(_weaponPercentAmmoBooster);
         }
 
@@ -574,6 +576,9 @@ namespace Solrovik
                     }
                 }
                 WeaponChanged?.Invoke();
+                // A weapon that can't be hidden now (aiming, shooting) gives no hide event, so
+                // scrolling stays possible.
+                _isWeaponScrolling = CurrentWeapon.IsHidden;
             }
         }
         

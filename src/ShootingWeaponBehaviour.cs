@@ -108,7 +108,10 @@ namespace Solrovik
         private Sequence _aimingSequence;
 
         public int WeaponIndex => _weaponIndex;
-        public int MaxAmmunitionInClip => _maxAmmunitionInClip;
+        /// <summary>
+        /// The clip grows by the player's ammo booster percent: 30 rounds with +20 % hold 36.
+        /// </summary>
+        public int MaxAmmunitionInClip => _maxAmmunitionInClip + _maxAmmunitionInClip * NetPlayerSingleton<PlayerController>.Instance.GetAmmoBuster() / 100;
         /// <summary>
         /// These read CurrentState, which Awake sets to None, so they must not be called before
         /// Awake has run.

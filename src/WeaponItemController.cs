@@ -102,12 +102,10 @@ namespace Solrovik
         {
             currentAmmoCountText.text = currentAmmoCount.ToString();
             spareAmmoCountText.text = spareAmmoCount.ToString();
-            // priceText is dereferenced before the null check that follows.
-            priceText.text = string.Format("{0}$", cost);
-
             // A bought weapon stays clickable even without money, so it can still be selected.
             if(priceText)
             {
+                priceText.text = string.Format("{0}$", cost);
                 if (PlayerState.Instance.PlayerMoney >= cost)
                 {
                     button.interactable = true;

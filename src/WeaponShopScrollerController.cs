@@ -23,9 +23,9 @@ namespace Solrovik
         /// </summary>
         public void SelectWeaponHeader(RectTransform weaponGroupHeader)
         {
-            // Content is moved by minus the header's y; a header at y = -300 sets content y to
-            // 300.
-            _scrollRect.content.anchoredPosition = -new Vector2(_scrollRect.content.anchoredPosition.x, weaponGroupHeader.anchoredPosition.y);
+            // Content is moved by minus the header's y, keeping its x; a header at y = -300 sets
+            // content y to 300.
+            _scrollRect.content.anchoredPosition = new Vector2(_scrollRect.content.anchoredPosition.x, -weaponGroupHeader.anchoredPosition.y);
         }
     }
 }

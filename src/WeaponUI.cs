@@ -15,6 +15,21 @@ namespace Solrovik
 
         private ShootingWeaponBehaviour _weapon;
 
+        /// <summary>
+        /// The weapon's object is active while it is held, so its slot is shown selected then.
+        /// </summary>
+        private void OnEnable()
+        {
+            if (_weapon != null)
+                Enable(true);
+        }
+
+        private void OnDisable()
+        {
+            if (_weapon != null)
+                Enable(false);
+        }
+
         private void LateUpdate()
         {
             if (_weapon != null)

@@ -20,7 +20,7 @@ namespace UnityEngine
         [NonSerialized] private readonly HashSet<string> _triggers = new HashSet<string>();
         [NonSerialized] private AnimatorController _playing;
         [NonSerialized] private AnimatorState _state;
-        [NonSerialized] private readonly HashSet<AnimatorState> _spent = new HashSet<AnimatorState>();
+        [NonSerialized] private readonly HashSet<AnimatorState> _held = new HashSet<AnimatorState>();
         [NonSerialized] private float _time;
         [NonSerialized] private bool _entering;
         [NonSerialized] private int _entries;
@@ -99,6 +99,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>As Unity does by default, a disabled animator starts again from its entry state.</summary>
+        private void OnDisable() => _playing = null;
+
         private void Step()
         {
             var controller = Controller;
@@ -106,14 +109,13 @@ namespace UnityEngine
                 return;
             if (!ReferenceEquals(_playing, controller) || !controller.states.Contains(_state))
                 Enter(controller, controller.states[0]);
-            _spent.RemoveWhere(s => !BoolsHold(s));
             var taken = controller.states.FirstOrDefault(s => s != _state && Holds(s));
+            _held.Clear();
+            _held.UnionWith(controller.states.Where(s => s.conditions.Count > 0 && BoolsHold(s)));
             if (taken != null)
             {
                 foreach (var condition in taken.conditions.Where(c => c.isTrigger))
                     _triggers.Remove(condition.parameter);
-                if (taken.conditions.All(c => !c.isTrigger))
-                    _spent.Add(taken);
                 Enter(controller, taken);
             }
             Advance(controller, Time.deltaTime * speed);
@@ -122,8 +124,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// All its conditions hold. A state entered by bools alone is spent until they stop holding, so it is not
-        /// entered again while they stay set (Death → Dead while IsDead stays true); a set trigger is a new request.
+        /// All its conditions hold. A state of bools alone is entered when they come to hold, not again while they
+        /// stay set (Death → Dead while IsDead stays true); a set trigger is a new request.
         /// </summary>
         private bool Holds(AnimatorState state)
         {
@@ -131,7 +133,7 @@ namespace UnityEngine
                 return false;
             return state.conditions.Any(c => c.isTrigger)
                 ? state.conditions.Where(c => c.isTrigger).All(c => _triggers.Contains(c.parameter))
-                : !_spent.Contains(state);
+                : !_held.Contains(state);
         }
 
         private bool BoolsHold(AnimatorState state) => state.conditions.Where(c => !c.isTrigger).All(c => GetBool(c.parameter) == c.value);

@@ -1,0 +1,161 @@
+using System.Linq;
+using Solrovik;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public sealed class WeaponTests : GameTest
+    {
+        public WeaponTests()
+        {
+            ReachMainMenu();
+            Game.Execute("click Canvas/Menu/Play");
+            Game.Execute("frames 10");
+        }
+
+        private static PlayerController Player => NetworkGameController.LocalPlayerController;
+
+        private void Press(string key)
+        {
+            Game.Execute($"key {key} down");
+            Game.Execute($"key {key} up");
+        }
+
+        private void OpenShop()
+        {
+            Press("Tab");
+            Game.Execute("frames 15");
+        }
+
+        private void CloseShop()
+        {
+            Game.Execute("frames 15");
+            Press("Tab");
+            Game.Execute("frames 2");
+        }
+
+        private void Buy(string item) => Game.Execute($"click Canvas/WeaponShop/Interface/List/Content/{item}/Buy");
+
+        [Fact]
+        public void ShootingSpendsARoundAndFiresABulletAndReloadRefills()
+        {
+            Press("Mouse0");
+            Assert.Equal(11, Player.CurrentWeapon.CurrentAmmunition);
+            Assert.Single(Object.FindObjectsOfType<Bullet>());
+            Game.Execute("frames 5");
+            Assert.Equal("11", TextAt("Canvas/HUD/Secondary/Rounds"));
+
+            Press("R");
+            Game.Execute("seconds 2");
+            Assert.Equal(12, Player.CurrentWeapon.CurrentAmmunition);
+
+            OpenShop();
+            Press("Mouse0");
+            Assert.Equal(12, Player.CurrentWeapon.CurrentAmmunition);
+        }
+
+        [Fact]
+        public void AimingZoomsAndShowsTheCrosshairUntilReleased()
+        {
+            Game.Execute("key Mouse1 down");
+            Game.Execute("frames 15");
+            Assert.Equal(40f, Player.MainCamera.fieldOfView);
+            Assert.True(Player.CanvasContext.AutomatocRifleCrosshair.activeSelf);
+            Game.Execute("key Mouse1 up");
+            Game.Execute("frames 15");
+            Assert.Equal(60f, Player.MainCamera.fieldOfView);
+            Assert.False(Player.CanvasContext.AutomatocRifleCrosshair.activeSelf);
+        }
+
+        [Fact]
+        public void SelectButtonsAndTheWheelSwitchWeapons()
+        {
+            Press("Main Weapon Select");
+            Game.Execute("frames 5");
+            Assert.Equal("Killer", Player.CurrentWeapon.name);
+            Assert.True(GameObject.Find("[LocalPlayer]/Model/WeaponContainer") == null);
+            Assert.True(Player.GetComponent<PlayerInfo>().Weapons[1].activeSelf);
+            Assert.Equal(new Color(1, 1, 1, 1), Host.Game.Find("Canvas/HUD/Main").GetComponent<Image>().color);
+            Press("Secondary Weapon Select");
+            Game.Execute("frames 5");
+            Assert.Equal("Samurai", Player.CurrentWeapon.name);
+
+            OpenShop();
+            Buy("Killer");
+            CloseShop();
+            Game.Execute("key Mouse1 down");
+            Game.Execute("axis Mouse ScrollWheel 1");
+            Game.Execute("axis Mouse ScrollWheel 0");
+            Game.Execute("key Mouse1 up");
+            Game.Execute("frames 15");
+            Game.Execute("axis Mouse ScrollWheel 1");
+            Game.Execute("axis Mouse ScrollWheel 0");
+            Game.Execute("seconds 1");
+            Assert.Equal("Killer", Player.CurrentWeapon.name);
+        }
+
+        [Fact]
+        public void TheWeaponShopSellsWhatMoneyCovers()
+        {
+            OpenShop();
+            Assert.True(Player.IsControlLocked);
+            Assert.True(Cursor.visible);
+            var money = PlayerState.Instance.PlayerMoney;
+            Buy("Sniper");
+            Assert.Equal(money, PlayerState.Instance.PlayerMoney);
+            Buy("Killer");
+            Assert.Equal(money - 800, PlayerState.Instance.PlayerMoney);
+            Game.Execute("click Canvas/WeaponShop/Interface/Headers/Upgrades");
+            Assert.Equal(new Vector2(0f, 400f), ((RectTransform)Host.Game.Find("Canvas/WeaponShop/Interface/List/Content").transform).anchoredPosition);
+            Buy("Killer");
+            Assert.Equal("Killer", Player.CurrentWeapon.name);
+        }
+
+        [Fact]
+        public void UpgradesRaiseAndRefillForTheirCost()
+        {
+            OpenShop();
+            var money = PlayerState.Instance.PlayerMoney;
+            Buy("MaxCartridges");
+            Assert.Equal(14, Player.CurrentWeapon.MaxAmmunitionInClip);
+            Buy("MaxHealth");
+            Assert.Equal(120, PlayerState.Instance.MaxHealth);
+            Assert.Equal(money - 900, PlayerState.Instance.PlayerMoney);
+            Assert.Equal(Color.gray, Host.Game.Find("Canvas/WeaponShop/Interface/List/Content/Health/Buy/Label").GetComponent<Image>().color);
+            Buy("Health");
+            Assert.Equal(100, PlayerState.Instance.CurrentHealth);
+            Assert.Equal(money - 900, PlayerState.Instance.PlayerMoney);
+        }
+
+        [Fact]
+        public void AGrenadeIsThrownWithTheGrenadeKeyAndExplodes()
+        {
+            Press("G");
+            Assert.False(Player.grenadeThrower.IsThrowingNow);
+
+            OpenShop();
+            Buy("Grenade");
+            CloseShop();
+            Press("G");
+            Game.Execute("seconds 1.5");
+            var grenade = Object.FindObjectOfType<GrenadeController>();
+            Assert.Same(PlayerState.Instance, grenade.Owner);
+            Assert.False(Player.grenadeThrower.IsThrowingNow);
+            Assert.Equal(0, Object.FindObjectOfType<EntityInventoryController>().grenadesNumber);
+            Game.Execute("seconds 3");
+            Assert.Null(Object.FindObjectOfType<GrenadeController>());
+        }
+
+        [Fact]
+        public void TheFlashlightSwitchesOnAndOff()
+        {
+            Press("F");
+            Assert.True(Player.Flashlight.IsTernOn);
+            Assert.True(Player.Flashlight.GetComponent<Light>().enabled);
+            Press("F");
+            Assert.False(Player.Flashlight.IsTernOn);
+        }
+    }
+}
