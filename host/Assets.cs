@@ -33,11 +33,17 @@ namespace Host
             foreach (var column in new[] { "Index", "Name", "Map", "Wave", "Players", "Region" })
                 Build.Text(column, RoomRow.transform);
             Build.Object("Lock", RoomRow.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>().enabled = false;
-            foreach (var prefab in Players.Concat(new[] { Bullet.gameObject, Grenade.gameObject, Grenade.explosionEffect, FlagElement, PointsElement, RoomRow }))
+            BotPrefabs = Npcs.Bots(this);
+            CommanderPrefab = Npcs.Commander(this);
+            foreach (var prefab in Players.Concat(BotPrefabs.Select(b => b.gameObject)).Concat(new[] { CommanderPrefab.gameObject, Bullet.gameObject, Grenade.gameObject, Grenade.explosionEffect, FlagElement, PointsElement, RoomRow }))
                 Build.FillPlaceholders(prefab);
             Engine.MakingAssets = false;
             Resources.Register(nameof(TeamsData), ScriptableObject.CreateInstance<TeamsData>().Set("_teamDatas", Teams())
-                .Set("_turretPrefabs", new BuildingState[0]).Set("_botPrefabs", new BotController[0]).Set("_commanderPrefabs", new CommanderController[0]));
+                .Set("_turretPrefabs", new BuildingState[0]).Set("_botPrefabs", BotPrefabs).Set("_commanderPrefabs", new[] { CommanderPrefab }));
+            Resources.Register(nameof(BotThoughtsData), ScriptableObject.CreateInstance<BotThoughtsData>()
+                .Set("_goodMoodThoughts", Sprites("Good", 2)).Set("_middleMoodThoughts", Sprites("Middle", 2)).Set("_badMoodThoughts", Sprites("Bad", 2))
+                .Set("_battleThought", new Sprite { name = "Battle" }).Set("_flagThought", new Sprite { name = "Flag" }).Set("_followThought", new Sprite { name = "Follow" })
+                .Set("_afraidThought", new Sprite { name = "Afraid" }).Set("_errorThought", new Sprite { name = "Error" }));
             Resources.Register(nameof(NetworkPrefabsHolder), ScriptableObject.CreateInstance<NetworkPrefabsHolder>().Set("_networkPrefabs", Players));
         }
 
@@ -46,7 +52,14 @@ namespace Host
         /// <summary>The layer of bullets, which aiming rays leave out.</summary>
         public const int BULLET_LAYER = 9;
 
+        /// <summary>The layer of units (player, bots, commanders), which spawners scan.</summary>
+        public const int UNIT_LAYER = 8;
+        public static readonly LayerMask UNITS = 1 << UNIT_LAYER;
+
         public Bullet Bullet { get; }
+
+        public BotController[] BotPrefabs { get; }
+        public CommanderController CommanderPrefab { get; }
 
         /// <summary>A grenade with a 3 s fuse, and its explosion.</summary>
         public GrenadeController Grenade { get; }
@@ -73,6 +86,13 @@ namespace Host
             .State("Get", 0.3f).Event(0.2f, "GetWeapon").Then("Idle"));
         public AnimatorController ThrowController { get; } = Controller("Throw", c => c
             .State("Throw", 1.2f).Event(0.1f, "OnGrenadeActivate").Event(0.5f, "OnGrenadeTrowing").Event(0.6f, "GenerateGrenade").Event(1.1f, "EndThrowing"));
+        public AnimatorController BotController { get; } = Controller("Bot", c => c
+            .State("Idle", 1f, loop: true).When(NpcAnimatorController.WEAPON_SHOT, false)
+            .State("Attack", 0.5f, loop: true).When(NpcAnimatorController.WEAPON_SHOT, true).Event(0.1f, "Shoot")
+            .State("Death", 1f).When(NpcAnimatorController.DEAD, true));
+        public AnimatorController CommanderController { get; } = Controller("Commander", c => c
+            .State("Idle", 1f, loop: true).When(CommanderAnimatorController.WEAPON_SHOT, false)
+            .State("Shoot", 0.6f, loop: true).When(CommanderAnimatorController.WEAPON_SHOT, true).Event(0.1f, "ShootStart").Event(0.5f, "ShootEnd"));
         public AnimatorController BodyController { get; } = Controller("Body", c => c
             .State("Idle", 1f, loop: true)
             .State("Death", 1f).When(CharacterAnimatorController.DEAD, true).Then("Dead")
@@ -95,7 +115,10 @@ namespace Host
         {
             object team = new TeamData();
             team.Set("_teamIndex", index).Set("_teamColor", color).Set("_botThoughtsColor", color)
-                .Set("_teamFlagMaterial", new Material(Shader.Find("Flag")) { color = color });
+                .Set("_teamFlagMaterial", new Material(Shader.Find("Flag")) { color = color })
+                .Set("_commanderMaterial", new Material(Shader.Find("Commander")) { color = color })
+                .Set("_botMaterials", Enumerable.Range(0, 7).Select(i => new Material(Shader.Find("Bot")) { color = color }).ToArray())
+                .Set("_turretMaterials", new[] { new Material(Shader.Find("Turret")) { color = color } });
             return (TeamData)team;
         }).ToArray();
 
@@ -112,6 +135,8 @@ namespace Host
             states(controller);
             return controller;
         }
+
+        private static Sprite[] Sprites(string name, int count) => Enumerable.Range(1, count).Select(i => new Sprite { name = name + i }).ToArray();
 
         private static Image Image(string name, GameObject parent) => Build.Object(name, parent.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
 

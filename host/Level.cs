@@ -182,8 +182,12 @@ namespace Host
             var player = Host.Build.Object(name, null, typeof(PhotonView), typeof(CharacterController), typeof(Rigidbody), typeof(AudioSource),
                 typeof(MouseLook), typeof(PlayerController), typeof(PlayerInfo), typeof(PlayerState), typeof(PlayerMovement),
                 typeof(NpcSpawnerController), typeof(WeaponInfoContainer));
+            player.GetComponent<NpcSpawnerController>().Set("_layerMask", (LayerMask)(Assets.UNITS | 1)).Set("_distanceToSpawnNear", 5f);
             player.tag = TagManager.Player;
+            player.layer = Assets.UNIT_LAYER;
             player.GetComponent<Rigidbody>().isKinematic = true;
+            Npcs.HitBox("Body", player.transform, HitBoxController.DamagePart.Body, Vector3.zero, 0.4f, 1f);
+            Npcs.HitBox("Head", player.transform, HitBoxController.DamagePart.Head, new Vector3(0f, 0.7f, 0f), 0.2f, 2f);
             player.GetComponent<MouseLook>().lookAxis = MouseLook.LookAxes.Horizontal;
 
             var cameraRoot = Host.Build.Object("CameraRoot", player.transform, typeof(Animator), typeof(AnimationRootReciever), typeof(MouseLook));

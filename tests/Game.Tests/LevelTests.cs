@@ -131,6 +131,8 @@ namespace Game.Tests
         public void DamageTakesArmourThenHealthAndDeathRespawnsAtTheFlag()
         {
             StartLevel();
+            foreach (var enemy in Object.FindObjectsOfType<NpcController>())
+                Object.Destroy(enemy.gameObject);
             Player.TakeDamage(new Damage(150));
             Assert.Equal(50, Player.CurrentArmor);
             Assert.Equal(100, Player.CurrentHealth);
