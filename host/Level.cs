@@ -55,7 +55,7 @@ namespace Host
                 .Set("_flagSprites", Enumerable.Range(1, 3).Select(i => new Sprite { name = $"Flag{i}" }).ToArray())
                 .Set("_botIcons", Enumerable.Range(1, 7).Select(i => Host.Build.Object($"BotIcon{i}", hud.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>()).ToArray())
                 .Set("_botFillableIcons", Enumerable.Range(1, 7).Select(i => Host.Build.Object($"BotFill{i}", hud.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>()).ToArray());
-            Host.Build.Object("BotShop", canvas, typeof(RectTransform), typeof(BotShopController), typeof(WindowController)).GetComponent<WindowController>().openButton = KeyCode.B;
+            BotShop(canvas);
             var pause = Host.Build.Object("PauseMenu", canvas, typeof(RectTransform), typeof(PauseMenuController), typeof(WindowController));
             var pauseWindow = pause.GetComponent<WindowController>();
             pauseWindow.openButton = KeyCode.Escape;
@@ -121,6 +121,24 @@ namespace Host
                 item.buttonImage = item.button.gameObject.AddComponent<Image>();
                 Host.Build.Object("Label", item.button.transform, typeof(RectTransform), typeof(Image));
             }
+        }
+
+        /// <summary>The bot shop window: a button per bot type.</summary>
+        private static void BotShop(Transform canvas)
+        {
+            var shop = Host.Build.Object("BotShop", canvas, typeof(RectTransform), typeof(BotShopController), typeof(WindowController));
+            shop.GetComponent<WindowController>().openButton = KeyCode.B;
+            var ui = Host.Build.Panel("Interface", shop.transform, false);
+            var controller = shop.GetComponent<BotShopController>();
+            controller.shopInterface = ui.gameObject;
+            controller.moneyAmountText = Host.Build.Text("Money", ui);
+            controller.Set("_shopItems", System.Enum.GetValues(typeof(BotTypes)).Cast<BotTypes>().Skip(1).Select(type =>
+            {
+                var item = Host.Build.Object(type.ToString(), ui, typeof(RectTransform), typeof(Image), typeof(BotShopItemController)).GetComponent<BotShopItemController>();
+                var button = Host.Build.Button("Buy", item.transform, item.BuyBot);
+                return item.Set("_botType", type).Set("_button", button).Set("_bgImage", item.GetComponent<Image>())
+                    .Set("_fillableImage", Host.Build.Object("Fill", item.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+            }).ToList());
         }
 
         private static void WeaponItem(Transform content, string weapon, WeaponGroups group, int cost)

@@ -878,9 +878,9 @@ namespace Solrovik
             // transform.
             if (CurrentAttackTarget.IsTurret)
             {
-                isParentLeft = hitLeft.transform.gameObject.layer == (int)PhotonLayers.Turret;
-                isParentStraight = hitStraight.transform.gameObject.layer == (int)PhotonLayers.Turret;
-                isParentRight = hitRight.transform.gameObject.layer == (int)PhotonLayers.Turret;
+                isParentLeft = isHitLeft && hitLeft.transform.gameObject.layer == (int)PhotonLayers.Turret;
+                isParentStraight = isHitStraight && hitStraight.transform.gameObject.layer == (int)PhotonLayers.Turret;
+                isParentRight = isHitRight && hitRight.transform.gameObject.layer == (int)PhotonLayers.Turret;
             }
             else
             {

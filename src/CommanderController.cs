@@ -180,9 +180,10 @@ namespace Solrovik
             UpdateTimerToCheckReachablePath();
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
             Dispose();
+            base.OnDestroy();
         }
 
         public void TakeDamage(Damage damage)
@@ -564,7 +565,7 @@ namespace Solrovik
             {
                 // A hit within three units in the dash direction ends the dash early, so the
                 // commander does not translate into obstacles while the agent is off.
-                if (Physics.Raycast(transform.position, transform.position + _dashVector.normalized * 3.0f, 3.0f, _obstaclesLayers))
+                if (Physics.Raycast(transform.position, _dashVector.normalized, 3.0f, _obstaclesLayers))
                 {
                     EndDash();
 
@@ -660,7 +661,14 @@ namespace Solrovik
 
         private void BuyBot()
         {
-            BotCreateCommand?.Invoke(_botWeights.GetRandomBot(Money).BotType);
+            var botType = _botWeights.GetRandomBot(Money).BotType;
+            var botsAmount = _npcSpawnerController.Bots.Count;
+            BotCreateCommand?.Invoke(botType);
+            // The commander pays for a bot that came.
+            if (_npcSpawnerController.Bots.Count > botsAmount)
+            {
+                Money -= TeamsData.CurrentTeamsData.BotPrefabs[(int)botType - 1].Data.Price;
+            }
 
             // Fresh bots are only told to follow while the commander is roaming. In other states
             // they pick up the state's order at the next periodic update.
@@ -866,7 +874,7 @@ namespace Solrovik
         {
             _avaliableTurretPlaces = GetAvaliableTurretPlaces();
 
-            _currentBuildingPlaceTarget = _avaliableTurretPlaces[0];
+            _currentBuildingPlaceTarget = _avaliableTurretPlaces.FirstOrDefault();
         }
 
         private List<BuildingPlace> GetAvaliableTurretPlaces()

@@ -109,8 +109,7 @@ namespace Solrovik
 
             if (headAnimator)
             {
-                // Uses the literal name, not the configurable trigger field.
-                headAnimator.SetTrigger("Explosion");
+                headAnimator.SetTrigger(headExplosionTrigger);
             }
         }
 

@@ -192,24 +192,25 @@ namespace Solrovik
             // Buying is only allowed while the spawner is near its own flag; BotTypes.None is
             // ignored.
             if (botType == BotTypes.None || !_isNearFlag) return;
-            if (_isControlledByPlayer)
-            {
-                // BotTypes values are 1-based against BotPrefabs, hence the -1 (e.g. type 1 is
-                // prefab 0).
-                PlayerState.Instance.ChangeMoneyAmount(-TeamsData.CurrentTeamsData.BotPrefabs[(int)botType - 1].Data.Price);
-            }
 
+            // BotTypes values are 1-based against BotPrefabs, hence the -1 (e.g. type 1 is
+            // prefab 0).
             CreateNewNpc(TeamsData.CurrentTeamsData.BotPrefabs[(int)botType - 1].gameObject, (int)botType - 1);
         }
 
         private void CreateNewNpc(GameObject gameObject, int botIndex)
         {
-            // The cap is checked here, after the player's money was already taken in CreateNewBot.
             if (_botsContainer.Count >= MAX_BOTS_COUNT) return;
 
-            // Bots are only spawned locally when not playing over the network.
+            // Bots are only spawned locally when not playing over the network. The player pays
+            // only for a bot that comes.
             if (!NetworkMainController.IsPlayingNet)
             {
+                if (_isControlledByPlayer)
+                {
+                    PlayerState.Instance.ChangeMoneyAmount(-TeamsData.CurrentTeamsData.BotPrefabs[botIndex].Data.Price);
+                }
+
                 // Needs _ownFlag from a previous scan; the position is a random point within
                 // _distanceToSpawnNear of the flag on X and Z, at the flag's height.
                 var newBot = Instantiate(gameObject, GetOffsetPosition(_ownFlag.Transform.position), transform.rotation, transform.root).GetComponent<BotController>();
@@ -337,7 +338,7 @@ namespace Solrovik
             if (!_enemyContainer.Contains(findedHitbox))
             {
                 _enemyContainer.Add(findedHitbox);
-                bot.Damagable.Died += OnEnemyDie;
+                findedHitbox.Died += OnEnemyDie;
             }
         }
 
@@ -348,7 +349,7 @@ namespace Solrovik
             if (!_enemyContainer.Contains(findedHitbox))
             {
                 _enemyContainer.Add(findedHitbox);
-                commander.Damagable.Died += OnEnemyDie;
+                findedHitbox.Died += OnEnemyDie;
             }
         }
 
@@ -360,7 +361,7 @@ namespace Solrovik
             if (!_turretContainer.Contains(findedHitbox))
             {
                 _turretContainer.Add(findedHitbox);
-                turret.Damagable.Died += OnEnemyDie;
+                findedHitbox.Died += OnEnemyDie;
             }
         }
 

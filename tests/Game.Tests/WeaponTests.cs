@@ -50,10 +50,19 @@ namespace Game.Tests
             Press("R");
             Game.Execute("seconds 2");
             Assert.Equal(12, Player.CurrentWeapon.CurrentAmmunition);
+            Player.GetComponent<MouseLook>().RotationX = 0f;
+
+            var commander = Object.FindObjectOfType<CommanderController>();
+            commander.Agent.enabled = false;
+            commander.transform.position = new Vector3(Player.transform.position.x, 0f, Player.transform.position.z + 6f);
+            var health = commander.CurrentHealth;
+            Press("Mouse0");
+            Game.Execute("frames 10");
+            Assert.True(commander.CurrentHealth < health);
 
             OpenShop();
             Press("Mouse0");
-            Assert.Equal(12, Player.CurrentWeapon.CurrentAmmunition);
+            Assert.Equal(11, Player.CurrentWeapon.CurrentAmmunition);
         }
 
         [Fact]

@@ -1,0 +1,160 @@
+using System.Linq;
+using Solrovik;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public sealed class BotTests : GameTest
+    {
+        public BotTests()
+        {
+            ReachMainMenu();
+            Game.Execute("click Canvas/Menu/Play");
+            Game.Execute("frames 60");
+        }
+
+        private static PlayerState Player => NetworkGameController.LocalPlayerState;
+
+        private static NpcSpawnerController Spawner => Player.GetComponent<NpcSpawnerController>();
+
+        private static CommanderController[] Commanders => Object.FindObjectsOfType<CommanderController>();
+
+        private void HoldBotKey(string key)
+        {
+            Game.Execute($"key {key} down");
+            Game.Execute("seconds 0.7");
+            Game.Execute($"key {key} up");
+        }
+
+        [Fact]
+        public void HoldingABotKeyNearTheFlagBuysThatBot()
+        {
+            var money = Player.PlayerMoney;
+            Game.Execute("key Alpha1 down");
+            Game.Execute("seconds 0.3");
+            Assert.True(Host.Game.Find("Canvas/HUD/BotFill1").GetComponent<UnityEngine.UI.Image>().fillAmount > 0.4f);
+            Game.Execute("seconds 0.4");
+            Game.Execute("key Alpha1 up");
+
+            Assert.Single(Spawner.Bots);
+            Assert.Equal(BotTypes.BotT1, Spawner.Bots[0].Data.BotType);
+            Assert.InRange(money - 100 - Player.PlayerMoney, -10, 0);
+            Assert.True(Vector3.Distance(GameObject.Find("Flag1").transform.position, Spawner.Bots[0].transform.position) < 8f);
+
+            Game.Execute("seconds 1.5");
+            Game.Execute("key B down");
+            Game.Execute("key B up");
+            Game.Execute("frames 15");
+            Game.Execute("click Canvas/BotShop/Interface/BotT2/Buy");
+            Assert.Equal(2, Spawner.Bots.Count);
+            Assert.Equal(BotTypes.BotT2, Spawner.Bots[1].Data.BotType);
+        }
+
+        [Fact]
+        public void NoBotWithoutMoneyOrAwayFromTheFlag()
+        {
+            Player.ChangeMoneyAmount(-Player.PlayerMoney + 50);
+            HoldBotKey("Alpha1");
+            Assert.Empty(Spawner.Bots);
+            Assert.InRange(Player.PlayerMoney, 50, 60);
+
+            Player.ChangeMoneyAmount(1000);
+            Player.GetComponent<CharacterController>().enabled = false;
+            Player.transform.position = new Vector3(0f, 1f, -45f);
+            Player.GetComponent<CharacterController>().enabled = true;
+            Game.Execute("seconds 1.5");
+            var money = Player.PlayerMoney;
+            HoldBotKey("Alpha1");
+            Assert.Empty(Spawner.Bots);
+            Assert.InRange(Player.PlayerMoney - money, 0, 10);
+        }
+
+        [Fact]
+        public void CommandsReachThePlayersBots()
+        {
+            HoldBotKey("Alpha1");
+            HoldBotKey("Alpha2");
+            var bot = Spawner.Bots[0];
+            Game.Execute("key Z down");
+            Game.Execute("key Z up");
+            Assert.Equal(BotCommandType.FollowOwner, Command(bot));
+            Game.Execute("key C down");
+            Game.Execute("key C up");
+            Assert.Equal(BotCommandType.CaptureFlag, Command(bot));
+            Game.Execute("seconds 3");
+            Assert.True(bot.Agent.velocity.magnitude > 0f || Vector3.Distance(bot.transform.position, bot.Agent.destination) < 1f);
+            Game.Execute("key X down");
+            Game.Execute("key X up");
+            Assert.Equal(BotCommandType.AttackTarget, Command(bot));
+        }
+
+        private static BotCommandType Command(BotController bot)
+            => (BotCommandType)typeof(BotController).GetField("_currentCommand", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(bot);
+
+        [Fact]
+        public void ABotDiesThroughItsHitBoxesAndIsCountedOut()
+        {
+            HoldBotKey("Alpha1");
+            var bot = Spawner.Bots[0];
+            var head = bot.GetComponentsInChildren<HitBoxController>().Single(h => h.HitDamagePart == HitBoxController.DamagePart.Head);
+            head.TakeDamage(new Damage(10));
+            Assert.Equal(80, bot.CurrentHealth);
+            head.TakeDamage(new Damage(100));
+            Game.Execute("frames 2");
+            Assert.Empty(Spawner.Bots);
+            Assert.Equal("0 / 8", TextAt("Canvas/HUD/_botsAmountText"));
+            Game.Execute("frames 20");
+            Assert.True(bot == null);
+        }
+
+        [Fact]
+        public void ADeadEnemyLeavesTheSpawnersEnemies()
+        {
+            HoldBotKey("Alpha1");
+            var bot = Spawner.Bots[0];
+            var body = bot.GetComponentsInChildren<HitBoxController>().Single(h => h.HitDamagePart == HitBoxController.DamagePart.Body);
+            var enemyOfBot = Object.FindObjectsOfType<NpcSpawnerController>().Where(s => s != Spawner).ToList();
+            foreach (var spawner in enemyOfBot)
+                spawner.transform.position = bot.transform.position + Vector3.right * 3f;
+            Game.Execute("seconds 1.1");
+            Assert.Contains(enemyOfBot, s => s.Enemies.Contains(body));
+
+            bot.TakeDamage(new Damage(1000));
+            Game.Execute("frames 1");
+            Assert.DoesNotContain(enemyOfBot, s => s.Enemies.Contains(body));
+        }
+
+        [Fact]
+        public void CommandersBuyBotsAndShootThePlayer()
+        {
+            Assert.Equal(2, Commanders.Length);
+            var armour = Player.CurrentArmor + Player.CurrentHealth;
+            Game.Execute("seconds 20");
+            Assert.Contains(Commanders, c => c.GetComponent<NpcSpawnerController>().Bots.Count > 0);
+            Assert.True(Player.CurrentArmor + Player.CurrentHealth < armour);
+        }
+
+        [Fact]
+        public void ACommanderWithoutAFlagIsOut()
+        {
+            var commander = Commanders.Single(c => c.TeamId == 2);
+            var teamOut = -1;
+            commander.CommandDied += team => teamOut = team;
+            commander.TakeDamage(new Damage(10000));
+            Game.Execute("seconds 12");
+            Assert.True(commander.IsAlive);
+            Assert.Equal(-1, teamOut);
+
+            var flag = GameObject.Find("Flag2").GetComponent<Flag>();
+            foreach (var owner in new[] { "SetTemporaryFlagOwner", "SetTotalFlagOwner" })
+                typeof(Flag).GetMethod(owner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(flag, new object[] { 1 });
+            commander.TakeDamage(new Damage(10000));
+            Game.Execute("seconds 12");
+            Assert.Equal(2, teamOut);
+            Assert.Equal(1, flag.TeamId);
+            Assert.True(commander == null);
+            Assert.True(commander.IsDestroyed);
+        }
+    }
+}
