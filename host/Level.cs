@@ -66,6 +66,15 @@ namespace Host
             var info = Host.Build.Object("Info", canvas, typeof(RectTransform), typeof(WindowSetActive)).GetComponent<WindowSetActive>();
             info.openButton = KeyCode.I;
             info.window = Host.Build.Panel("Panel", info.transform, false).gameObject;
+            var crosshair = Host.Build.Object("Crosshair", hud.transform, typeof(RectTransform), typeof(Crosshair)).GetComponent<Crosshair>();
+            crosshair.crosshairParts = new[] { ("Right", 1f, 0f), ("Left", -1f, 0f), ("Up", 0f, 1f), ("Down", 0f, -1f) }.Select(p =>
+            {
+                var part = Host.Build.Object(p.Item1, crosshair.transform, typeof(RectTransform), typeof(Image), typeof(CrosshairPart));
+                part.GetComponent<RectTransform>().anchoredPosition = new Vector2(p.Item2, p.Item3) * 10f;
+                part.GetComponent<CrosshairPart>().Set("_direction", new Vector2(p.Item2, p.Item3)).Set("_maxOffset", new Vector2(p.Item2, p.Item3) * 30f);
+                return part.GetComponent<Image>();
+            }).ToArray();
+            crosshair.hitCrosshair = Host.Build.Object("Hit", crosshair.transform, typeof(RectTransform), typeof(Image), typeof(Animation)).GetComponent<Image>();
             var damageType = Host.Build.Object("DamageType", hud.transform, typeof(RectTransform), typeof(DamageTypeController));
             damageType.GetComponent<DamageTypeController>()._baseImage = Host.Build.Object("Icon", damageType.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
             if (isTestLevel)

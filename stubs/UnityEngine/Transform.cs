@@ -166,7 +166,12 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public Vector2 anchoredPosition { get; set; }
+        /// <summary>The position in the parent's rectangle; with centred anchors, the local x and y.</summary>
+        public Vector2 anchoredPosition
+        {
+            get => new Vector2(localPosition.x, localPosition.y);
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
 
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 

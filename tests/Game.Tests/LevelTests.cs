@@ -185,5 +185,19 @@ namespace Game.Tests
             Press("Escape");
             Assert.False(Host.Game.Find("Canvas/Info/Panel").activeSelf);
         }
+
+        [Fact]
+        public void TheTestLevelsTimeStopperKeyTogglesTime()
+        {
+            Game.Execute("click Canvas/Menu/Host");
+            Game.Execute("type Canvas/Lobby/Creating/Name Alpha");
+            Game.Execute("click Canvas/Lobby/Creating/NewGame");
+            Game.Execute("click Canvas/Lobby/Levels/TestLevel");
+            Game.Execute("frames 20");
+            Press("P");
+            Assert.Equal(0f, Time.timeScale);
+            Press("P");
+            Assert.Equal(1f, Time.timeScale);
+        }
     }
 }

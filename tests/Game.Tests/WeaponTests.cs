@@ -76,6 +76,20 @@ namespace Game.Tests
             Game.Execute("frames 15");
             Assert.Equal(60f, Player.MainCamera.fieldOfView);
             Assert.False(Player.CanvasContext.AutomatocRifleCrosshair.activeSelf);
+
+            var crosshair = Host.Game.Find("Canvas/HUD/Crosshair/Right").GetComponent<Image>();
+            var look = GameObject.Find("[LocalPlayer]/CameraRoot").GetComponent<MouseLook>();
+            look.RotationY = -80f;
+            Game.Execute("frames 2");
+            Assert.Equal(Color.white, crosshair.color);
+            look.RotationY = 0f;
+            var commander = Object.FindObjectOfType<CommanderController>();
+            commander.Agent.enabled = false;
+            commander.transform.position = new Vector3(Player.transform.position.x, 0f, Player.transform.position.z + 6f);
+            Game.Execute("frames 2");
+            Assert.Equal(Color.red, crosshair.color);
+            Press("Mouse0");
+            Assert.True(((RectTransform)crosshair.transform).anchoredPosition.x > 10f);
         }
 
         [Fact]
