@@ -167,8 +167,13 @@ namespace Game.Tests
             Assert.Same(PlayerState.Instance, grenade.Owner);
             Assert.False(Player.grenadeThrower.IsThrowingNow);
             Assert.Equal(0, Object.FindObjectOfType<EntityInventoryController>().grenadesNumber);
+            var commander = Object.FindObjectOfType<CommanderController>();
+            commander.Agent.enabled = false;
+            commander.transform.position = grenade.transform.position + Vector3.right;
+            var health = commander.CurrentHealth;
             Game.Execute("seconds 3");
             Assert.Null(Object.FindObjectOfType<GrenadeController>());
+            Assert.InRange(health - commander.CurrentHealth, 1, 99);
         }
 
         [Fact]
