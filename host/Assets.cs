@@ -35,11 +35,12 @@ namespace Host
             Build.Object("Lock", RoomRow.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>().enabled = false;
             BotPrefabs = Npcs.Bots(this);
             CommanderPrefab = Npcs.Commander(this);
-            foreach (var prefab in Players.Concat(BotPrefabs.Select(b => b.gameObject)).Concat(new[] { CommanderPrefab.gameObject, Bullet.gameObject, Grenade.gameObject, Grenade.explosionEffect, FlagElement, PointsElement, RoomRow }))
+            Turrets = Npcs.Turrets(this);
+            foreach (var prefab in Players.Concat(BotPrefabs.Select(b => b.gameObject)).Concat(Turrets.Select(t => t.gameObject)).Concat(new[] { CommanderPrefab.gameObject, Bullet.gameObject, Grenade.gameObject, Grenade.explosionEffect, FlagElement, PointsElement, RoomRow }))
                 Build.FillPlaceholders(prefab);
             Engine.MakingAssets = false;
             Resources.Register(nameof(TeamsData), ScriptableObject.CreateInstance<TeamsData>().Set("_teamDatas", Teams())
-                .Set("_turretPrefabs", new BuildingState[0]).Set("_botPrefabs", BotPrefabs).Set("_commanderPrefabs", new[] { CommanderPrefab }));
+                .Set("_turretPrefabs", Turrets).Set("_botPrefabs", BotPrefabs).Set("_commanderPrefabs", new[] { CommanderPrefab }));
             Resources.Register(nameof(BotThoughtsData), ScriptableObject.CreateInstance<BotThoughtsData>()
                 .Set("_goodMoodThoughts", Sprites("Good", 2)).Set("_middleMoodThoughts", Sprites("Middle", 2)).Set("_badMoodThoughts", Sprites("Bad", 2))
                 .Set("_battleThought", new Sprite { name = "Battle" }).Set("_flagThought", new Sprite { name = "Flag" }).Set("_followThought", new Sprite { name = "Follow" })
@@ -56,10 +57,19 @@ namespace Host
         public const int UNIT_LAYER = 8;
         public static readonly LayerMask UNITS = 1 << UNIT_LAYER;
 
+        /// <summary>Unity's layer for triggers that no ray should meet, as attack zones.</summary>
+        public const int IGNORE_RAYCAST_LAYER = 2;
+
+        /// <summary>What spawners scan: units, turrets and the default layer with the flags.</summary>
+        public static readonly LayerMask SCANNED = UNITS | 1 << (int)PhotonLayers.Turret | 1;
+
         public Bullet Bullet { get; }
 
         public BotController[] BotPrefabs { get; }
         public CommanderController CommanderPrefab { get; }
+
+        /// <summary>The turrets, the buildings that building places take, cheapest first.</summary>
+        public BuildingState[] Turrets { get; }
 
         /// <summary>A grenade with a 3 s fuse, and its explosion.</summary>
         public GrenadeController Grenade { get; }

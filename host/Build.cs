@@ -89,8 +89,8 @@ namespace Host
 
         /// <summary>
         /// Gives every unset view or art reference of the game's components a blank object named
-        /// after the field, under the component's object; unset arrays and lists are empty, as
-        /// Unity reads them from a scene.
+        /// after the field, under the component's object; unset arrays, lists and serializable
+        /// classes (events) are empty, as Unity reads them from a scene.
         /// </summary>
         public static void FillPlaceholders(GameObject root)
         {
@@ -107,6 +107,8 @@ namespace Host
                             field.SetValue(component, Placeholder(field.Name, field.FieldType, component.transform));
                         else if (field.GetValue(component) == null && (field.FieldType.IsArray || IsList(field.FieldType)))
                             field.SetValue(component, field.FieldType.IsArray ? Array.CreateInstance(field.FieldType.GetElementType(), 0) : Activator.CreateInstance(field.FieldType));
+                        else if (field.GetValue(component) == null && field.FieldType.IsDefined(typeof(SerializableAttribute), false) && field.FieldType.GetConstructor(Type.EmptyTypes) != null)
+                            field.SetValue(component, Activator.CreateInstance(field.FieldType));
                     }
                 }
             }

@@ -36,11 +36,17 @@ namespace Host
             Flag("Flag1", 0, 1, new Vector3(0f, 0f, 0f));
             Flag("Flag2", 1, 2, new Vector3(40f, 0f, 0f));
             Flag("Flag3", 2, 3, new Vector3(0f, 0f, 40f));
+            foreach (var flag in new[] { "Flag1", "Flag2", "Flag3" })
+            {
+                BuildingPlace(GameObject.Find(flag).GetComponent<Flag>(), new Vector3(6f, 0f, -4f));
+                BuildingPlace(GameObject.Find(flag).GetComponent<Flag>(), new Vector3(-6f, 0f, -4f));
+            }
             Host.Build.Add<InputController>("InputController");
             Host.Build.Add<GamePointsCounter>("GamePointsCounter").Set("_pointsPerSecond", 1).Set("_roundTime", 600f);
             var game = Host.Build.Add<GameManager>("GameManager");
             game.delayBeforeVictoryScreen = 2f;
             Host.Build.Add<WindowManager>("WindowManager");
+            Host.Build.Object("SceneCamera", null, typeof(Camera), typeof(SceneCameraSearch)).SetActive(false);
 
             var hud = Host.Build.Object("HUD", canvas, typeof(RectTransform), typeof(HUDController), typeof(WindowController), typeof(GameplayCanvasContext),
                 typeof(EntityInventoryController), typeof(WeaponSelector));
@@ -81,6 +87,7 @@ namespace Host
                 Host.Build.Add<GameTimeStopper>("GameTimeStopper").Key = KeyCode.P;
 
             WeaponShop(canvas, inventory);
+            BuildingShop(canvas, assets);
 
             var network = Host.Build.Add<NetworkGameController>("NetworkGameController")
                 .Set("_baseNetworkGameDifficulty", assets.Difficulties[1])
@@ -129,6 +136,33 @@ namespace Host
                 item.button = Host.Build.Button("Buy", item.transform, () => { });
                 item.buttonImage = item.button.gameObject.AddComponent<Image>();
                 Host.Build.Object("Label", item.button.transform, typeof(RectTransform), typeof(Image));
+            }
+        }
+
+        /// <summary>A building place by a flag: a trigger the player stands in, with the building's preview first.</summary>
+        private static void BuildingPlace(Flag flag, Vector3 offset)
+        {
+            var place = Host.Build.Object($"BuildingPlace{GameObject.FindObjectsOfType<BuildingPlace>().Length + 1}", flag.transform, typeof(BoxCollider), typeof(BuildingPlace));
+            place.transform.localPosition = offset;
+            var trigger = place.GetComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector3(3f, 3f, 3f);
+            Host.Build.Panel("Preview", place.transform, false);
+            place.GetComponent<BuildingPlace>().Set("_flag", flag);
+        }
+
+        /// <summary>The building shop window: its start turret and an item per building.</summary>
+        private static void BuildingShop(Transform canvas, Assets assets)
+        {
+            var shop = Host.Build.Object("BuildingShop", canvas, typeof(RectTransform), typeof(BuildingShopController), typeof(WindowController));
+            shop.GetComponent<WindowController>().openButton = KeyCode.M;
+            var ui = Host.Build.Panel("Interface", shop.transform, false);
+            shop.GetComponent<BuildingShopController>().Set("_startTurret", assets.Turrets[0].gameObject).Set("shopInterface", ui.gameObject);
+            foreach (var turret in assets.Turrets)
+            {
+                var item = Host.Build.Object(turret.name, ui, typeof(RectTransform), typeof(Button), typeof(BuildingShopItem));
+                item.GetComponent<BuildingShopItem>().Set("_objectForSale", turret)
+                    .Set("_costText", Host.Build.Object("Cost", item.transform, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>());
             }
         }
 
@@ -209,7 +243,7 @@ namespace Host
             var player = Host.Build.Object(name, null, typeof(PhotonView), typeof(CharacterController), typeof(Rigidbody), typeof(AudioSource),
                 typeof(MouseLook), typeof(PlayerController), typeof(PlayerInfo), typeof(PlayerState), typeof(PlayerMovement),
                 typeof(NpcSpawnerController), typeof(WeaponInfoContainer));
-            player.GetComponent<NpcSpawnerController>().Set("_layerMask", (LayerMask)(Assets.UNITS | 1)).Set("_distanceToSpawnNear", 5f);
+            player.GetComponent<NpcSpawnerController>().Set("_layerMask", Assets.SCANNED).Set("_distanceToSpawnNear", 5f);
             player.tag = TagManager.Player;
             player.layer = Assets.UNIT_LAYER;
             player.GetComponent<Rigidbody>().isKinematic = true;

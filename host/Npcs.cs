@@ -42,7 +42,7 @@ namespace Host
         {
             var commander = Unit("Commander", assets.CommanderController, typeof(TrailRenderer), typeof(NpcSpawnerController), typeof(AimIK), typeof(LookAtIK));
             commander.GetComponent<AnimationEventBehaviour>().Set("_isCallingEvents", true);
-            commander.GetComponent<NpcSpawnerController>().Set("_layerMask", (LayerMask)(Assets.UNITS | 1)).Set("_distanceToSpawnNear", 5f);
+            commander.GetComponent<NpcSpawnerController>().Set("_layerMask", Assets.SCANNED).Set("_distanceToSpawnNear", 5f);
             Host.Build.Object("Mesh", commander.transform, typeof(SkinnedMeshRenderer));
             var controller = commander.AddComponent<CommanderController>();
             controller.Set("_targetType", TargetType.Commander).Set("_npcData", Data("Commander", 300, 4, 10, 0, BotTypes.None))
@@ -53,6 +53,37 @@ namespace Host
                 .Set("_dashForce", 15f).Set("_dashTime", 0.2f).Set("_dashCooldown", 3f).Set("_maxToNextDash", 10f)
                 .Set("_timeNotToChangeTargetAfterDamage", 2f);
             return controller;
+        }
+
+        /// <summary>
+        /// A turret as a building: its state and cost, the sweeping gun with its eye, the attack
+        /// zone and a body hit box, on the turret layer.
+        /// </summary>
+        public static BuildingState[] Turrets(Assets assets) => new[] { (250, 8), (400, 12), (600, 18), (900, 25) }
+            .Select((t, i) => Turret(assets, $"Turret{i + 1}", t.Item1, t.Item2)).ToArray();
+
+        private static BuildingState Turret(Assets assets, string name, int cost, int damage)
+        {
+            var turret = Host.Build.Object(name, null, typeof(BuildingState), typeof(TurretController));
+            turret.layer = (int)PhotonLayers.Turret;
+            turret.GetComponent<BuildingState>().Set("_maxHealth", 300).Set("_startHealth", 300).Set("_cost", cost);
+            var gun = Host.Build.Object("Gun", turret.transform);
+            gun.transform.localPosition = new Vector3(0f, 1.2f, 0f);
+            var eye = Point("Eye", gun.transform, new Vector3(0f, 0.2f, 0.8f));
+            var zone = Host.Build.Object("AttackZone", turret.transform, typeof(SphereCollider), typeof(AttackZoneController));
+            zone.layer = Assets.IGNORE_RAYCAST_LAYER;
+            zone.GetComponent<SphereCollider>().isTrigger = true;
+            zone.GetComponent<SphereCollider>().radius = 25f;
+            zone.GetComponent<AttackZoneController>().Set("_obstaclesMask", (LayerMask)1);
+            HitBox("Body", turret.transform, HitBoxController.DamagePart.Body, new Vector3(0f, 0.8f, 0f), 0.5f, 1f);
+            object turretGun = new TurretGun();
+            turretGun.Set("_rotatingPart", gun.transform).Set("_bulletPrefab", assets.Bullet).Set("_collisionLayers", (LayerMask)~(1 << Assets.BULLET_LAYER))
+                .Set("_reloadingTime", 1f).Set("_spread", 1f).Set("_damage", damage);
+            turret.GetComponent<TurretController>().Set("_gun", (TurretGun)turretGun).Set("_eye", new Eye(eye, 25f, 90f))
+                .Set("_attackZone", zone.GetComponent<AttackZoneController>()).Set("_shotLight", Host.Build.Object("Light", gun.transform, typeof(Light)).GetComponent<Light>())
+                .Set("_lightLifetime", 0.1f).Set("_targetFollowSpeed", 5f).Set("_bulletFlyForce", 2000f)
+                .Set("horizontalDeltaAngle", 60f).Set("verticalDeltaAngle", 10f);
+            return turret.GetComponent<BuildingState>();
         }
 
         /// <summary>

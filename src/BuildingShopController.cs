@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -46,11 +47,13 @@ namespace Solrovik
 
                     if (_selectedBuildingItem != null)
                     {
-                        BuildingSelected?.Invoke(_selectedBuildingItem.ObjectForSale);
-
-                        // The cost is deducted here without checking funds; BuildingShopItem greys
-                        // out unaffordable buttons only when it is enabled.
-                        PlayerState.Instance.ChangeMoneyAmount(-_selectedBuildingItem.BuildingCost);
+                        // Only a building that a place takes is paid for. BuildingShopItem greys out
+                        // unaffordable buttons only when it is enabled.
+                        if (_buildingPlaces.Any(x => x.IsReadyToPlace))
+                        {
+                            BuildingSelected?.Invoke(_selectedBuildingItem.ObjectForSale);
+                            PlayerState.Instance.ChangeMoneyAmount(-_selectedBuildingItem.BuildingCost);
+                        }
                         _duildingShopWindowController.CloseWindow();
                     }
                 }
@@ -93,6 +96,8 @@ namespace Solrovik
         /// </summary>
         private void Awake()
         {
+            // Set up once the network game has its local player, like the other shops.
+            NetworkGameController.StartIinitialize += Initialize;
             _duildingShopWindowController = GetComponent<WindowController>();
             _buildingPlaces = FindObjectsOfType<BuildingPlace>();
 
@@ -112,6 +117,7 @@ namespace Solrovik
 
         private void OnDestroy()
         {
+            NetworkGameController.StartIinitialize -= Initialize;
             foreach (var buildingPlace in _buildingPlaces)
             {
                 buildingPlace.ReadyToPlaceStateChanged -= OnReadyToPlaceBuildingStateChanged;

@@ -136,10 +136,8 @@ namespace Solrovik
 	        }
 	        else if (CurrentHealth <= MaxHealth / 2)
 	        {
-		        if (!IsWeak)
-		        {
-			        OnHalfHealthEvent.Invoke();
-		        }
+		        // The setter raises the half-health event once, when the building turns weak.
+		        IsWeak = true;
 	        }
         }
         

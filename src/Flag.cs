@@ -274,8 +274,8 @@ namespace Solrovik
 
         private void OnUnitDie(ITakeDamage damagable)
         {
-
             RemoveUnitFromList(damagable.Target);
+            RecountTeamCounts();
         }
 
         private void RecountTeamCounts()

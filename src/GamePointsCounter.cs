@@ -202,6 +202,9 @@ namespace Solrovik
             if (_amountTeamsDead == _teamDatas.Keys.Count - 1)
             {
                 NetPlayerSingleton<PlayerController>.Instance.IsControlLocked = true; //external singleton player locked
+                // The round ends with the player's team as the winner.
+                IsRoundEnded = true;
+                RoundEnded?.Invoke(NetPlayerSingleton<PlayerController>.Instance.TeamId);
                 HUDController.Instance.WinScreen.SetActive(true);
 
                 _input.SpacePressed += RepeatGame;

@@ -197,8 +197,8 @@ namespace Solrovik
             bullet.PushBullet(_bulletFlyForce, true);
 
             _shotLight.enabled = true;
-            // Keeps the muzzle light on for 0.1 s; _lightLifetime is not read.
-            _lightTween = DOVirtual.DelayedCall(LIGHT_EFFECT_TIME, DisableLight);
+            // Keeps the muzzle light on for its lifetime.
+            _lightTween = DOVirtual.DelayedCall(_lightLifetime, DisableLight);
 
             // Also enters reloading, so the timer is reset twice per shot.
             ChangeState(States.Reloading);

@@ -1,0 +1,159 @@
+using System.Linq;
+using Solrovik;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public sealed class WorldTests : GameTest
+    {
+        public WorldTests()
+        {
+            ReachMainMenu();
+            Game.Execute("click Canvas/Menu/Play");
+            Game.Execute("frames 10");
+        }
+
+        private static PlayerState Player => NetworkGameController.LocalPlayerState;
+
+        private static Flag FlagAt(string name) => GameObject.Find(name).GetComponent<Flag>();
+
+        private static void ClearEnemies()
+        {
+            foreach (var enemy in Object.FindObjectsOfType<NpcController>())
+                Object.Destroy(enemy.gameObject);
+        }
+
+        private static void MovePlayer(Vector3 position)
+        {
+            var body = Player.GetComponent<CharacterController>();
+            body.enabled = false;
+            Player.transform.position = position;
+            body.enabled = true;
+        }
+
+        private static void SetRoundTimeLeft(float seconds)
+            => typeof(GamePointsCounter).GetProperty(nameof(GamePointsCounter.TimeLeftTillRoundEnd)).SetValue(Object.FindObjectOfType<GamePointsCounter>(), seconds);
+
+        [Fact]
+        public void ThePlayerCapturesAnEnemyFlagButNotAMainBase()
+        {
+            ClearEnemies();
+            var flag = FlagAt("Flag2");
+            MovePlayer(flag.transform.position + new Vector3(0f, 1f, 0f));
+            Game.Execute("seconds 30");
+            Assert.Equal(1, flag.TemporaryOwnerId);
+            Game.Execute("seconds 30");
+            Assert.Equal(1, flag.TeamId);
+            Assert.Equal(Color.blue, Host.Game.Find("Canvas/HUD/_flagsElement").GetComponentsInChildren<PointPossessionUI>()[1].Background.color);
+
+            var commander = Object.Instantiate(TeamsData.CurrentTeamsData.CommanderPrefabs[0].gameObject, FlagAt("Flag3").SpawnObject.position, Quaternion.identity, FlagAt("Flag3").transform);
+            commander.GetComponent<CommanderController>().Agent.enabled = false;
+            commander.transform.position = FlagAt("Flag1").transform.position + Vector3.right;
+            Game.Execute("seconds 20");
+            Assert.Equal(1, FlagAt("Flag1").TeamId);
+        }
+
+        [Fact]
+        public void TeamsScoreEverySecondAndTheRoundEndsWithAWinner()
+        {
+            var counter = Object.FindObjectOfType<GamePointsCounter>();
+            var points = counter.GetPointsAmountForTeam(1);
+            var money = Player.PlayerMoney;
+            Game.Execute("seconds 2");
+            Assert.Equal(points + 2, counter.GetPointsAmountForTeam(1));
+            Assert.True(Player.PlayerMoney >= money + 10);
+            Assert.Equal(counter.GetPointsAmountForTeam(1).ToString(), TextAt("Canvas/HUD/_pointsElementLeft/PointsElement(Clone)/Text"));
+
+            var winner = -1;
+            counter.RoundEnded += team => winner = team;
+            SetRoundTimeLeft(0.5f);
+            Game.Execute("seconds 1");
+            Assert.True(counter.IsRoundEnded);
+            Assert.NotEqual(-1, winner);
+            Assert.True(Host.Game.Find("Canvas/HUD/_winScreen").activeInHierarchy || Host.Game.Find("Canvas/HUD/_loseScreen").activeInHierarchy);
+            Game.Execute("key Space down");
+            Game.Execute("frames 3");
+            Assert.False(counter.IsRoundEnded && counter != null);
+        }
+
+        [Fact]
+        public void EveryEnemyCommanderOutEndsTheRoundWithTheWinScreen()
+        {
+            var counter = Object.FindObjectOfType<GamePointsCounter>();
+            var winner = -1;
+            counter.RoundEnded += team => winner = team;
+            foreach (var commander in Object.FindObjectsOfType<CommanderController>())
+            {
+                var flag = FlagAt(commander.TeamId == 2 ? "Flag2" : "Flag3");
+                foreach (var owner in new[] { "SetTemporaryFlagOwner", "SetTotalFlagOwner" })
+                    typeof(Flag).GetMethod(owner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(flag, new object[] { 1 });
+                commander.TakeDamage(new Damage(100000));
+            }
+            Game.Execute("seconds 12");
+            Assert.True(counter.IsRoundEnded);
+            Assert.Equal(1, winner);
+            Assert.True(Host.Game.Find("Canvas/HUD/_winScreen").activeInHierarchy);
+        }
+
+        [Fact]
+        public void ABuildingTakesDamageBreaksAndFreesItsPlace()
+        {
+            var place = FlagAt("Flag1").GetComponentsInChildren<BuildingPlace>()[0];
+            var building = place.BuildingState;
+            Assert.NotNull(building);
+            var halves = 0;
+            building.OnHalfHealthEvent.AddListener(() => halves++);
+            building.TakeDamage(new Damage(200));
+            building.TakeDamage(new Damage(10));
+            Assert.Equal(90, building.CurrentHealth);
+            Assert.Equal(1, halves);
+            building.TakeDamage(new Damage(100));
+            Game.Execute("seconds 2");
+            Assert.True(building == null);
+            Assert.Null(place.Building);
+        }
+
+        [Fact]
+        public void ABuildingIsBoughtOnAFreeOwnPlace()
+        {
+            ClearEnemies();
+            var place = FlagAt("Flag1").GetComponentsInChildren<BuildingPlace>()[0];
+            place.BuildingState.TakeDamage(new Damage(1000));
+            Game.Execute("seconds 2");
+            MovePlayer(place.transform.position + Vector3.up);
+            Game.Execute("frames 5");
+            var money = Player.PlayerMoney;
+            Game.Execute("key M down");
+            Game.Execute("key M up");
+            Game.Execute("frames 3");
+            Game.Execute("click Canvas/BuildingShop/Interface/Turret2");
+            Assert.NotNull(place.Building);
+            Assert.InRange(money - Player.PlayerMoney, 395, 400);
+
+            Game.Execute("frames 30");
+            MovePlayer(FlagAt("Flag2").GetComponentsInChildren<BuildingPlace>()[1].transform.position + Vector3.up);
+            Game.Execute("frames 5");
+            money = Player.PlayerMoney;
+            Game.Execute("key M down");
+            Game.Execute("key M up");
+            Game.Execute("frames 3");
+            Assert.False(Host.Game.Find("Canvas/BuildingShop/Interface").activeSelf);
+            Assert.InRange(Player.PlayerMoney - money, 0, 10);
+        }
+
+        [Fact]
+        public void ATurretShootsTheNearestEnemyInSight()
+        {
+            ClearEnemies();
+            var turret = FlagAt("Flag1").GetComponentsInChildren<TurretController>()[0];
+            var commander = Object.Instantiate(TeamsData.CurrentTeamsData.CommanderPrefabs[0].gameObject, FlagAt("Flag2").SpawnObject.position, Quaternion.identity, FlagAt("Flag2").transform).GetComponent<CommanderController>();
+            Game.Execute("frames 2");
+            commander.Agent.enabled = false;
+            commander.transform.position = turret.transform.position + new Vector3(12f, 1f, 0f);
+            var health = commander.CurrentHealth;
+            Game.Execute("seconds 3");
+            Assert.True(commander.CurrentHealth < health);
+        }
+    }
+}
