@@ -15,6 +15,7 @@ namespace Host
         public Assets()
         {
             Engine.MakingAssets = true;
+            Marker = Build.Object("Marker", null, typeof(RectTransform), typeof(Image), typeof(MarkerDisplayer)).GetComponent<MarkerDisplayer>();
             Bullet = Build.Object("Bullet", null, typeof(SphereCollider), typeof(Rigidbody), typeof(Bullet)).GetComponent<Bullet>();
             Bullet.GetComponent<SphereCollider>().radius = 0.05f;
             Bullet.GetComponent<Rigidbody>().useGravity = false;
@@ -23,6 +24,11 @@ namespace Host
             Grenade.GetComponent<SphereCollider>().radius = 0.1f;
             Grenade.explosionEffect = Build.Object("Explosion", null, typeof(ParticleSystem));
             Grenade.detonationTime = 3f;
+            Shell = Build.Object("Shell", null, typeof(SphereCollider), typeof(Rigidbody), typeof(ExplodingShell)).GetComponent<ExplodingShell>();
+            Shell.GetComponent<SphereCollider>().radius = 0.1f;
+            Shell.GetComponent<Rigidbody>().useGravity = false;
+            Shell.gameObject.layer = BULLET_LAYER;
+            Shell.explosionEffect = Grenade.explosionEffect;
             Players = new[] { Level.Player("Johnson", this) }.Concat(new[] { "Alice", "Margo", "Michael" }.Select(name => new GameObject(name))).ToArray();
             FlagElement = Build.Object("FlagElement", null, typeof(RectTransform), typeof(PointPossessionUI));
             FlagElement.GetComponent<PointPossessionUI>().Set("_background", Image("Background", FlagElement)).Set("_icon", Image("Icon", FlagElement)).Set("_frame", Image("Frame", FlagElement));
@@ -36,7 +42,7 @@ namespace Host
             BotPrefabs = Npcs.Bots(this);
             CommanderPrefab = Npcs.Commander(this);
             Turrets = Npcs.Turrets(this);
-            foreach (var prefab in Players.Concat(BotPrefabs.Select(b => b.gameObject)).Concat(Turrets.Select(t => t.gameObject)).Concat(new[] { CommanderPrefab.gameObject, Bullet.gameObject, Grenade.gameObject, Grenade.explosionEffect, FlagElement, PointsElement, RoomRow }))
+            foreach (var prefab in Players.Concat(BotPrefabs.Select(b => b.gameObject)).Concat(Turrets.Select(t => t.gameObject)).Concat(new[] { CommanderPrefab.gameObject, Bullet.gameObject, Shell.gameObject, Grenade.gameObject, Grenade.explosionEffect, FlagElement, PointsElement, RoomRow }))
                 Build.FillPlaceholders(prefab);
             Engine.MakingAssets = false;
             Resources.Register(nameof(TeamsData), ScriptableObject.CreateInstance<TeamsData>().Set("_teamDatas", Teams())
@@ -64,6 +70,12 @@ namespace Host
         public static readonly LayerMask SCANNED = UNITS | 1 << (int)PhotonLayers.Turret | 1;
 
         public Bullet Bullet { get; }
+
+        /// <summary>A shell that explodes where it hits.</summary>
+        public ExplodingShell Shell { get; }
+
+        /// <summary>A mini-map marker.</summary>
+        public MarkerDisplayer Marker { get; }
 
         public BotController[] BotPrefabs { get; }
         public CommanderController CommanderPrefab { get; }

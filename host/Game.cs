@@ -36,10 +36,14 @@ namespace Host
 
         public Game(TextWriter output) => _output = output;
 
+        /// <summary>The prefabs and assets of this start.</summary>
+        public Assets Assets { get; private set; }
+
         public void Start()
         {
             Engine.Reset();
-            var scenes = new Scenes(new Assets());
+            Assets = new Assets();
+            var scenes = new Scenes(Assets);
             Register((int)SceneNames.Preload, nameof(SceneNames.Preload), scenes.Preload);
             Register((int)SceneNames.MainMenu, nameof(SceneNames.MainMenu), scenes.MainMenu);
             Register((int)SceneNames.NewYork, nameof(SceneNames.NewYork), scenes.Level);

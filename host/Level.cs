@@ -33,14 +33,16 @@ namespace Host
             stairs.GetComponent<BoxCollider>().isTrigger = true;
             stairs.GetComponent<BoxCollider>().size = new Vector3(2f, 12f, 2f);
             stairs.GetComponent<BoxCollider>().center = new Vector3(0f, 6f, 0f);
-            Flag("Flag1", 0, 1, new Vector3(0f, 0f, 0f));
-            Flag("Flag2", 1, 2, new Vector3(40f, 0f, 0f));
-            Flag("Flag3", 2, 3, new Vector3(0f, 0f, 40f));
+            Flag("Flag1", 0, 1, new Vector3(0f, 0f, 0f), assets.Marker);
+            Flag("Flag2", 1, 2, new Vector3(40f, 0f, 0f), assets.Marker);
+            Flag("Flag3", 2, 3, new Vector3(0f, 0f, 40f), assets.Marker);
             foreach (var flag in new[] { "Flag1", "Flag2", "Flag3" })
             {
                 BuildingPlace(GameObject.Find(flag).GetComponent<Flag>(), new Vector3(6f, 0f, -4f));
                 BuildingPlace(GameObject.Find(flag).GetComponent<Flag>(), new Vector3(-6f, 0f, -4f));
             }
+            Traps(assets);
+            Ambience();
             Host.Build.Add<InputController>("InputController");
             Host.Build.Add<GamePointsCounter>("GamePointsCounter").Set("_pointsPerSecond", 1).Set("_roundTime", 600f);
             var game = Host.Build.Add<GameManager>("GameManager");
@@ -87,6 +89,10 @@ namespace Host
                 Host.Build.Add<GameTimeStopper>("GameTimeStopper").Key = KeyCode.P;
 
             WeaponShop(canvas, inventory);
+            var miniMap = Host.Build.Object("MiniMap", hud.transform, typeof(RectTransform), typeof(MiniMapController)).GetComponent<MiniMapController>();
+            ((RectTransform)miniMap.transform).sizeDelta = new Vector2(200f, 200f);
+            miniMap.Set("_map", (RectTransform)Host.Build.Panel("Surface", miniMap.transform)).Set("_mapRadius", 50);
+            hud.GetComponent<HUDController>().Set("_miniMap", miniMap);
             BuildingShop(canvas, assets);
 
             var network = Host.Build.Add<NetworkGameController>("NetworkGameController")
@@ -203,9 +209,65 @@ namespace Host
                 Host.Build.Text("Rounds", slot), Host.Build.Text("Clip", slot), slot.GetComponent<Image>());
         }
 
-        private static void Flag(string name, int index, int owner, Vector3 position)
+        /// <summary>
+        /// A mine, a barrel, a meat grinder with its blades, and a door that opens on interaction.
+        /// </summary>
+        private static void Traps(Assets assets)
         {
-            var flag = Host.Build.Object(name, null, typeof(BoxCollider), typeof(Flag));
+            var mine = Host.Build.Object("Mine", null, typeof(BoxCollider), typeof(BuildingState), typeof(MineController));
+            mine.transform.position = new Vector3(20f, 0f, 20f);
+            mine.GetComponent<BoxCollider>().isTrigger = true;
+            mine.GetComponent<BuildingState>().Set("_maxHealth", 10).Set("_startHealth", 10);
+            var mineController = mine.GetComponent<MineController>();
+            mineController.explosionEffect = assets.Grenade.explosionEffect;
+            mineController.damage = 80;
+            var barrel = Host.Build.Object("Barrel", null, typeof(BoxCollider), typeof(BuildingState), typeof(BurrelController));
+            barrel.transform.position = new Vector3(-20f, 0.5f, 20f);
+            barrel.GetComponent<BuildingState>().Set("_maxHealth", 30).Set("_startHealth", 30);
+            var barrelController = barrel.GetComponent<BurrelController>();
+            barrelController.explosionEffect = assets.Grenade.explosionEffect;
+            barrelController.damage = 60;
+            var grinder = Host.Build.Object("MeatGrinder", null, typeof(BuildingState), typeof(MeatGrinderController));
+            grinder.transform.position = new Vector3(20f, 0f, -20f);
+            var blades = Host.Build.Object("Blades", grinder.transform, typeof(BoxCollider), typeof(BladeController));
+            blades.GetComponent<BoxCollider>().isTrigger = true;
+            blades.GetComponent<BoxCollider>().size = new Vector3(3f, 2f, 3f);
+            grinder.GetComponent<MeatGrinderController>().blades = blades.transform;
+            grinder.GetComponent<MeatGrinderController>().rotationSpeed = 180f;
+            var door = Host.Build.Object("Door", null, typeof(InteractivityController), typeof(DoorController));
+            door.transform.position = new Vector3(-20f, 0f, -20f);
+            var leaf = Host.Build.Object("Leaf", door.transform, typeof(BoxCollider));
+            leaf.GetComponent<BoxCollider>().size = new Vector3(2f, 3f, 0.2f);
+            leaf.GetComponent<BoxCollider>().center = new Vector3(1f, 1.5f, 0f);
+            door.GetComponent<DoorController>().door = leaf.transform;
+            door.GetComponent<InteractivityController>().OnInteractionEvent.AddListener(door.GetComponent<DoorController>().SwitchDoor);
+        }
+
+        /// <summary>Lights that blink and flicker, particles replayed now and then, a lightning, glowing buildings.</summary>
+        private static void Ambience()
+        {
+            var lamp = Host.Build.Object("Lamp", null, typeof(Light), typeof(LightBlinkingController));
+            var blinking = lamp.GetComponent<LightBlinkingController>();
+            blinking.controlingLight = lamp.GetComponent<Light>();
+            blinking.curves = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f), AnimationCurve.Linear(0f, 1f, 1f, 0.2f) };
+            Host.Build.Object("FlickeringLamp", null, typeof(Light), typeof(LightControl)).GetComponent<LightControl>()
+                .Set("_minLightEnable", 0.5f).Set("_maxLightEnable", 2f).Set("_minLightDisable", 0.1f).Set("_maxLightDisable", 0.5f);
+            var sparks = Host.Build.Object("Sparks", null, typeof(ParticleSystem), typeof(ParticleControl));
+            sparks.GetComponent<ParticleControl>().Set("particleSystem", sparks.GetComponent<ParticleSystem>()).Set("minDelay", 1).Set("maxDelay", 3);
+            var lightning = Host.Build.Object("Lightning", null, typeof(LightningController)).GetComponent<LightningController>();
+            lightning.lightningStart = Host.Build.Object("Start", lightning.transform).transform;
+            lightning.lightningEnd = Host.Build.Object("End", lightning.transform).transform;
+            lightning.lightningEnd.localPosition = new Vector3(0f, 4f, 0f);
+            var glowing = Host.Build.Object("GlowingBuilding", null, typeof(BuildingState), typeof(GlowingBuildings)).GetComponent<GlowingBuildings>();
+            glowing.lightPoints = new[] { Host.Build.Object("Window", glowing.transform, typeof(Light)).GetComponent<Light>() };
+            Host.Build.Object("Smoke", null, typeof(DestroyableAfterTime)).GetComponent<DestroyableAfterTime>().Set("_destroyDelay", 5f);
+            Host.Build.Object("Vane", Host.Build.Object("Mast", null).transform, typeof(NoRotationPart));
+            Host.Build.Add<BuildingAnalysisManager>("BuildingAnalysisManager");
+        }
+
+        private static void Flag(string name, int index, int owner, Vector3 position, MarkerDisplayer marker)
+        {
+            var flag = Host.Build.Object(name, null, typeof(BoxCollider), typeof(Flag), typeof(ObjectTracker));
             flag.transform.position = position;
             var trigger = flag.GetComponent<BoxCollider>();
             trigger.isTrigger = true;
@@ -213,6 +275,7 @@ namespace Host
             var mesh = Host.Build.Object("FlagObject", flag.transform, typeof(MeshRenderer));
             var spawn = Host.Build.Object("Spawn", flag.transform);
             spawn.transform.localPosition = new Vector3(2f, 1f, 2f);
+            flag.GetComponent<ObjectTracker>().Set("_objectType", TrackableObjects.Flag).Set("_markerPrefab", marker);
             flag.GetComponent<Flag>().Set("_flagObject", mesh.transform).Set("_spawnObject", spawn.transform)
                 .Set("_pointIndex", index).Set("_startingOwner", owner).Set("_moneyPerSecond", 5)
                 .Set("_speedPerUnitDown", 0.1f).Set("_speedPerUnitUp", 0.1f).Set("_isMainBase", owner == 1);
@@ -240,11 +303,12 @@ namespace Host
         /// <summary>The player as NetworkGameController instantiates it.</summary>
         public static GameObject Player(string name, Assets assets)
         {
-            var player = Host.Build.Object(name, null, typeof(PhotonView), typeof(CharacterController), typeof(Rigidbody), typeof(AudioSource),
+            var player = Host.Build.Object(name, null, typeof(PhotonView), typeof(CharacterController), typeof(Rigidbody), typeof(AudioSource), typeof(ObjectTracker),
                 typeof(MouseLook), typeof(PlayerController), typeof(PlayerInfo), typeof(PlayerState), typeof(PlayerMovement),
                 typeof(NpcSpawnerController), typeof(WeaponInfoContainer));
             player.GetComponent<NpcSpawnerController>().Set("_layerMask", Assets.SCANNED).Set("_distanceToSpawnNear", 5f);
             player.tag = TagManager.Player;
+            player.GetComponent<ObjectTracker>().Set("_objectType", TrackableObjects.Player).Set("_markerPrefab", assets.Marker);
             player.layer = Assets.UNIT_LAYER;
             player.GetComponent<Rigidbody>().isKinematic = true;
             Npcs.HitBox("Body", player.transform, HitBoxController.DamagePart.Body, Vector3.zero, 0.4f, 1f);
@@ -257,7 +321,7 @@ namespace Host
             var rootAnimator = cameraRoot.GetComponent<Animator>();
             rootAnimator.runtimeAnimatorController = assets.RootController;
             rootAnimator.enabled = false;
-            var mainCamera = Host.Build.Object("MainCamera", cameraRoot.transform, typeof(Camera), typeof(AudioListener));
+            var mainCamera = Host.Build.Object("MainCamera", cameraRoot.transform, typeof(Camera), typeof(AudioListener), typeof(InteractiveObjectSearcher));
             mainCamera.tag = "MainCamera";
             Host.Build.Object("Flashlight", mainCamera.transform, typeof(Light), typeof(FlashlightController));
             var thrower = Host.Build.Object("GrenadeThrower", mainCamera.transform, typeof(Animator), typeof(AudioSource), typeof(GrenadeThrower));

@@ -24,7 +24,7 @@ namespace Host
 
         private static BotController Bot(Assets assets, BotTypes type, BaseNPCData data)
         {
-            var bot = Unit(type.ToString(), assets.BotController);
+            var bot = Unit(type.ToString(), assets.BotController, assets.Marker);
             var controller = bot.AddComponent<BotController>();
             controller.Set("_targetType", TargetType.Bot).Set("_npcData", data).Set("_bulletPrefab", assets.Bullet)
                 .Set("_bulletAimingSpawnPoint", new[] { Point("Gun", bot.transform, new Vector3(0.3f, 1.2f, 0.8f)) })
@@ -40,7 +40,7 @@ namespace Host
         /// <summary>The commander of an enemy team.</summary>
         public static CommanderController Commander(Assets assets)
         {
-            var commander = Unit("Commander", assets.CommanderController, typeof(TrailRenderer), typeof(NpcSpawnerController), typeof(AimIK), typeof(LookAtIK));
+            var commander = Unit("Commander", assets.CommanderController, assets.Marker, typeof(TrailRenderer), typeof(NpcSpawnerController), typeof(AimIK), typeof(LookAtIK));
             commander.GetComponent<AnimationEventBehaviour>().Set("_isCallingEvents", true);
             commander.GetComponent<NpcSpawnerController>().Set("_layerMask", Assets.SCANNED).Set("_distanceToSpawnNear", 5f);
             Host.Build.Object("Mesh", commander.transform, typeof(SkinnedMeshRenderer));
@@ -90,10 +90,12 @@ namespace Host
         /// What bots and commanders share: an agent, a trigger body that flags count, body and head
         /// hit boxes, an animator with its clip events, and their audio.
         /// </summary>
-        private static GameObject Unit(string name, AnimatorController animator, params System.Type[] more)
+        private static GameObject Unit(string name, AnimatorController animator, MarkerDisplayer marker, params System.Type[] more)
         {
-            var unit = Host.Build.Object(name, null, new[] { typeof(PhotonView), typeof(NavMeshAgent), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Animator), typeof(AnimationEventBehaviour) }.Concat(more).ToArray());
+            var unit = Host.Build.Object(name, null, new[] { typeof(PhotonView), typeof(NavMeshAgent), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Animator), typeof(AnimationEventBehaviour), typeof(ObjectTracker) }.Concat(more).ToArray());
             unit.layer = Assets.UNIT_LAYER;
+            unit.tag = TagManager.Enemy;
+            unit.GetComponent<ObjectTracker>().Set("_objectType", TrackableObjects.NPC).Set("_markerPrefab", marker);
             unit.GetComponent<Rigidbody>().isKinematic = true;
             var body = unit.GetComponent<CapsuleCollider>();
             body.isTrigger = true;

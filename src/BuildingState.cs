@@ -45,7 +45,16 @@ namespace Solrovik
 
 		#region Properties
 		public PhotonView BuildingView => _buildingView;
-		public PlayerState owner { get; set; }
+		/// <summary>
+		/// The player the building belongs to, credited with its explosion: the local player
+		/// unless one is set.
+		/// </summary>
+		public PlayerState owner
+		{
+			get => _owner != null ? _owner : NetworkGameController.LocalPlayerState;
+			set => _owner = value;
+		}
+		private PlayerState _owner;
 
 		public Transform DamagableTransform => transform;
 		public ITargetable Target => _target;

@@ -51,12 +51,15 @@ namespace Solrovik
                 effectLifeTime,
                 _buildingState.owner);
 
-            // Throws if the barrel has no child AudioSource. The source is detached so it keeps
-            // playing after the barrel is gone, then is destroyed after effectLifeTime.
+            // The sound is optional, as for mines. The source is detached so it keeps playing after
+            // the barrel is gone, then is destroyed after effectLifeTime.
             var burelSFX = GetComponentInChildren<AudioSource>();
-            burelSFX.transform.SetParent(null);
-            burelSFX.Play();
-            Destroy(burelSFX.gameObject, effectLifeTime);
+            if (burelSFX != null)
+            {
+                burelSFX.transform.SetParent(null);
+                burelSFX.Play();
+                Destroy(burelSFX.gameObject, effectLifeTime);
+            }
         } 
     } 
 }

@@ -75,7 +75,8 @@ namespace Solrovik
             {
                 var last = _lastEulerAngles;
 
-                while (Vector3.Angle(door.right, transform.forward) > 5.0f)
+                // A yaw of +90 turns the door's right to the back of its frame.
+                while (Vector3.Angle(door.right, -transform.forward) > 5.0f)
                 {
                     // Lerp from the last value by doorSpeed*deltaTime is an ease-out; it never
                     // quite arrives, so the 5 degree check ends the loop.
@@ -88,7 +89,7 @@ namespace Solrovik
             {
                 var last = _lastEulerAngles;
 
-                while (Vector3.Angle(door.right, -transform.forward) > 5.0f)
+                while (Vector3.Angle(door.right, transform.forward) > 5.0f)
                 {
                     last = Vector3.Lerp(last, newEulerAngles, doorSpeed * Time.deltaTime);
                     door.localEulerAngles = last;

@@ -155,5 +155,90 @@ namespace Game.Tests
             Game.Execute("seconds 3");
             Assert.True(commander.CurrentHealth < health);
         }
-    }
+    
+        private static CommanderController EnemyAt(Vector3 position)
+        {
+            var commander = Object.Instantiate(TeamsData.CurrentTeamsData.CommanderPrefabs[0].gameObject, FlagAt("Flag2").SpawnObject.position, Quaternion.identity, FlagAt("Flag2").transform).GetComponent<CommanderController>();
+            commander.Agent.enabled = false;
+            commander.transform.position = position;
+            return commander;
+        }
+
+        [Fact]
+        public void TrapsAndExplosivesHurtWhatIsNear()
+        {
+            ClearEnemies();
+            Game.Execute("frames 2");
+            var mine = GameObject.Find("Mine");
+            var walker = EnemyAt(mine.transform.position + new Vector3(0f, 0f, 3f));
+            Game.Execute("frames 2");
+            walker.transform.position = mine.transform.position;
+            Game.Execute("seconds 1");
+            Assert.True(mine == null);
+            Assert.True(walker.CurrentHealth < 300);
+
+            var barrel = GameObject.Find("Barrel");
+            var near = EnemyAt(barrel.transform.position + Vector3.right * 2f);
+            barrel.GetComponent<BuildingState>().TakeDamage(new Damage(100));
+            Game.Execute("seconds 1");
+            Assert.True(barrel == null);
+            Assert.True(near.CurrentHealth < 300);
+
+            var grinder = GameObject.Find("MeatGrinder/Blades");
+            var victim = EnemyAt(grinder.transform.position + new Vector3(0f, 0f, 5f));
+            Game.Execute("frames 2");
+            victim.transform.position = grinder.transform.position;
+            Game.Execute("frames 3");
+            Assert.True(victim.CurrentHealth < 300);
+
+            var target = EnemyAt(new Vector3(-30f, 1f, 0f));
+            var shell = Object.Instantiate(Game.Assets.Shell, new Vector3(-30f, 1.9f, 5f), Quaternion.identity);
+            shell.Owner = Player;
+            shell.PushBulletDirectly(2000f, new Vector3(-30f, 1.9f, 0f), false);
+            Game.Execute("seconds 1");
+            Assert.True(shell == null);
+            Assert.True(target.CurrentHealth < 300);
+        }
+
+        [Fact]
+        public void LookingAtTheDoorPromptsAndInteractOpensIt()
+        {
+            ClearEnemies();
+            var door = GameObject.Find("Door");
+            MovePlayer(door.transform.position + new Vector3(1f, 1f, -1.5f));
+            Game.Execute("frames 3");
+            Assert.True(Host.Game.Find("Canvas/HUD/_interactivePrompt").activeSelf);
+            Game.Execute("key E down");
+            Game.Execute("key E up");
+            Game.Execute("seconds 2");
+            Assert.True(door.GetComponent<DoorController>().IsOpen);
+            Assert.Equal(90f, Mathf.Abs(Mathf.DeltaAngle(0f, door.transform.Find("Leaf").localEulerAngles.y)), 1);
+        }
+
+        [Fact]
+        public void TheMiniMapTurnsWithThePlayerAndMarksUnitsInTeamColours()
+        {
+            var map = Host.Game.Find("Canvas/HUD/MiniMap/Surface").transform;
+            Game.Execute("frames 2");
+            Assert.Equal(Vector3.up, map.up);
+            Game.Execute("axis Mouse X 4.5");
+            Game.Execute("frames 20");
+            Game.Execute("axis Mouse X 0");
+            Game.Execute("frames 2");
+            Assert.Equal(-1f, map.up.x, 2);
+            var markers = map.GetComponentsInChildren<MarkerDisplayer>();
+            Assert.Contains(markers, m => m.Entity.GetComponent<CommanderController>() != null && m.GetComponent<UnityEngine.UI.Image>().color == Color.red);
+            Assert.Equal(3, markers.Count(m => m.Entity.GetComponent<Flag>() != null));
+        }
+
+        [Fact]
+        public void AmbientEffectsRunWithoutError()
+        {
+            ClearEnemies();
+            Game.Execute("seconds 10");
+            Assert.Empty(Engine.Exceptions);
+            Assert.True(GameObject.Find("Smoke") == null);
+            Assert.Equal(Quaternion.identity, GameObject.Find("Mast/Vane").transform.rotation);
+        }
+}
 }
