@@ -57,7 +57,17 @@ namespace Host
             inventory.mainWeaponState = Slot("Main", hud.transform);
             hud.GetComponent<WeaponSelector>().inventory = inventory;
             hud.GetComponent<WindowController>().defaultWindow = true;
-            hud.GetComponent<HUDController>()
+            var screens = new[] { "_winScreen", "_loseScreen" }.Select(screen =>
+            {
+                var panel = Host.Build.Panel(screen, hud.transform, false);
+                Host.Build.Button("Results", panel, game.DisplayResult);
+                return panel.gameObject;
+            }).ToArray();
+            var results = Host.Build.Panel("Results", canvas, false);
+            game.statisticWindow = results.gameObject;
+            game.killScoreText = Host.Build.Text("Kills", results);
+            game.getRewardText = Host.Build.Text("Money", results);
+            hud.GetComponent<HUDController>().Set("_winScreen", screens[0]).Set("_loseScreen", screens[1])
                 .Set("_flagElementPrefab", assets.FlagElement)
                 .Set("_pointsElementPrefab", assets.PointsElement)
                 .Set("_flagSprites", Enumerable.Range(1, 3).Select(i => new Sprite { name = $"Flag{i}" }).ToArray())
@@ -311,8 +321,8 @@ namespace Host
             player.GetComponent<ObjectTracker>().Set("_objectType", TrackableObjects.Player).Set("_markerPrefab", assets.Marker);
             player.layer = Assets.UNIT_LAYER;
             player.GetComponent<Rigidbody>().isKinematic = true;
-            Npcs.HitBox("Body", player.transform, HitBoxController.DamagePart.Body, Vector3.zero, 0.4f, 1f);
-            Npcs.HitBox("Head", player.transform, HitBoxController.DamagePart.Head, new Vector3(0f, 0.7f, 0f), 0.2f, 2f);
+            Npcs.HitBox("Body", player.transform, HitBoxController.DamagePart.Body, Vector3.zero, 0.4f, 1.8f, 1f);
+            Npcs.HitBox("Head", player.transform, HitBoxController.DamagePart.Head, new Vector3(0f, 0.7f, 0f), 0.2f, 0.4f, 2f);
             player.GetComponent<MouseLook>().lookAxis = MouseLook.LookAxes.Horizontal;
 
             var cameraRoot = Host.Build.Object("CameraRoot", player.transform, typeof(Animator), typeof(AnimationRootReciever), typeof(MouseLook));

@@ -75,7 +75,7 @@ namespace Host
             zone.GetComponent<SphereCollider>().isTrigger = true;
             zone.GetComponent<SphereCollider>().radius = 25f;
             zone.GetComponent<AttackZoneController>().Set("_obstaclesMask", (LayerMask)1);
-            HitBox("Body", turret.transform, HitBoxController.DamagePart.Body, new Vector3(0f, 0.8f, 0f), 0.5f, 1f);
+            HitBox("Body", turret.transform, HitBoxController.DamagePart.Body, new Vector3(0f, 0.8f, 0f), 0.5f, 1.6f, 1f);
             object turretGun = new TurretGun();
             turretGun.Set("_rotatingPart", gun.transform).Set("_bulletPrefab", assets.Bullet).Set("_collisionLayers", (LayerMask)~(1 << Assets.BULLET_LAYER))
                 .Set("_reloadingTime", 1f).Set("_spread", 1f).Set("_damage", damage);
@@ -101,19 +101,19 @@ namespace Host
             body.isTrigger = true;
             body.center = Vector3.up;
             unit.GetComponent<Animator>().runtimeAnimatorController = animator;
-            HitBox("Body", unit.transform, HitBoxController.DamagePart.Body, new Vector3(0f, 0.9f, 0f), 0.4f, 1f);
-            HitBox("Head", unit.transform, HitBoxController.DamagePart.Head, new Vector3(0f, 1.7f, 0f), 0.2f, 2f);
+            HitBox("Body", unit.transform, HitBoxController.DamagePart.Body, new Vector3(0f, 0.8f, 0f), 0.4f, 1.5f, 1f);
+            HitBox("Head", unit.transform, HitBoxController.DamagePart.Head, new Vector3(0f, 1.75f, 0f), 0.2f, 0.4f, 2f);
             return unit;
         }
 
-        public static void HitBox(string name, Transform unit, HitBoxController.DamagePart part, Vector3 position, float radius, float multiplier)
+        public static void HitBox(string name, Transform unit, HitBoxController.DamagePart part, Vector3 position, float radius, float height, float multiplier)
         {
             var hitBox = Host.Build.Object(name, unit, typeof(CapsuleCollider), typeof(HitBoxController));
             hitBox.layer = Assets.UNIT_LAYER;
             hitBox.transform.localPosition = position;
             var collider = hitBox.GetComponent<CapsuleCollider>();
             collider.radius = radius;
-            collider.height = part == HitBoxController.DamagePart.Body ? 1.8f : 0.4f;
+            collider.height = height;
             hitBox.GetComponent<HitBoxController>().Set("_damagePart", part).Set("_damageMultiplier", multiplier);
         }
 

@@ -159,9 +159,20 @@ namespace Host
             return pages.Set("content", content).Set("textPanel", page);
         }
 
-        /// <summary>What every scene holds: the loading manager, the network controller and the net debug view.</summary>
+        /// <summary>The Steam achievements that totals unlock, by the names SteamAchivementController reads.</summary>
+        private static readonly string[] Achievements =
+        {
+            "kill", "kill10", "kill50", "kill100", "kill250", "money1000", "money10000", "money50000", "money100000", "money500000",
+            "sniper", "sniper10", "sniper50", "sniper100", "sniper200", "sniper500"
+        };
+
+        /// <summary>
+        /// What every scene holds: the loading manager, the network controller, the net debug view
+        /// and the achievements.
+        /// </summary>
         private static SceneLoadingManager Common(Transform canvas, Slider progressBar, Text progressText)
         {
+            Build.Add<SteamAchivementController>("SteamAchivementController").Set("achiveCollection", Achievements.ToList());
             var loading = Build.Add<SceneLoadingManager>("SceneLoadingManager");
             loading.loadingWindow = canvas.Find("LoadingWindow")?.gameObject ?? Build.Object("LoadingWindow", canvas, typeof(RectTransform));
             loading.progressBar = progressBar;

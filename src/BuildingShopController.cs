@@ -53,6 +53,7 @@ namespace Solrovik
                         {
                             BuildingSelected?.Invoke(_selectedBuildingItem.ObjectForSale);
                             PlayerState.Instance.ChangeMoneyAmount(-_selectedBuildingItem.BuildingCost);
+                            StatisticsManager.IncreaseStructuresBuiltStatistic(1);
                         }
                         _duildingShopWindowController.CloseWindow();
                     }

@@ -44,10 +44,19 @@ namespace Solrovik
             PushBullet(force, true);
         }
 
+        /// <summary>
+        /// The local player's bullets count the head shots they land and the kills they make.
+        /// </summary>
         protected virtual void OnHit(Collision collision)
         {
             if (collision.collider.TryGetComponent(out ITakeDamage target) && target.IsAlive)
+            {
                 target.TakeDamage(new Damage(bulletDamage, Owner));
+                if (IsPlayers && target is HitBoxController hitBox && hitBox.HitDamagePart == HitBoxController.DamagePart.Head)
+                    StatisticsManager.IncreaseHeadshotsStatistic();
+                if (IsPlayers && !target.IsAlive)
+                    StatisticsManager.IncreaseKillsStatistic();
+            }
             Destroy(gameObject);
         }
     }

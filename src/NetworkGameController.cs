@@ -88,6 +88,9 @@ namespace Solrovik
             // 40 sequences to avoid growth during play.
             DOTween.Init(false, false, LogBehaviour.Verbose).SetCapacity(400, 40);
 
+            // A match starts its counters from zero.
+            StatisticsManager.SetToZeroStatisticsForGame();
+
             _allFlags = FindObjectsOfType<Flag>();
 
             // Must run before CreatePlayer, which instantiates _currentPlayerPrefab.

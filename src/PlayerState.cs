@@ -324,9 +324,12 @@ namespace Solrovik
             }
         }
 
+        /// <summary>
+        /// The team's income is money earned, counted with its bonus like any other earning.
+        /// </summary>
         private void OnGotMoney(Dictionary<int, int> moneyData)
         {
-            PlayerMoney += moneyData[_target.TeamId];
+            ChangeMoneyAmount(moneyData[_target.TeamId]);
         }
 
         private void OnTakeDamageOverNet(int[] playerIdAndDamage)

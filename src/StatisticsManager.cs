@@ -125,6 +125,7 @@ namespace Solrovik
         public static void IncreaseKillsStatistic(int value = 1)
         {
             IncreaceAmountKilledEnemiesForGame(value);
+            TotalAmountKilledEnemies += value;
         }
 
         public static void IncreaceAmountKilledEnemiesForGame(int value = 1)
@@ -135,6 +136,7 @@ namespace Solrovik
         public static void IncreaseEarnedMoneyStatistic(int value)
         {
             IncreaseAmountEarnedMoneysForGame(value);
+            TotalAmountEarnedMoneys += value;
         }
         
         public static void IncreaseAmountEarnedMoneysForGame(int value)
@@ -145,6 +147,7 @@ namespace Solrovik
         public static void IncreaseHeadshotsStatistic(int value = 1)
         {
             IncreaseHeadshotsStatisticForGame(value);
+            TotalAmountHeadshots += value;
         }
         
         public static void IncreaseHeadshotsStatisticForGame(int value)

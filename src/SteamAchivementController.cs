@@ -19,7 +19,9 @@ namespace Solrovik
 
         // Get current steam status of [SteamUserStats.cs] class
 
-        private bool _isStatRecived => SteamUserStats.RequestCurrentStats();
+        // Requested once; the answer is kept.
+        private bool? _statRecived;
+        private bool _isStatRecived => _statRecived ??= SteamUserStats.RequestCurrentStats();
         public bool IsStatRecived => _isStatRecived;
 
         private void Update()
