@@ -39,6 +39,9 @@ namespace Host
             foreach (var column in new[] { "Index", "Name", "Map", "Wave", "Players", "Region" })
                 Build.Text(column, RoomRow.transform);
             Build.Object("Lock", RoomRow.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>().enabled = false;
+            PlayerRow = Build.Object("PlayerRow", null, typeof(RectTransform), typeof(ConnectedPlayerUI));
+            PlayerRow.GetComponent<ConnectedPlayerUI>().Set("_characterIcon", Image("Icon", PlayerRow)).Set("_playerName", Build.Text("Name", PlayerRow.transform))
+                .Set("_armorImageBar", Image("Armor", PlayerRow)).Set("_healthImageBar", Image("Health", PlayerRow));
             BotPrefabs = Npcs.Bots(this);
             CommanderPrefab = Npcs.Commander(this);
             Turrets = Npcs.Turrets(this);
@@ -120,6 +123,9 @@ namespace Host
             .State("Death", 1f).When(CharacterAnimatorController.DEAD, true).Then("Dead")
             .State("Dead", 1f)
             .State("Resurrect", 1f).When(CharacterAnimatorController.RESURRECTED, true).Then("Idle"));
+
+        /// <summary>A row of the other players in a room: icon, name, armour and health bars.</summary>
+        public GameObject PlayerRow { get; }
 
         /// <summary>A row of the rooms list: six texts and the password lock.</summary>
         public GameObject RoomRow { get; }

@@ -174,6 +174,22 @@ namespace Host
                         { "curScn", map }
                     }, 4, "Host");
                     break;
+                case "join":
+                    PhotonServer.Join(words[1]);
+                    break;
+                case "spawn":
+                    var flag = UnityEngine.Object.FindObjectsOfType<Flag>().First(f => f.StartingOwner == 1);
+                    PhotonServer.Instantiate(PhotonServer.Find(words[1]), Assets.Players[0].name, flag.SpawnObject.position);
+                    break;
+                case "event":
+                    var values = words.Skip(3).ToArray();
+                    object content = !values.All(v => int.TryParse(v, out _)) ? values
+                        : values.Length == 1 ? int.Parse(values[0]) : values.Select(int.Parse).ToArray();
+                    PhotonServer.RaiseEvent(PhotonServer.Find(words[1]), byte.Parse(words[2]), content);
+                    break;
+                case "leave":
+                    PhotonServer.Leave(PhotonServer.Find(words[1]));
+                    break;
                 case "drop":
                     PhotonServer.Drop(DisconnectCause.ServerTimeout);
                     break;

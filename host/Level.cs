@@ -67,6 +67,13 @@ namespace Host
             game.statisticWindow = results.gameObject;
             game.killScoreText = Host.Build.Text("Kills", results);
             game.getRewardText = Host.Build.Text("Money", results);
+            var connection = Host.Build.Object("Connection", hud.transform, typeof(RectTransform), typeof(CanvasGroup));
+            var joined = Host.Build.Panel("Connected", connection.transform, false);
+            var left = Host.Build.Panel("Disconnected", connection.transform, false);
+            hud.GetComponent<GameplayCanvasContext>().Set("_connectionPlayersCanvasGroup", connection.GetComponent<CanvasGroup>())
+                .Set("_connectedPlayerTextElement", joined.gameObject).Set("_connectedPlayerNameText", Host.Build.Text("Name", joined))
+                .Set("_disconnectedPlayerTextElement", left.gameObject).Set("_disconnectedPlayerNameText", Host.Build.Text("Name", left))
+                .Set("_connectedPlayerUIPrefab", assets.PlayerRow).Set("_showConnectedPlayersUIElements", Host.Build.Panel("Players", hud.transform).gameObject);
             hud.GetComponent<HUDController>().Set("_winScreen", screens[0]).Set("_loseScreen", screens[1])
                 .Set("_flagElementPrefab", assets.FlagElement)
                 .Set("_pointsElementPrefab", assets.PointsElement)
@@ -314,7 +321,7 @@ namespace Host
         public static GameObject Player(string name, Assets assets)
         {
             var player = Host.Build.Object(name, null, typeof(PhotonView), typeof(CharacterController), typeof(Rigidbody), typeof(AudioSource), typeof(ObjectTracker),
-                typeof(MouseLook), typeof(PlayerController), typeof(PlayerInfo), typeof(PlayerState), typeof(PlayerMovement),
+                typeof(MouseLook), typeof(PlayerState), typeof(PlayerController), typeof(PlayerInfo), typeof(PlayerMovement),
                 typeof(NpcSpawnerController), typeof(WeaponInfoContainer));
             player.GetComponent<NpcSpawnerController>().Set("_layerMask", Assets.SCANNED).Set("_distanceToSpawnNear", 5f);
             player.tag = TagManager.Player;

@@ -18,6 +18,8 @@ namespace Solrovik
         /// </summary>
         public bool IsPlayers { get; set; }
 
+        private bool _isRemote;
+
         private void Start() => Destroy(gameObject, _lifeTime);
 
         private void OnCollisionEnter(Collision collision) => OnHit(collision);
@@ -26,7 +28,17 @@ namespace Solrovik
         /// Pushes the bullet along its forward direction. isRemote tells that the shooter is not
         /// the local player's weapon.
         /// </summary>
-        public void PushBullet(float force, bool isRemote) => GetComponent<Rigidbody>().AddForce(transform.forward * force);
+        public void PushBullet(float force, bool isRemote)
+        {
+            _isRemote = isRemote;
+            GetComponent<Rigidbody>().AddForce(transform.forward * force);
+        }
+
+        /// <summary>
+        /// A player's shot replayed from another client: only the shooter's own client deals its
+        /// damage.
+        /// </summary>
+        protected bool IsReplayed => _isRemote && IsPlayers;
 
         public void PushBulletDirectly(float force, Vector3 targetPoint, bool isRemote)
         {
@@ -49,7 +61,7 @@ namespace Solrovik
         /// </summary>
         protected virtual void OnHit(Collision collision)
         {
-            if (collision.collider.TryGetComponent(out ITakeDamage target) && target.IsAlive)
+            if (!IsReplayed && collision.collider.TryGetComponent(out ITakeDamage target) && target.IsAlive)
             {
                 target.TakeDamage(new Damage(bulletDamage, Owner));
                 if (IsPlayers && target is HitBoxController hitBox && hitBox.HitDamagePart == HitBoxController.DamagePart.Head)

@@ -17,7 +17,7 @@ namespace Solrovik
         protected override void OnHit(Collision collision)
         {
             // The explosion is made before base.OnHit, which may destroy the shell.
-            ExplosionController.MakeExplosion(explosionEffect, transform.position, explosionRadius, explosionDamage, effectLifeTime, Owner, explosionSoundSource);
+            ExplosionController.MakeExplosion(explosionEffect, transform.position, explosionRadius, IsReplayed ? 0 : explosionDamage, effectLifeTime, Owner, explosionSoundSource);
             base.OnHit(collision);
         }
     }

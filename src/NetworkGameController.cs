@@ -308,22 +308,22 @@ namespace Solrovik
 
         private void CreatePlayer()
 		{
-			// Only when not playing over the network is the local player spawned here, at the
-			// first flag with starting owner 1; First throws if none exists.
+			// The local player is spawned at the first flag with starting owner 1, through the
+			// network in a room; First throws if none exists.
+			var flag = _allFlags.First(x => x.StartingOwner == 1);
+
 			if (!NetworkMainController.IsPlayingNet)
-			{
-				var flag = _allFlags.First(x => x.StartingOwner == 1);
-
 				LocalPlayer = Instantiate(_currentPlayerPrefab, flag.SpawnObject.position, Quaternion.identity, flag.transform);
-				LocalPlayer.name = "[LocalPlayer]";
+			else
+				LocalPlayer = InstantiateNetObject(_currentPlayerPrefab.name, flag.SpawnObject.position, Quaternion.identity);
+			LocalPlayer.name = "[LocalPlayer]";
 
-				_localPlayerView = LocalPlayer.GetComponentInChildren<PhotonView>(true);
-				_localPlayerState = LocalPlayer.GetComponentInChildren<PlayerState>(true);
-				_localPlayerController = LocalPlayer.GetComponentInChildren<PlayerController>(true);
-				_localPlayerInfo = LocalPlayer.GetComponentInChildren<PlayerInfo>(true);
+			_localPlayerView = LocalPlayer.GetComponentInChildren<PhotonView>(true);
+			_localPlayerState = LocalPlayer.GetComponentInChildren<PlayerState>(true);
+			_localPlayerController = LocalPlayer.GetComponentInChildren<PlayerController>(true);
+			_localPlayerInfo = LocalPlayer.GetComponentInChildren<PlayerInfo>(true);
 
-				AddPlayer(LocalPlayer);
-			}
+			AddPlayer(LocalPlayer);
 		}
 
 		private void CreateBotCommanders()

@@ -87,6 +87,7 @@ namespace Solrovik
 		public static event System.Action<int[]> PlayerHealthOrArmorUpgraded;
 		public static event System.Action<int> PlayerDied;
 		public static event System.Action<int> PlayerResurrected;
+		public static event System.Action<int[]> PlayerGotDamaged;
         public static event System.Action<int[]> PlayerWeaponChange;
         public static event System.Action<int[]> PlayerSetSkin;
         public static event System.Action<int[]> PlayerActivatedFlashlight;
@@ -523,9 +524,12 @@ namespace Solrovik
 						}
 						break;
 					}
-				// Received but not acted on.
 				case PLAYER_GOT_DAMAGED_EVENT_CODE:
 					{
+						if (photonEvent.CustomData is int[] contentData && contentData.Length >= 2)
+						{
+							PlayerGotDamaged?.Invoke(contentData);
+						}
 						break;
 					}
 

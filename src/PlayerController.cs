@@ -201,8 +201,9 @@ namespace Solrovik
             var eventBehaviours = transform.root.GetComponentsInChildren<AnimationEventBehaviour>();
             _animatorEvents = eventBehaviours[0].IsCallingEvents ? eventBehaviours[0] : eventBehaviours[1];
             // Team comes from the Flag under the original parent, so this must run before
-            // SetParent(null) detaches the player.
-            var flag = transform.parent.GetComponentInChildren<Flag>(true);
+            // SetParent(null) detaches the player. A player spawned over the network has no
+            // parent and takes the players' flag, starting owner 1.
+            var flag = transform.parent != null ? transform.parent.GetComponentInChildren<Flag>(true) : FindObjectsOfType<Flag>().First(x => x.StartingOwner == 1);
             _teamId = flag.StartingOwner;
             transform.SetParent(null);
             SubscribeEvents();
@@ -230,6 +231,8 @@ namespace Solrovik
                 gameObject.name = "[RemotePlayer]";
                 
                 NetworkGameController.AddPlayer(gameObject);
+                // There is one skin, index 0; its event also builds the newcomer's copy of our body.
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_SET_SKIN_EVENT_CODE, new[] { NetworkGameController.LocalPlayerPhotonViewID, 0 });
                 int[] data1 = { NetworkGameController.LocalPlayerPhotonViewID, NetworkGameController.LocalPlayerController.CurrentWeapon.WeaponIndex };
                 NetDebug.Log($"Calling player weapon change event with id {data1[0]} and weapon index {data1[1]}");
                 NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_WEAPON_CHANGE_EVENT_CODE, data1);
@@ -294,10 +297,14 @@ namespace Solrovik
             NetworkMainController.PlayerSetSkin += OnPlayerSetSkinOverNet;
             NetworkMainController.PlayerWeaponChange += OnPlayerWeaponChangeOverNet;
             NetworkMainController.PlayerShot += OnPlayerShootOverNet;
-            _input.BotBuyInputChanged += OnBotBuyInputChanged;
-            _input.AttackCommand += SendBotAttackCommand;
-            _input.FollowOwnerCommand += SendBotFollowCommand;
-            _input.CaptureFlagCommand += SendBotCaptureCommand;
+            // Only our own player answers the keyboard; remote copies follow their owners' events.
+            if (_photonView.IsMine)
+            {
+                _input.BotBuyInputChanged += OnBotBuyInputChanged;
+                _input.AttackCommand += SendBotAttackCommand;
+                _input.FollowOwnerCommand += SendBotFollowCommand;
+                _input.CaptureFlagCommand += SendBotCaptureCommand;
+            }
             _playerState.MoneyAmountChanged += UpdateBotBuyingAbility;
             _pointsCounter.RoundEnded += OnRoundEnd;
             _animatorEvents.OnWeaponHidden += OnWeaponChanging;

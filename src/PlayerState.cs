@@ -167,6 +167,9 @@ namespace Solrovik
                 NetworkMainController.PlayerDied += OnDieOverNet;
                 NetworkMainController.PlayerResurrected += OnResurrectOverNet;
             }
+            // The host deals the damage to every player and sends it to the player's own client.
+            else if (!NetworkMainController.IsHost)
+                NetworkMainController.PlayerGotDamaged += OnTakeDamageOverNet;
         }
 
         private void OnEnable()
@@ -217,6 +220,7 @@ namespace Solrovik
             NetworkMainController.PlayerStartName -= OnPlayerStartNameOverNet;
             NetworkMainController.PlayerDied -= OnDieOverNet;
             NetworkMainController.PlayerResurrected -= OnResurrectOverNet;
+            NetworkMainController.PlayerGotDamaged -= OnTakeDamageOverNet;
 
             NetworkGameController.RemovePlayer(gameObject);
 
@@ -389,6 +393,8 @@ namespace Solrovik
         /// </summary>
         public void OnDie()
         {
+            if (_playerView.IsMine)
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_DIED_EVENT_CODE, _playerView.Owner.ActorNumber);
             List<Flag> teamFlags = _pointsCounter.FlagsOnScene.Where(x => x.TeamId == _playerController.TeamId).ToList();
 
             if(teamFlags.Count> 0 )
@@ -478,6 +484,8 @@ namespace Solrovik
             // and also sends the new values to the other players.
             TakeHealing(10000000);
             CurrentArmor = MaxArmor;
+            if (_playerView.IsMine)
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_RESURRECTED_EVENT_CODE, _playerView.Owner.ActorNumber);
             WindowManager.Instance.SubscribeAllAgain();
             HUDController.Instance.TemporaryDeathScreen.SetActive(false);
         }

@@ -262,10 +262,14 @@ namespace Solrovik
 
         private void SubscribeEvents()
         {
-            _input.LeftMousePressed += OnShootingPressed;
-            _input.RightMousePressed += OnAimingPressed;
-            _input.ReloadPressed += OnReloadPressed;
-            _input.RemoveWeaponPressed += OnRemovePressed;
+            // A remote player's copy shoots only through OnShootOverNet.
+            if (_playerController.PhotonView.IsMine)
+            {
+                _input.LeftMousePressed += OnShootingPressed;
+                _input.RightMousePressed += OnAimingPressed;
+                _input.ReloadPressed += OnReloadPressed;
+                _input.RemoveWeaponPressed += OnRemovePressed;
+            }
             _animatorEvents.OnShootStart += ShootStart;
             _animatorEvents.OnShootEnd += ShootEnd;
             _animatorEvents.OnReloadStart += ReloadStart;
@@ -922,8 +926,8 @@ namespace Solrovik
             bullet.IsPlayers = true;
             bullet.bulletDamage = _bulletDamage;
 
-            // Always false here, including shots replayed from the network through OnShootOverNet.
-            bool bulletIsRemote = false;
+            // A shot replayed from the network through OnShootOverNet comes from a remote copy.
+            bool bulletIsRemote = !_playerController.PhotonView.IsMine;
             if (IsAiming)
             {
                 bullet.PushBullet(_bulletForce, bulletIsRemote);
