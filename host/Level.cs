@@ -368,6 +368,7 @@ namespace Host
 
             var model = Host.Build.Object("Model", player.transform, typeof(Animator), typeof(AnimationEventBehaviour), typeof(AimIK), typeof(LimbIK), typeof(SecondHandOnGun));
             model.GetComponent<Animator>().runtimeAnimatorController = assets.BodyController;
+            model.GetComponent<AnimationEventBehaviour>().Set("_isCallingEvents", true);
             var mesh = Host.Build.Object("Mesh", model.transform, typeof(SkinnedMeshRenderer));
             var weaponContainer = Host.Build.Object("WeaponContainer", model.transform);
             var thirdPersonWeapons = new[] { "Samurai", "Killer", "Sniper" }.Select(w => Host.Build.Object(w, weaponContainer.transform)).ToArray();

@@ -231,8 +231,6 @@ namespace Solrovik
                 gameObject.name = "[RemotePlayer]";
                 
                 NetworkGameController.AddPlayer(gameObject);
-                // There is one skin, index 0; its event also builds the newcomer's copy of our body.
-                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_SET_SKIN_EVENT_CODE, new[] { NetworkGameController.LocalPlayerPhotonViewID, 0 });
                 int[] data1 = { NetworkGameController.LocalPlayerPhotonViewID, NetworkGameController.LocalPlayerController.CurrentWeapon.WeaponIndex };
                 NetDebug.Log($"Calling player weapon change event with id {data1[0]} and weapon index {data1[1]}");
                 NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_WEAPON_CHANGE_EVENT_CODE, data1);

@@ -189,11 +189,12 @@ namespace UnityEngine
         {
             if (_suspended > 0 || !gameObject.activeInHierarchy)
                 return;
-            foreach (var go in Hierarchy(gameObject).ToList())
+            // Every object active when the activation begins is woken, even one that an earlier Awake turns off.
+            foreach (var go in Hierarchy(gameObject).Where(g => g.activeInHierarchy).ToList())
             {
                 foreach (var behaviour in go.components.OfType<Behaviour>().ToList())
                 {
-                    if (behaviour.destroyed || !go.activeInHierarchy)
+                    if (behaviour.destroyed)
                         continue;
                     if (!behaviour.awoken)
                     {
