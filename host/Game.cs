@@ -174,6 +174,9 @@ namespace Host
                         { "curScn", map }
                     }, 4, "Host");
                     break;
+                case "join" or "spawn" or "event" or "leave" when PhotonNetwork.CurrentRoom == null || words[0] != "join" && PhotonServer.Find(words[1]) == null:
+                    _output.WriteLine($"No room, or no {words[1]} in it");
+                    break;
                 case "join":
                     PhotonServer.Join(words[1]);
                     break;
