@@ -151,7 +151,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AClientShowsTheHostsVictoryAndLeavesWhenTheHostDoes()
+        public void AClientTakesTheHostsDamageShowsItsVictoryAndLeavesWhenTheHostDoes()
         {
             Game.Execute("net room Beta eu 12");
             Game.Execute("click Canvas/Menu/Find");
@@ -160,6 +160,12 @@ namespace Game.Tests
             Game.Execute("click Canvas/Lobby/Connecting/Connect");
             Game.Execute("frames 30");
             Assert.Equal(2, NetworkGameController.LocalPlayerPhotonViewID);
+
+            // The host deals the damage to our player and sends it to us.
+            var armor = NetworkGameController.LocalPlayerState.CurrentArmor;
+            Game.Execute("net event Host 9 2 30");
+            Game.Execute("frames 2");
+            Assert.Equal(armor - 30, NetworkGameController.LocalPlayerState.CurrentArmor);
 
             Game.Execute("net event Host 27 0");
             Game.Execute("seconds 3");
