@@ -103,6 +103,7 @@ namespace Host
             .State("Idle", 1f, loop: true)
             .State("RootDead", 2f).Event(0f, "OnDeadStart").Event(2f, "OnDeadEnd")
             .State("RootResurrect", 1.5f).Event(0f, "OnResurrectStart").Event(1.5f, "OnResurrectEnd").Then("Idle"));
+        public AnimatorController DefeatController { get; } = Controller("Defeat", c => c.State("AnimationDead", 1f).State("AnimationResurrect", 1f));
         public AnimatorController ArmsController { get; } = Controller("Arms", c => c
             .State("Idle", 1f, loop: true).When("IsShooting", false).When("IsReload", false)
             .State("Shoot", 0.12f, loop: true).When("IsShooting", true).When("IsReload", false).Event(0.02f, "ShootStart").Event(0.1f, "ShootEnd")

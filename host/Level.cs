@@ -24,7 +24,7 @@ namespace Host
             ground.GetComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             var fall = Host.Build.Object("FallingPrevention", null, typeof(BoxCollider), typeof(FallingPreventionTrigger));
-            fall.transform.position = new Vector3(0f, -20f, 0f);
+            fall.transform.position = new Vector3(0f, -3f, 0f);
             fall.GetComponent<BoxCollider>().size = new Vector3(400f, 2f, 400f);
             fall.GetComponent<BoxCollider>().isTrigger = true;
             fall.GetComponent<FallingPreventionTrigger>().Set("_groundLayer", (LayerMask)1);
@@ -59,10 +59,13 @@ namespace Host
             hud.GetComponent<WindowController>().defaultWindow = true;
             var screens = new[] { "_winScreen", "_loseScreen" }.Select(screen =>
             {
-                var panel = Host.Build.Panel(screen, hud.transform, false);
+                var panel = Host.Build.Panel(screen, canvas, false);
                 Host.Build.Button("Results", panel, game.DisplayResult);
                 return panel.gameObject;
             }).ToArray();
+            screens[1].AddComponent<Animator>().runtimeAnimatorController = assets.DefeatController;
+            game.victoryScreen = screens[0];
+            game.defeatScreen = screens[1];
             var results = Host.Build.Panel("Results", canvas, false);
             game.statisticWindow = results.gameObject;
             game.killScoreText = Host.Build.Text("Kills", results);
@@ -80,6 +83,10 @@ namespace Host
                 .Set("_flagSprites", Enumerable.Range(1, 3).Select(i => new Sprite { name = $"Flag{i}" }).ToArray())
                 .Set("_botIcons", Enumerable.Range(1, 7).Select(i => Host.Build.Object($"BotIcon{i}", hud.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>()).ToArray())
                 .Set("_botFillableIcons", Enumerable.Range(1, 7).Select(i => Host.Build.Object($"BotFill{i}", hud.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>()).ToArray());
+            // The screens and marks that the code turns on start hidden.
+            foreach (var (component, field) in new (Component, string)[] { (hud.GetComponent<HUDController>(), "_temporaryDeathScreen"), (hud.GetComponent<HUDController>(), "_interactivePrompt"),
+                (hud.GetComponent<GameplayCanvasContext>(), "_auromaticRifleCrosshair"), (hud.GetComponent<GameplayCanvasContext>(), "_sniperCrosshair") })
+                component.Set(field, Host.Build.Panel(field, hud.transform, false).gameObject);
             BotShop(canvas);
             var pause = Host.Build.Object("PauseMenu", canvas, typeof(RectTransform), typeof(PauseMenuController), typeof(WindowController));
             var pauseWindow = pause.GetComponent<WindowController>();
@@ -267,7 +274,8 @@ namespace Host
             var blinking = lamp.GetComponent<LightBlinkingController>();
             blinking.controlingLight = lamp.GetComponent<Light>();
             blinking.curves = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f), AnimationCurve.Linear(0f, 1f, 1f, 0.2f) };
-            Host.Build.Object("FlickeringLamp", null, typeof(Light), typeof(LightControl)).GetComponent<LightControl>()
+            var flickering = Host.Build.Object("FlickeringLamp", null, typeof(Light), typeof(LightControl));
+            flickering.GetComponent<LightControl>().Set("_light", flickering.GetComponent<Light>())
                 .Set("_minLightEnable", 0.5f).Set("_maxLightEnable", 2f).Set("_minLightDisable", 0.1f).Set("_maxLightDisable", 0.5f);
             var sparks = Host.Build.Object("Sparks", null, typeof(ParticleSystem), typeof(ParticleControl));
             sparks.GetComponent<ParticleControl>().Set("particleSystem", sparks.GetComponent<ParticleSystem>()).Set("minDelay", 1).Set("maxDelay", 3);

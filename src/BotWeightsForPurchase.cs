@@ -94,8 +94,7 @@ namespace Solrovik
 
         public bool CanAfforSomeTurret(int money)
         {
-            // Assumes band 0 holds the cheapest price, as for bots.
-            if (TurretWeights.Length == 0 || TurretWeights[0].MinimalPrice > money)
+            if (TurretWeights.Length == 0 || TurretWeights[1].MinimalPrice > money)
             {
                 return false;
             }
@@ -108,7 +107,7 @@ namespace Solrovik
         /// </summary>
         public bool CanAffordTwoTurrets(int money)
         {
-            if (TurretWeights.Length == 0 || TurretWeights[0].MinimalPrice * 2 > money)
+            if (TurretWeights.Length == 0 || TurretWeights[1].MinimalPrice * 2 > money)
             {
                 return false;
             }

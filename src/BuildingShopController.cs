@@ -31,9 +31,10 @@ namespace Solrovik
         public event Action<GameObject> BuildingSelected;
 
         /// <summary>
-        /// Setting a different non-null item is the purchase: it raises BuildingSelected, deducts
-        /// the cost and closes the window. Setting the same item again does nothing, and setting
-        /// null only clears the selection.
+        /// Setting a different non-null item is the purchase: with a building place ready, it raises
+        /// BuildingSelected, deducts the cost and counts the structure; the window closes either
+        /// way. Setting the same item again does nothing, and setting null only clears the
+        /// selection.
         /// </summary>
         public BuildingShopItem SelectedItemButtonController
         {

@@ -57,7 +57,8 @@ namespace Solrovik
         }
 
         /// <summary>
-        /// The local player's bullets count the head shots they land and the kills they make.
+        /// The local player's bullets count the head shots they land and the kills they make, and
+        /// show the hit on the crosshair.
         /// </summary>
         protected virtual void OnHit(Collision collision)
         {
@@ -68,6 +69,8 @@ namespace Solrovik
                     StatisticsManager.IncreaseHeadshotsStatistic();
                 if (IsPlayers && !target.IsAlive)
                     StatisticsManager.IncreaseKillsStatistic();
+                if (IsPlayers)
+                    Crosshair.Instance.onEnemyHit(target);
             }
             Destroy(gameObject);
         }

@@ -55,12 +55,13 @@ namespace Solrovik
         }
 
         /// <summary>
-        /// Null paints white, a target on the local player's team paints green, and enemies paint
-        /// red. An enemy Flag paints green. Any other TargetType leaves the colour as it was.
+        /// Null, or a damageable with no target, paints white, a target on the local player's team
+        /// paints green, and enemies paint red. An enemy Flag paints green. Any other TargetType
+        /// leaves the colour as it was.
         /// </summary>
         private void PaintCrosshair(ITakeDamage damagable)
         {
-            if (damagable == null)
+            if (damagable == null || damagable.Target == null)
             {
                 PaintCrosshair(Color.white);
                 return;

@@ -206,6 +206,7 @@ namespace Solrovik
                 IsRoundEnded = true;
                 RoundEnded?.Invoke(NetPlayerSingleton<PlayerController>.Instance.TeamId);
                 HUDController.Instance.WinScreen.SetActive(true);
+                GameManager.Instance.EndGame(true);
 
                 _input.SpacePressed += RepeatGame;
                 _input.CancelPressed += ExitGame;
@@ -271,6 +272,7 @@ namespace Solrovik
                 {
                     HUDController.Instance.LoseScreen.SetActive(true);
                 }
+                GameManager.Instance.EndGame(teamWinnerIndex == NetworkGameController.LocalPlayerController.TeamId);
 
                 _input.SpacePressed += RepeatGame;
                 _input.CancelPressed += ExitGame;

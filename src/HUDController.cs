@@ -368,14 +368,10 @@ namespace Solrovik
         /// Unsubscribing here as well as in OnDestroy is harmless, since removing a handler that is
         /// not attached does nothing.
         /// </summary>
-        /// <summary>
-        /// Hides the HUD's interface, not its object, so the win and lose screens under it can
-        /// show.
-        /// </summary>
         private void OnRoundEnd(int teamId)
         {
             UnsubscribeEvents();
-            HudInterface.SetActive(false);
+            gameObject.SetActive(false);
         }
 
         private void PlaySound(AudioClip sound)

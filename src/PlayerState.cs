@@ -371,6 +371,7 @@ namespace Solrovik
                 // A respawned remote player cannot be hurt for 1.2 seconds.
                 IsImmortal = true;
                 CurrentHealth = MaxHealth;
+                CurrentArmor = MaxArmor;
                 UpdateConnectedPlayerUIArmor(MaxArmor, CurrentArmor);
                 UpdateConnectedPlayerUIHealth(MaxHealth, CurrentHealth);
                 UpdateConnectedPlayerUIIcon(Color.white);
@@ -393,8 +394,10 @@ namespace Solrovik
         /// </summary>
         public void OnDie()
         {
-            if (_playerView.IsMine)
-                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_DIED_EVENT_CODE, _playerView.Owner.ActorNumber);
+            // Another player's copy does not die here; its owner's PLAYER_DIED event shows it.
+            if (!_playerView.IsMine)
+                return;
+            NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_DIED_EVENT_CODE, _playerView.Owner.ActorNumber);
             List<Flag> teamFlags = _pointsCounter.FlagsOnScene.Where(x => x.TeamId == _playerController.TeamId).ToList();
 
             if(teamFlags.Count> 0 )

@@ -954,16 +954,34 @@ namespace Solrovik
 
         #region Stabilization
 
+        /// <summary>
+        /// Over the stabilization timer the view goes back by the kick that the burst added: the
+        /// body turns back and the camera comes down. A new burst stops the return.
+        /// </summary>
         private void StartStabilization(Vector3 currentPosition)
         {
+            EndStabilization();
+            _stabilizationPosition = currentPosition + new Vector3(-_spreading.x, _spreading.y, 0f);
+            _stabilisationTick = currentPosition;
+            _spreading = new Vector3();
+            _stabilazeTween = DOVirtual.Float(0f, 1f, _deltaStabilization, part => Stabilize(Vector3.Lerp(currentPosition, _stabilizationPosition, part)));
         }
 
+        /// <summary>
+        /// Moves the view by the return's step since the last one, so the player's own look
+        /// meanwhile stays.
+        /// </summary>
         private void Stabilize(Vector3 currentPositionMove)
         {
+            var step = currentPositionMove - _stabilisationTick;
+            _stabilisationTick = currentPositionMove;
+            PlayerMouseLook.RotationX += step.x;
+            CameraMouseLook.RotationY += step.y;
         }
 
         private void EndStabilization()
         {
+            _stabilazeTween?.Kill();
         }
 
         #endregion

@@ -98,8 +98,7 @@ namespace Solrovik
             }
         }
         /// <summary>
-        /// Resets only through SetToZeroStatisticsForGame; nothing here adds match values to the
-        /// totals except for structures.
+        /// Resets only through SetToZeroStatisticsForGame.
         /// </summary>
         public static int AmountStructuresBuiltForGame   { get; private set; }
         
@@ -155,10 +154,6 @@ namespace Solrovik
             AmountHeadshotsForGame += value;
         }
 
-        /// <summary>
-        /// This is the only counter shown that updates the saved total at the same time as the
-        /// match value.
-        /// </summary>
         public static void IncreaseStructuresBuiltStatistic(int value)
         {
             AmountStructuresBuiltForGame += value;

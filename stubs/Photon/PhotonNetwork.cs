@@ -243,8 +243,9 @@ namespace Photon.Pun
             else if (room == CurrentRoom && player != LocalPlayer)
             {
                 Later(() => Callback(c => c.OnPlayerLeftRoom(player)));
+                var master = room.MasterClient;
                 if (wasMaster)
-                    Later(() => Callback(c => c.OnMasterClientSwitched(room.MasterClient)));
+                    Later(() => Callback(c => c.OnMasterClientSwitched(master)));
             }
         }
 

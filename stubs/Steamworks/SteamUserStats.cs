@@ -38,7 +38,9 @@ namespace Steamworks
         {
             if (name == null)
                 return false;
-            _achieved.Add(name);
+            // The Steam client's notice of an achievement unlocked.
+            if (_achieved.Add(name))
+                Debug.Log($"Achievement unlocked: {name}");
             return true;
         }
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using Host;
 using Solrovik;
 using UnityEngine;
 using Xunit;
@@ -133,6 +134,58 @@ namespace Game.Tests
             Game.Execute("seconds 20");
             Assert.Contains(Commanders, c => c.GetComponent<NpcSpawnerController>().Bots.Count > 0);
             Assert.True(Player.CurrentArmor + Player.CurrentHealth < armour);
+        }
+
+        /// <summary>
+        /// With every turret broken, Flag2 goes to the player and Flag3 to Flag2's commander; the
+        /// commander, killed, comes back at Flag3 and goes to take Flag2 back.
+        /// </summary>
+        private static void LoseFlag2ToThePlayer(Flag flag2, CommanderController commander)
+        {
+            foreach (var turret in Object.FindObjectsOfType<TurretController>())
+                turret.GetComponent<BuildingState>().TakeDamage(new Damage(100000));
+            foreach (var (flag, team) in new[] { (flag2, 1), (GameObject.Find("Flag3").GetComponent<Flag>(), 2) })
+                foreach (var owner in new[] { "SetTemporaryFlagOwner", "SetTotalFlagOwner" })
+                    typeof(Flag).GetMethod(owner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(flag, new object[] { team });
+            commander.TakeDamage(new Damage(100000));
+        }
+
+        [Fact]
+        public void ACommanderRetakingAFlagBuysTurretsForItsPlacesWhenItHasTheMoney()
+        {
+            var commander = Commanders.Single(c => c.TeamId == 2);
+            foreach (var other in Object.FindObjectsOfType<NpcController>().Where(n => n != commander))
+                Object.Destroy(other.gameObject);
+            // The player stands out of the commander's sight.
+            Player.GetComponent<CharacterController>().enabled = false;
+            Player.transform.position = new Vector3(-45f, 1f, -45f);
+            Player.GetComponent<CharacterController>().enabled = true;
+            foreach (var earning in Object.FindObjectsOfType<Flag>())
+                earning.Set("_moneyPerSecond", 0);
+            var flag = GameObject.Find("Flag2").GetComponent<Flag>();
+            var money = 800;
+            flag.OwnerChanged += f =>
+            {
+                if (f.TeamId == 2)
+                    typeof(CommanderController).GetProperty(nameof(CommanderController.Money)).SetValue(commander, money);
+            };
+            var bought = new System.Collections.Generic.List<(int cost, int money)>();
+            commander.TurretCreateCommand += (place, turret) => bought.Add((turret.GetComponent<BuildingState>().Cost, commander.Money));
+            LoseFlag2ToThePlayer(flag, commander);
+            Game.Execute("seconds 60");
+            Assert.Equal(2, flag.TeamId);
+            Assert.Equal(2, bought.Count);
+            Assert.Equal(800 - bought[0].cost, bought[0].money);
+            Assert.Equal(bought[0].money - bought[1].cost, bought[1].money);
+            Assert.All(flag.GetComponentsInChildren<BuildingPlace>(), p => Assert.NotNull(p.Building));
+
+            // With less than the turrets' least price the commander places none.
+            money = 399;
+            LoseFlag2ToThePlayer(flag, commander);
+            Game.Execute("seconds 60");
+            Assert.Equal(2, flag.TeamId);
+            Assert.Equal(2, bought.Count);
+            Assert.All(flag.GetComponentsInChildren<BuildingPlace>(), p => Assert.Null(p.Building));
         }
 
         [Fact]

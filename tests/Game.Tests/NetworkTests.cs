@@ -101,13 +101,16 @@ namespace Game.Tests
                 Assert.True(Bob.GetComponentInChildren<FlashlightController>(true).IsTernOn);
                 Assert.Contains(Object.FindObjectsOfType<GrenadeController>(), g => g.Owner == Bob);
 
+                // Bob's copy dies on our side: his own client shows his death, and our player goes on.
+                Bob.TakeDamage(new Damage(1000));
+                Assert.False(NetworkGameController.LocalPlayerController.IsControlLocked);
                 Game.Execute("net event Bob 5 2");
                 Game.Execute("frames 2");
                 var row = Bob.ConnectedPlayerUI;
                 Assert.Equal((0f, Color.red), (row.HealthImageBar.fillAmount, row.CharacterIcon.color));
                 Game.Execute("net event Bob 6 2");
                 Game.Execute("frames 2");
-                Assert.Equal((1f, Color.white), (row.HealthImageBar.fillAmount, row.CharacterIcon.color));
+                Assert.Equal((1f, 1f, Color.white), (row.HealthImageBar.fillAmount, row.ArmorImageBar.fillAmount, row.CharacterIcon.color));
 
                 // Our click shoots our weapon only, and the shot goes out with our actor number.
                 sent.Clear();
@@ -120,6 +123,29 @@ namespace Game.Tests
             {
                 NetworkMainController.PlayerShot -= Shot;
             }
+        }
+
+        [Fact]
+        public void TheHostsWinAtTheRoundsEndIsSentToTheClients()
+        {
+            HostARoom();
+            BobJoins();
+            var wins = 0;
+            void Won() => wins++;
+            NetworkMainController.OnWin += Won;
+            try
+            {
+                typeof(GamePointsCounter).GetProperty(nameof(GamePointsCounter.TimeLeftTillRoundEnd)).SetValue(Object.FindObjectOfType<GamePointsCounter>(), 0.1f);
+                Game.Execute("seconds 3");
+            }
+            finally
+            {
+                NetworkMainController.OnWin -= Won;
+            }
+            Assert.Equal(1, wins);
+            Assert.True(Object.FindObjectOfType<GameManager>().victoryScreen.activeSelf);
+            Assert.True(Host.Game.Find("Canvas/_winScreen/Results").activeInHierarchy);
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
@@ -175,6 +201,7 @@ namespace Game.Tests
             Game.Execute("frames 20");
             Assert.Null(PhotonNetwork.CurrentRoom);
             Assert.Equal((int)SceneNames.MainMenu, SceneManager.GetActiveScene().buildIndex);
+            Assert.Empty(Engine.Exceptions);
         }
     }
 }

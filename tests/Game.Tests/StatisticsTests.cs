@@ -81,8 +81,8 @@ namespace Game.Tests
             Game.Execute("frames 10");
             typeof(GamePointsCounter).GetProperty(nameof(GamePointsCounter.TimeLeftTillRoundEnd)).SetValue(Object.FindObjectOfType<GamePointsCounter>(), 0.1f);
             Game.Execute("frames 10");
-            var screen = Host.Game.Find("Canvas/HUD/_winScreen").activeInHierarchy ? "_winScreen" : "_loseScreen";
-            Game.Execute($"click Canvas/HUD/{screen}/Results");
+            var screen = Host.Game.Find("Canvas/_winScreen").activeInHierarchy ? "_winScreen" : "_loseScreen";
+            Game.Execute($"click Canvas/{screen}/Results");
             Assert.True(Host.Game.Find("Canvas/Results").activeSelf);
             Assert.Equal("1", TextAt("Canvas/Results/Kills"));
             Assert.Equal(StatisticsManager.AmountEarnedMoneysForGame.ToString(), TextAt("Canvas/Results/Money"));

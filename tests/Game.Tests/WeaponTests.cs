@@ -90,6 +90,48 @@ namespace Game.Tests
             Assert.Equal(Color.red, crosshair.color);
             Press("Mouse0");
             Assert.True(((RectTransform)crosshair.transform).anchoredPosition.x > 10f);
+
+            // The barrel can be damaged but is no target.
+            Player.GetComponent<MouseLook>().RotationX = -50.71f;
+            look.RotationY = 2.42f;
+            Game.Execute("frames 2");
+            Assert.Equal(Color.white, crosshair.color);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AHitOnAnEnemyPlaysTheHitMarkWhiteAndAKillRed()
+        {
+            var commander = Object.FindObjectOfType<CommanderController>();
+            commander.Agent.enabled = false;
+            commander.transform.position = new Vector3(Player.transform.position.x, 0f, Player.transform.position.z + 6f);
+            var hit = Host.Game.Find("Canvas/HUD/Crosshair/Hit");
+            Press("Mouse0");
+            Game.Execute("frames 10");
+            Assert.True(hit.GetComponent<Animation>().isPlaying);
+            Assert.Equal(Color.white, hit.GetComponent<Image>().color);
+            commander.TakeDamage(new Damage(commander.CurrentHealth - 1));
+            Press("Mouse0");
+            Game.Execute("frames 10");
+            Assert.Equal(Color.red, hit.GetComponent<Image>().color);
+        }
+
+        [Fact]
+        public void AfterABurstTheViewComesBackByItsKick()
+        {
+            Press("Main Weapon Select");
+            Game.Execute("seconds 1");
+            var camera = GameObject.Find("[LocalPlayer]/CameraRoot").GetComponent<MouseLook>();
+            var body = Player.GetComponent<MouseLook>();
+            var view = (camera.RotationY, body.RotationX);
+            Game.Execute("key Mouse0 down");
+            Game.Execute("frames 34");
+            Game.Execute("key Mouse0 up");
+            Assert.Equal(24, Player.CurrentWeapon.CurrentAmmunition);
+            Assert.True(camera.RotationY < view.Item1 - 5f);
+            Game.Execute("seconds 0.5");
+            Assert.Equal(view.Item1, camera.RotationY, 2);
+            Assert.Equal(view.Item2, body.RotationX, 2);
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace Game.Tests
             Game.Execute("seconds 1");
             Assert.True(counter.IsRoundEnded);
             Assert.NotEqual(-1, winner);
-            Assert.True(Host.Game.Find("Canvas/HUD/_winScreen").activeInHierarchy || Host.Game.Find("Canvas/HUD/_loseScreen").activeInHierarchy);
+            Assert.True(Host.Game.Find("Canvas/_winScreen").activeInHierarchy || Host.Game.Find("Canvas/_loseScreen").activeInHierarchy);
             Game.Execute("key Space down");
             Game.Execute("frames 3");
             Assert.False(counter.IsRoundEnded && counter != null);
@@ -93,7 +93,7 @@ namespace Game.Tests
             Game.Execute("seconds 12");
             Assert.True(counter.IsRoundEnded);
             Assert.Equal(1, winner);
-            Assert.True(Host.Game.Find("Canvas/HUD/_winScreen").activeInHierarchy);
+            Assert.True(Host.Game.Find("Canvas/_winScreen").activeInHierarchy);
         }
 
         [Fact]
