@@ -144,9 +144,8 @@ namespace Game.Tests
         {
             foreach (var turret in Object.FindObjectsOfType<TurretController>())
                 turret.GetComponent<BuildingState>().TakeDamage(new Damage(100000));
-            foreach (var (flag, team) in new[] { (flag2, 1), (GameObject.Find("Flag3").GetComponent<Flag>(), 2) })
-                foreach (var owner in new[] { "SetTemporaryFlagOwner", "SetTotalFlagOwner" })
-                    typeof(Flag).GetMethod(owner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(flag, new object[] { team });
+            GiveFlag(flag2, 1);
+            GiveFlag(GameObject.Find("Flag3").GetComponent<Flag>(), 2);
             commander.TakeDamage(new Damage(100000));
         }
 
@@ -200,8 +199,7 @@ namespace Game.Tests
             Assert.Equal(-1, teamOut);
 
             var flag = GameObject.Find("Flag2").GetComponent<Flag>();
-            foreach (var owner in new[] { "SetTemporaryFlagOwner", "SetTotalFlagOwner" })
-                typeof(Flag).GetMethod(owner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(flag, new object[] { 1 });
+            GiveFlag(flag, 1);
             commander.TakeDamage(new Damage(10000));
             Game.Execute("seconds 12");
             Assert.Equal(2, teamOut);

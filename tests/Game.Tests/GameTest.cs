@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Host;
+using Solrovik;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -28,6 +29,17 @@ namespace Game.Tests
 
         /// <summary>Runs the start until the main menu stands.</summary>
         protected void ReachMainMenu() => Game.Execute("frames 20");
+
+        /// <summary>The round's time left, as if that much of it were still to run.</summary>
+        protected static void SetRoundTimeLeft(float seconds)
+            => typeof(GamePointsCounter).GetProperty(nameof(GamePointsCounter.TimeLeftTillRoundEnd)).SetValue(UnityEngine.Object.FindObjectOfType<GamePointsCounter>(), seconds);
+
+        /// <summary>The flag taken by a team at once, as a finished capture leaves it.</summary>
+        protected static void GiveFlag(Flag flag, int team)
+        {
+            foreach (var owner in new[] { "SetTemporaryFlagOwner", "SetTotalFlagOwner" })
+                typeof(Flag).GetMethod(owner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(flag, new object[] { team });
+        }
 
         protected static string TextAt(string path)
             => Host.Game.Find(path).GetComponent<UnityEngine.UI.Text>()?.text ?? Host.Game.Find(path).GetComponent<TMPro.TMP_Text>().text;

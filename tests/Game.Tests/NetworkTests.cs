@@ -135,7 +135,7 @@ namespace Game.Tests
             NetworkMainController.OnWin += Won;
             try
             {
-                typeof(GamePointsCounter).GetProperty(nameof(GamePointsCounter.TimeLeftTillRoundEnd)).SetValue(Object.FindObjectOfType<GamePointsCounter>(), 0.1f);
+                SetRoundTimeLeft(0.1f);
                 Game.Execute("seconds 3");
             }
             finally

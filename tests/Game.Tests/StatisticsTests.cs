@@ -79,7 +79,7 @@ namespace Game.Tests
             Game.Execute("key Mouse0 down");
             Game.Execute("key Mouse0 up");
             Game.Execute("frames 10");
-            typeof(GamePointsCounter).GetProperty(nameof(GamePointsCounter.TimeLeftTillRoundEnd)).SetValue(Object.FindObjectOfType<GamePointsCounter>(), 0.1f);
+            SetRoundTimeLeft(0.1f);
             Game.Execute("frames 10");
             var screen = Host.Game.Find("Canvas/_winScreen").activeInHierarchy ? "_winScreen" : "_loseScreen";
             Game.Execute($"click Canvas/{screen}/Results");

@@ -32,9 +32,6 @@ namespace Game.Tests
             body.enabled = true;
         }
 
-        private static void SetRoundTimeLeft(float seconds)
-            => typeof(GamePointsCounter).GetProperty(nameof(GamePointsCounter.TimeLeftTillRoundEnd)).SetValue(Object.FindObjectOfType<GamePointsCounter>(), seconds);
-
         [Fact]
         public void ThePlayerCapturesAnEnemyFlagButNotAMainBase()
         {
@@ -86,8 +83,7 @@ namespace Game.Tests
             foreach (var commander in Object.FindObjectsOfType<CommanderController>())
             {
                 var flag = FlagAt(commander.TeamId == 2 ? "Flag2" : "Flag3");
-                foreach (var owner in new[] { "SetTemporaryFlagOwner", "SetTotalFlagOwner" })
-                    typeof(Flag).GetMethod(owner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(flag, new object[] { 1 });
+                GiveFlag(flag, 1);
                 commander.TakeDamage(new Damage(100000));
             }
             Game.Execute("seconds 12");
