@@ -131,7 +131,12 @@ namespace Game.Tests
         {
             Assert.Equal(2, Commanders.Length);
             var armour = Player.CurrentArmor + Player.CurrentHealth;
-            Game.Execute("seconds 20");
+            for (var second = 0; second < 20; second++)
+            {
+                Game.Execute("seconds 1");
+                Assert.All(Commanders, c => Assert.True(c.Money >= 0));
+            }
+
             Assert.Contains(Commanders, c => c.GetComponent<NpcSpawnerController>().Bots.Count > 0);
             Assert.True(Player.CurrentArmor + Player.CurrentHealth < armour);
         }
@@ -171,7 +176,7 @@ namespace Game.Tests
             var bought = new System.Collections.Generic.List<(int cost, int money)>();
             commander.TurretCreateCommand += (place, turret) => bought.Add((turret.GetComponent<BuildingState>().Cost, commander.Money));
             LoseFlag2ToThePlayer(flag, commander);
-            Game.Execute("seconds 60");
+            Game.Execute("seconds 90");
             Assert.Equal(2, flag.TeamId);
             Assert.Equal(2, bought.Count);
             Assert.Equal(800 - bought[0].cost, bought[0].money);
@@ -181,7 +186,7 @@ namespace Game.Tests
             // With less than the turrets' least price the commander places none.
             money = 399;
             LoseFlag2ToThePlayer(flag, commander);
-            Game.Execute("seconds 60");
+            Game.Execute("seconds 90");
             Assert.Equal(2, flag.TeamId);
             Assert.Equal(2, bought.Count);
             Assert.All(flag.GetComponentsInChildren<BuildingPlace>(), p => Assert.Null(p.Building));
