@@ -96,6 +96,7 @@ namespace Host
             unit.layer = Assets.UNIT_LAYER;
             unit.tag = TagManager.Enemy;
             unit.GetComponent<ObjectTracker>().Set("_objectType", TrackableObjects.NPC).Set("_markerPrefab", marker);
+            unit.GetComponent<NavMeshAgent>().stoppingDistance = 2f;
             unit.GetComponent<Rigidbody>().isKinematic = true;
             var body = unit.GetComponent<CapsuleCollider>();
             body.isTrigger = true;

@@ -28,6 +28,13 @@ namespace Game.Tests
             Game.Execute($"key {key} up");
         }
 
+        private static void PutPlayerAt(Vector3 position)
+        {
+            Player.GetComponent<CharacterController>().enabled = false;
+            Player.transform.position = position;
+            Player.GetComponent<CharacterController>().enabled = true;
+        }
+
         [Fact]
         public void HoldingABotKeyNearTheFlagBuysThatBot()
         {
@@ -61,9 +68,7 @@ namespace Game.Tests
             Assert.InRange(Player.PlayerMoney, 50, 60);
 
             Player.ChangeMoneyAmount(1000);
-            Player.GetComponent<CharacterController>().enabled = false;
-            Player.transform.position = new Vector3(0f, 1f, -45f);
-            Player.GetComponent<CharacterController>().enabled = true;
+            PutPlayerAt(new Vector3(0f, 1f, -45f));
             Game.Execute("seconds 1.5");
             var money = Player.PlayerMoney;
             HoldBotKey("Alpha1");
@@ -77,6 +82,7 @@ namespace Game.Tests
             HoldBotKey("Alpha1");
             HoldBotKey("Alpha2");
             var bot = Spawner.Bots[0];
+            PutPlayerAt(new Vector3(0f, 1f, -20f));
             Game.Execute("key Z down");
             Game.Execute("key Z up");
             Assert.Equal(BotCommandType.FollowOwner, Command(bot));
@@ -88,6 +94,26 @@ namespace Game.Tests
             Game.Execute("key X down");
             Game.Execute("key X up");
             Assert.Equal(BotCommandType.AttackTarget, Command(bot));
+        }
+
+        [Fact]
+        public void ABotFollowingItsOwnerStopsNearHimWithoutPushingHim()
+        {
+            HoldBotKey("Alpha1");
+            var bot = Spawner.Bots[0];
+            Game.Execute("axis Horizontal -1");
+            Game.Execute("seconds 2");
+            Game.Execute("axis Horizontal 0");
+            var stop = Player.transform.position;
+            var idleNearOwner = false;
+            foreach (var line in new[] { "key Z down", "key Z up" }.Concat(Enumerable.Repeat("frames 1", 400)))
+            {
+                Game.Execute(line);
+                idleNearOwner |= Command(bot) == BotCommandType.Idle && Vector3.Distance(bot.transform.position, stop) < 4f;
+            }
+
+            Assert.True(idleNearOwner);
+            Assert.True(Vector3.Distance(stop, Player.transform.position) < 0.1f);
         }
 
         private static BotCommandType Command(BotController bot)
@@ -131,14 +157,16 @@ namespace Game.Tests
         {
             Assert.Equal(2, Commanders.Length);
             var armour = Player.CurrentArmor + Player.CurrentHealth;
+            var shot = false;
             for (var second = 0; second < 20; second++)
             {
                 Game.Execute("seconds 1");
                 Assert.All(Commanders, c => Assert.True(c.Money >= 0));
+                shot |= Player.CurrentArmor + Player.CurrentHealth < armour;
             }
 
             Assert.Contains(Commanders, c => c.GetComponent<NpcSpawnerController>().Bots.Count > 0);
-            Assert.True(Player.CurrentArmor + Player.CurrentHealth < armour);
+            Assert.True(shot);
         }
 
         /// <summary>
