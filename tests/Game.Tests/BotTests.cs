@@ -28,13 +28,6 @@ namespace Game.Tests
             Game.Execute($"key {key} up");
         }
 
-        private static void PutPlayerAt(Vector3 position)
-        {
-            Player.GetComponent<CharacterController>().enabled = false;
-            Player.transform.position = position;
-            Player.GetComponent<CharacterController>().enabled = true;
-        }
-
         [Fact]
         public void HoldingABotKeyNearTheFlagBuysThatBot()
         {
@@ -68,7 +61,7 @@ namespace Game.Tests
             Assert.InRange(Player.PlayerMoney, 50, 60);
 
             Player.ChangeMoneyAmount(1000);
-            PutPlayerAt(new Vector3(0f, 1f, -45f));
+            MovePlayer(new Vector3(0f, 1f, -45f));
             Game.Execute("seconds 1.5");
             var money = Player.PlayerMoney;
             HoldBotKey("Alpha1");
@@ -82,7 +75,7 @@ namespace Game.Tests
             HoldBotKey("Alpha1");
             HoldBotKey("Alpha2");
             var bot = Spawner.Bots[0];
-            PutPlayerAt(new Vector3(0f, 1f, -20f));
+            MovePlayer(new Vector3(0f, 1f, -20f));
             Game.Execute("key Z down");
             Game.Execute("key Z up");
             Assert.Equal(BotCommandType.FollowOwner, Command(bot));
@@ -189,9 +182,7 @@ namespace Game.Tests
             foreach (var other in Object.FindObjectsOfType<NpcController>().Where(n => n != commander))
                 Object.Destroy(other.gameObject);
             // The player stands out of the commander's sight.
-            Player.GetComponent<CharacterController>().enabled = false;
-            Player.transform.position = new Vector3(-45f, 1f, -45f);
-            Player.GetComponent<CharacterController>().enabled = true;
+            MovePlayer(new Vector3(-45f, 1f, -45f));
             foreach (var earning in Object.FindObjectsOfType<Flag>())
                 earning.Set("_moneyPerSecond", 0);
             var flag = GameObject.Find("Flag2").GetComponent<Flag>();

@@ -41,6 +41,15 @@ namespace Game.Tests
                 typeof(Flag).GetMethod(owner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(flag, new object[] { team });
         }
 
+        /// <summary>The local player put at a place at once, past his character controller.</summary>
+        protected static void MovePlayer(UnityEngine.Vector3 position)
+        {
+            var body = NetworkGameController.LocalPlayerState.GetComponent<UnityEngine.CharacterController>();
+            body.enabled = false;
+            body.transform.position = position;
+            body.enabled = true;
+        }
+
         protected static string TextAt(string path)
             => Host.Game.Find(path).GetComponent<UnityEngine.UI.Text>()?.text ?? Host.Game.Find(path).GetComponent<TMPro.TMP_Text>().text;
 

@@ -49,10 +49,7 @@ namespace Game.Tests
             var place = GameObject.Find("Flag1").GetComponentsInChildren<BuildingPlace>()[0];
             place.BuildingState.TakeDamage(new Damage(1000));
             Game.Execute("seconds 2");
-            var body = Player.GetComponent<CharacterController>();
-            body.enabled = false;
-            Player.transform.position = place.transform.position + Vector3.up;
-            body.enabled = true;
+            MovePlayer(place.transform.position + Vector3.up);
             Game.Execute("frames 5");
             Game.Execute("key M down");
             Game.Execute("key M up");

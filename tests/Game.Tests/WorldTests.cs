@@ -24,14 +24,6 @@ namespace Game.Tests
                 Object.Destroy(enemy.gameObject);
         }
 
-        private static void MovePlayer(Vector3 position)
-        {
-            var body = Player.GetComponent<CharacterController>();
-            body.enabled = false;
-            Player.transform.position = position;
-            body.enabled = true;
-        }
-
         [Fact]
         public void ThePlayerCapturesAnEnemyFlagButNotAMainBase()
         {
