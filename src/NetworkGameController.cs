@@ -137,6 +137,7 @@ namespace Solrovik
 			PlayerAmounChanged -= OnPlayerAmountChanged;
 			NetworkMainController.PlayerDied -= CheckIfAllAreDead;
 			TeamsData.Dispose();
+			_allCommanders.Clear();
 		}
         #endregion
 
@@ -239,9 +240,9 @@ namespace Solrovik
         public static GameObject InstantiateNetRoomObject(string prefabName, Vector3 spawnPosition, Quaternion spawnRotation)
             => PhotonNetwork.InstantiateRoomObject(prefabName, spawnPosition, spawnRotation);
         /// <summary>
-        /// The delay argument is ignored; the object is destroyed at once.
+        /// Destroys the object across the network once the delay has passed, in scaled time.
         /// </summary>
-        public static void DestroyNetObject(GameObject gameobject, float delay) => PhotonNetwork.Destroy(gameobject);
+        public static void DestroyNetObject(GameObject gameobject, float delay) => DOVirtual.DelayedCall(delay, () => PhotonNetwork.Destroy(gameobject), false);
 
         #region Lists
         public static void AddPlayer(GameObject player)
@@ -284,9 +285,11 @@ namespace Solrovik
 
         private void StartCountdownIfAllAreDead()
         {
-            // Zero alive starts a 10 second timer; otherwise any running countdown is cancelled.
+            // Zero alive starts a 10 second timer in place of any running one, so only one is
+            // left to cancel; otherwise any running countdown is cancelled.
             if (PlayerAliveCount == 0)
             {
+                _gameOverCountDownTween.Kill();
                 _gameOverCountDownTween = DOVirtual.Float(0, TIME_BEFORE_GAME_OVER_AFTER_ALL_DEAD, TIME_BEFORE_GAME_OVER_AFTER_ALL_DEAD, TryExitGameIfAllDead)
                     .OnComplete(() =>
                     {

@@ -166,7 +166,13 @@ namespace Game.Tests
                 Game.Execute("seconds 5");
                 Assert.Equal(new[] { 2, NetworkGameController.LocalPlayerPhotonViewID }, died);
                 Assert.NotNull(PhotonNetwork.CurrentRoom);
+
+                // Both deaths came within half a second: Bob's revival cancels the countdown, and his next death starts it again.
+                Game.Execute("net event Bob 6 2");
                 Game.Execute("seconds 7");
+                Assert.NotNull(PhotonNetwork.CurrentRoom);
+                Game.Execute("net event Bob 5 2");
+                Game.Execute("seconds 11");
             }
             finally
             {
