@@ -127,8 +127,8 @@ namespace Solrovik
         }
 
         /// <summary>
-        /// After a capture, enemies now on the turret's team are dropped. Members of the old team
-        /// are not added until they enter the trigger again.
+        /// After a capture, enemies now on the turret's team are dropped, and a dropped target is
+        /// replaced. Members of the old team are not added until they enter the trigger again.
         /// </summary>
         private void OnOwnerChanged()
         {
@@ -138,6 +138,11 @@ namespace Solrovik
                 {
                     RemoveEnemy(_enemies[i]);
                 }
+            }
+
+            if (CurrentTarget != null && !_enemies.Contains(CurrentTarget))
+            {
+                AssignTarget();
             }
         }
 

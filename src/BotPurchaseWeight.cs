@@ -64,7 +64,7 @@ namespace Solrovik
             // [0,40), [40,70), [70,100). A weight of 0 gives an empty slice.
             for (int i = 0; i < indexesRelatedToBotRanges.Length; i++)
             {
-                _botWeightRanges.Add(new BotWeightsRange(i, lastBottomWeight, (lastBottomWeight + indexesRelatedToBotRanges[i]), i == indexesRelatedToBotRanges.Length));
+                _botWeightRanges.Add(new BotWeightsRange(i, lastBottomWeight, (lastBottomWeight + indexesRelatedToBotRanges[i]), i == indexesRelatedToBotRanges.Length - 1));
                 lastBottomWeight = lastBottomWeight + indexesRelatedToBotRanges[i];
             }
         }

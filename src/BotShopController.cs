@@ -70,13 +70,17 @@ namespace Solrovik
         }
 
         /// <summary>
-        /// Assumes Initialize has run; otherwise _player and _playerSpawner are null here.
+        /// Before Initialize has run, _player and _playerSpawner are null and only the start event
+        /// is left.
         /// </summary>
         private void OnDestroy()
         {
-            _player.IsAliveCallback -= CheckIsAlivePlayer;
-            _player.MoneyAmountChanged -= OnPlayerMoneyChanged;
-            _playerSpawner.NewBotCreated -= OnNewBotCreated;
+            if (_player != null)
+            {
+                _player.IsAliveCallback -= CheckIsAlivePlayer;
+                _player.MoneyAmountChanged -= OnPlayerMoneyChanged;
+                _playerSpawner.NewBotCreated -= OnNewBotCreated;
+            }
             NetworkGameController.StartIinitialize -= Initialize;
         }
 
@@ -243,6 +247,8 @@ namespace Solrovik
                 }
             }
 
+            // A recharge still running is dropped, so its end cannot cut the new one short.
+            _buttonsTween.Kill();
             _buttonsTween = DOVirtual.Float(0, 1, RECHARGE_DELAY, UpdateImageFilling).OnComplete(OnRechargingEnded);
         }
 
@@ -255,8 +261,7 @@ namespace Solrovik
         }
 
         /// <summary>
-        /// The end of recharge checks money only, not IsNearFlag, so a button may turn active away
-        /// from the flag.
+        /// The end of recharge checks money and IsNearFlag, like every other availability check.
         /// </summary>
         private void OnRechargingEnded()
         {
@@ -264,7 +269,7 @@ namespace Solrovik
 
             foreach(BotShopItemController item in RegisteredShopItems)
             {
-                item.CheckIfAvaliable();
+                CheckIfBotAvaliable(item);
             }
 
             _isRecharging = false;

@@ -230,9 +230,9 @@ namespace Solrovik
 
             for (int i = _units.Count - 1; i >= 0; i--)
             {
-                // A destroyed Unity object compares equal to null while its reference is still in
-                // the list.
-                if (_units[i] == null)
+                // Compared as a Unity object, a destroyed unit equals null while its reference is
+                // still in the list.
+                if ((_units[i] as UnityEngine.Object) == null)
                 {
                     RemoveUnitFromList(_units[i]);
                     isRecount = true;
@@ -249,9 +249,7 @@ namespace Solrovik
         {
             if (unit.TargetType == TargetType.Commander || unit.TargetType == TargetType.Bot)
             {
-                // Removes without unhooking Died, so the handler stays attached after the unit
-                // walks out.
-                _units.Remove(unit);
+                RemoveUnitFromList(unit);
                 RecountTeamCounts();
             }
         }
@@ -290,12 +288,12 @@ namespace Solrovik
         }
         /// <summary>
         /// Speed scales with the unit lead: a lead of 3 at 0.5 per unit raises the flag 1.5 per
-        /// second; with no units it moves at the base speed.
+        /// second; with no units it moves at the base speed, and with no lead it stays.
         /// </summary>
         private void MoveFlagUp(bool doMoveWithoutUnits)
         {
             _flagPosition.Set(0, Mathf.Clamp(_flagPosition.y + Time.deltaTime * _speedPerUnitUp *
-                (doMoveWithoutUnits ? 1 : _unitsPrevailDelta), 0, TOP_FLAG_POINT_Y), 0);
+                (doMoveWithoutUnits ? 1 : Mathf.Max(_unitsPrevailDelta, 0)), 0, TOP_FLAG_POINT_Y), 0);
             _flagObject.transform.localPosition = _flagPosition;
             SetFlagProgress();
         }
@@ -303,7 +301,7 @@ namespace Solrovik
         private void MoveFlagDown(bool doMoveWithoutUnits)
         {
             _flagPosition.Set(0, Mathf.Clamp(_flagPosition.y - Time.deltaTime * _speedPerUnitDown *
-                (doMoveWithoutUnits ? 1 : _unitsPrevailDelta), 0, TOP_FLAG_POINT_Y), 0);
+                (doMoveWithoutUnits ? 1 : Mathf.Max(_unitsPrevailDelta, 0)), 0, TOP_FLAG_POINT_Y), 0);
             _flagObject.transform.localPosition = _flagPosition;
             SetFlagProgress();
         }

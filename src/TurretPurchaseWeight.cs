@@ -45,10 +45,10 @@ namespace Solrovik
             int lastBottomWeight = 0;
 
             // Slice order is turret index order, e.g. 25 each gives [0,25), [25,50), [50,75),
-            // [75,100).
+            // [75,100], the last one holding its top.
             for (int i = 0; i < indexesRelatedToTurretRanges.Length; i++)
             {
-                _botWeightRanges.Add(new BotWeightsRange(i, lastBottomWeight, (lastBottomWeight + indexesRelatedToTurretRanges[i]), i == indexesRelatedToTurretRanges.Length));
+                _botWeightRanges.Add(new BotWeightsRange(i, lastBottomWeight, (lastBottomWeight + indexesRelatedToTurretRanges[i]), i == indexesRelatedToTurretRanges.Length - 1));
                 lastBottomWeight = lastBottomWeight + indexesRelatedToTurretRanges[i];
             }
         }

@@ -50,6 +50,13 @@ namespace Game.Tests
             Game.Execute("click Canvas/BotShop/Interface/BotT2/Buy");
             Assert.Equal(2, Spawner.Bots.Count);
             Assert.Equal(BotTypes.BotT2, Spawner.Bots[1].Data.BotType);
+
+            // Away from the flag, with no income to check again, the recharge ends with no button.
+            foreach (var flag in Object.FindObjectsOfType<Flag>())
+                flag.Set("_moneyPerSecond", 0);
+            MovePlayer(new Vector3(0f, 1f, -45f));
+            Game.Execute("seconds 1.5");
+            Assert.False(Host.Game.Find("Canvas/BotShop/Interface/BotT1/Buy").GetComponent<UnityEngine.UI.Button>().interactable);
         }
 
         [Fact]

@@ -30,6 +30,17 @@ namespace Game.Tests
             ClearEnemies();
             var flag = FlagAt("Flag2");
             MovePlayer(flag.transform.position + new Vector3(0f, 1f, 0f));
+            Game.Execute("seconds 10");
+            // One unit of each of three teams is no lead: the half-lowered flag stays where it is.
+            var rivals = new[] { EnemyAt(flag.transform.position + Vector3.forward * 2f), EnemyAt(flag.transform.position + Vector3.back * 2f, "Flag3") };
+            foreach (var rival in rivals)
+                rival.enabled = false;
+            Game.Execute("frames 2");
+            var progress = flag.FlagProgress;
+            Game.Execute("seconds 2");
+            Assert.Equal(progress, flag.FlagProgress);
+            foreach (var rival in rivals)
+                Object.Destroy(rival.gameObject);
             Game.Execute("seconds 30");
             Assert.Equal(1, flag.TemporaryOwnerId);
             Game.Execute("seconds 30");
@@ -142,11 +153,19 @@ namespace Game.Tests
             var health = commander.CurrentHealth;
             Game.Execute("seconds 3");
             Assert.True(commander.CurrentHealth < health);
+
+            // A turret whose flag the commander's team takes drops him as its target.
+            var zone = FlagAt("Flag3").GetComponentsInChildren<AttackZoneController>()[0];
+            commander.transform.position = zone.transform.position + new Vector3(12f, 1f, 0f);
+            Game.Execute("seconds 3");
+            Assert.NotNull(zone.CurrentTarget);
+            GiveFlag(FlagAt("Flag3"), commander.TeamId);
+            Assert.Null(zone.CurrentTarget);
         }
     
-        private static CommanderController EnemyAt(Vector3 position)
+        private static CommanderController EnemyAt(Vector3 position, string home = "Flag2")
         {
-            var commander = Object.Instantiate(TeamsData.CurrentTeamsData.CommanderPrefabs[0].gameObject, FlagAt("Flag2").SpawnObject.position, Quaternion.identity, FlagAt("Flag2").transform).GetComponent<CommanderController>();
+            var commander = Object.Instantiate(TeamsData.CurrentTeamsData.CommanderPrefabs[0].gameObject, FlagAt(home).SpawnObject.position, Quaternion.identity, FlagAt(home).transform).GetComponent<CommanderController>();
             commander.Agent.enabled = false;
             commander.transform.position = position;
             return commander;
