@@ -132,13 +132,13 @@ namespace Solrovik
         /// </summary>
         public void OnDead()
         {
-            SetBool(DEAD, true);
             // Completing the previous tween runs its callback at once, so an earlier RESURRECTED
             // or DEAD pulse is cleared before this one starts.
             if (_deathTween != null)
             {
                 _deathTween.Complete();
             }
+            SetBool(DEAD, true);
             _deathTween = DOVirtual.DelayedCall(0.25f, () =>
             {
                 SetBool(DEAD, false);
@@ -151,11 +151,11 @@ namespace Solrovik
         /// </summary>
         public void OnResurrect()
         {
-            SetBool(RESURRECTED, true);
             if (_deathTween != null)
             {
                 _deathTween.Complete();
             }
+            SetBool(RESURRECTED, true);
             _deathTween = DOVirtual.DelayedCall(0.5f, () =>
             {
                 SetBool(RESURRECTED, false);

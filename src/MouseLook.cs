@@ -61,13 +61,8 @@ namespace Solrovik
         public float deltaRotationX { get; private set; }
         public float deltaRotationY  { get; private set; }
         
-        /// <summary>
-        /// Sets isInit here, so Initialize never copies angles from the transform once Awake has
-        /// run.
-        /// </summary>
         void Awake()
         {
-            isInit = true;
             _photonView = transform.root.GetComponent<PhotonView>();
             SensitivitySlider.SensitivityChanged += UpdateMouseSensativeSpeed;
             // Pushes the stored sensitivity through the slider once so listeners start from the
@@ -109,12 +104,17 @@ namespace Solrovik
 
         #region Interface methods
 
+        /// <summary>
+        /// Copies the starting angles from the transform once: yaw from its Y angle, and pitch
+        /// from its X angle taken as -180..180, so the first mouse move starts from them.
+        /// </summary>
         public void Initialize()
         {
             if (!isInit)
             {
-                RotationX = transform.localEulerAngles.x;
-                RotationY = transform.localEulerAngles.y;
+                isInit = true;
+                RotationX = transform.localEulerAngles.y;
+                RotationY = Mathf.DeltaAngle(0f, transform.localEulerAngles.x);
             }
         }
 

@@ -427,10 +427,11 @@ namespace Solrovik
 
         /// <summary>
         /// Runs every Update after UpdateBotBuyingAbility, so the near-flag tint overrides the
-        /// price tint each frame.
+        /// price tint each frame. Only our own player tints the shared HUD icons.
         /// </summary>
         private void UpdateBoyBuyingAvailable()
         {
+            if (NetworkMainController.IsPlayingNet && !_photonView.IsMine) return;
             Color iconColor = _spawner.IsNearFlag ? Color.white : Color.gray;
             foreach (var botIcon in _hudController.BotIcons)
             {

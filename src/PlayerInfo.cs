@@ -128,6 +128,11 @@ namespace Solrovik
 
         private void OnDestroy()
         {
+            if (_tween != null)
+            {
+                _tween.Kill();
+            }
+
             PlayerController.ChangeWeapon -= SetWeaponByIndex;
             PlayerController.OnChangeWeapon -= OnSetWeaponByIndex;
             PlayerController.OnSetSkin -= SetCharSkin;

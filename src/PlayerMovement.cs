@@ -271,9 +271,10 @@ namespace Solrovik
             fullBodyAnimatorController.SetHorizontalMovement(horizontal);
             fullBodyAnimatorController.SetVerticalMovement(vertical);
 
-            // Sprinting disables hands IK. Sprint speed applies with input in any direction.
-            // Every branch raises SwitchHandsIk each frame; PlayerInfo drops repeated values.
-            if (!isCrouching && Input.GetButton("Sprint"))
+            // Sprinting disables hands IK. Sprint speed applies with input in any direction;
+            // without input the player stands. Every branch raises SwitchHandsIk each frame;
+            // PlayerInfo drops repeated values.
+            if (!isCrouching && Input.GetButton("Sprint") && (horizontal != 0f || vertical != 0f))
             {
                 SwitchHandsIk?.Invoke(false, NetworkMainController.IsPlayingNet ? playerController.PhotonView.Owner.ActorNumber : -1);
 

@@ -329,10 +329,13 @@ namespace Solrovik
         }
 
         /// <summary>
-        /// The team's income is money earned, counted with its bonus like any other earning.
+        /// The team's income is money earned, counted with its bonus like any other earning, by
+        /// our own player only: another player's copy earns on its owner's client.
         /// </summary>
         private void OnGotMoney(Dictionary<int, int> moneyData)
         {
+            if (!_playerView.IsMine)
+                return;
             ChangeMoneyAmount(moneyData[_target.TeamId]);
         }
 
@@ -483,10 +486,10 @@ namespace Solrovik
             _deathCameraAnimator.enabled = true;
             _deathCameraAnimator.Play("RootResurrect");
             _fullBodyAnimatorController.OnResurrect();
-            // A very large heal fills health in one call, since TakeHealing clamps to MaxHealth
-            // and also sends the new values to the other players.
-            TakeHealing(10000000);
+            // Armour is refilled first, then a very large heal fills health in one call, since
+            // TakeHealing clamps to MaxHealth and also sends the new values to the other players.
             CurrentArmor = MaxArmor;
+            TakeHealing(10000000);
             if (_playerView.IsMine)
                 NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_RESURRECTED_EVENT_CODE, _playerView.Owner.ActorNumber);
             WindowManager.Instance.SubscribeAllAgain();

@@ -938,14 +938,20 @@ namespace Solrovik
                    out _bulletRayHit, _bulletMaxDistance, _rayHitLayers, QueryTriggerInteraction.Ignore))
                 {
                     bullet.PushBulletDirectly(_bulletForce, _bulletRayHit.point, bulletIsRemote);
-                    _muzzleFlashEffect.transform.LookAt(_bulletRayHit.point);
+                    if (_muzzleFlashEffect != null)
+                    {
+                        _muzzleFlashEffect.transform.LookAt(_bulletRayHit.point);
+                    }
                 }
                 else
                 {
                     // With no hit within range the bullet aims at a point _bulletMaxDistance ahead
                     // of the main camera.
                     bullet.PushBulletDirectly(_bulletForce, _mainCamera.transform.position + _mainCamera.transform.forward * _bulletMaxDistance, bulletIsRemote);
-                    _muzzleFlashEffect.transform.LookAt(_mainCamera.transform.position + _mainCamera.transform.forward * _bulletMaxDistance);
+                    if (_muzzleFlashEffect != null)
+                    {
+                        _muzzleFlashEffect.transform.LookAt(_mainCamera.transform.position + _mainCamera.transform.forward * _bulletMaxDistance);
+                    }
                 }
             }
         }
@@ -1038,12 +1044,14 @@ namespace Solrovik
             if (_weaponSpreadData == null)
             {
                 Debug.LogError("Файл разброса не найден! (Create -> Create Weapon Spread Data)");
-                // Without spread data the weapon still works, but the stabilization timer and the
-                // explosion damage are never set.
-                return;
+                // Without spread data the weapon still works, but the stabilization timer is
+                // never set.
+            }
+            else
+            {
+                _deltaStabilization = _weaponSpreadData.spreadData.weaponStabilizationTimer;
             }
 
-            _deltaStabilization = _weaponSpreadData.spreadData.weaponStabilizationTimer;
             if (_gunType != GunTypes.none)
             {
                 if (_gunType == GunTypes.Grenadegun || _gunType == GunTypes.Crossbow)

@@ -58,8 +58,9 @@ namespace Solrovik {
             {
                 ShootingWeaponBehaviour currentWeapon = 
                     NetPlayerSingleton<PlayerController>.Instance.GetCurrentWeapon();
-                // Switching is also blocked while aiming.
-                if (currentWeapon.IsAiming)
+                // Switching is also blocked while aiming. With no current weapon, as Initialize
+                // allows, the chosen one is simply worn.
+                if (currentWeapon != null && currentWeapon.IsAiming)
                     return;
                 ShootingWeaponBehaviour weaponGroupToWear = null;
                 switch (weaponGroup)
@@ -81,7 +82,7 @@ namespace Solrovik {
                 // Picking the weapon already held does nothing.
                 if (weaponGroupToWear != null && weaponGroupToWear != currentWeapon)
                 {
-                    currentWeapon.gameObject.SetActive(false); // Unequip or discard
+                    currentWeapon?.gameObject.SetActive(false); // Unequip or discard
                     weaponGroupToWear.gameObject.SetActive(true); // Wear/pick up
                     NetPlayerSingleton<PlayerController>.Instance.CurrentWeapon 
                         = weaponGroupToWear; // Replace the current weapon

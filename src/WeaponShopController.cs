@@ -72,8 +72,13 @@ namespace Solrovik
 
         public void OpenShop()
         {
-            // A dead player cannot open the shop; CheckIsAlivePlayer also forces it shut on death.
-            if (!_isPlayerAlive) return;
+            // A dead player cannot open the shop, and it stays shut, so a later open is a change;
+            // CheckIsAlivePlayer also forces it shut on death.
+            if (!_isPlayerAlive)
+            {
+                _isOpen = false;
+                return;
+            }
             Enable();
 
             // Control lock and a confined, visible cursor let the mouse click items instead of

@@ -35,6 +35,8 @@ namespace Game.Tests
                 Game.Execute("frames 1");
             }
 
+            // The player starts turned, as a spawn may leave him.
+            Player.transform.eulerAngles = new Vector3(0f, 90f, 0f);
             Game.Execute("frames 2");
             Assert.Contains("40 %", progress);
             Assert.Equal((int)SceneNames.NewYork, SceneManager.GetActiveScene().buildIndex);
@@ -50,6 +52,11 @@ namespace Game.Tests
             Assert.Equal("200", TextAt("Canvas/HUD/_armorText"));
             Assert.StartsWith(Player.PlayerMoney.ToString("N0", NumberFormats.SpacedNumber), TextAt("Canvas/HUD/_moneyAmountText"));
             Assert.Equal("9:59", TextAt("Canvas/HUD/_roundTime"));
+
+            // The look goes on from the start's turn.
+            Game.Execute("axis Mouse X 1");
+            Game.Execute("axis Mouse X 0");
+            Assert.InRange(Player.transform.eulerAngles.y, 90.5f, 100f);
         }
 
         [Fact]
@@ -71,6 +78,13 @@ namespace Game.Tests
             Game.Execute("key LeftShift up");
             Assert.True(player.position.x < start.x - 2f);
             Game.Execute("axis Horizontal 0");
+
+            // Sprint with no direction: the player stands, with no sprint steps.
+            Game.Execute("key LeftShift down");
+            Game.Execute("seconds 1");
+            Assert.Equal(0f, NetPlayerSingleton<PlayerMovement>.Instance.currentMoveSpeed);
+            Assert.False(NetPlayerSingleton<PlayerMovement>.Instance.audioSource.isPlaying);
+            Game.Execute("key LeftShift up");
 
             Game.Execute("axis Mouse X 2");
             Game.Execute("frames 10");
@@ -156,7 +170,14 @@ namespace Game.Tests
             Game.Execute("frames 2");
             Assert.True(Host.Game.Find("Canvas/HUD/_temporaryDeathScreen").activeSelf);
             Assert.Equal("Death", Player.GetComponent<PlayerInfo>().FullBodyAnimator.CurrentState);
-            Game.Execute("seconds 12");
+            // Tab as soon as the player is back opens the weapon shop.
+            for (var i = 0; i < 600 && !Player.IsAlive; i++)
+                Game.Execute("frames 1");
+            Press("Tab");
+            Game.Execute("frames 15");
+            Assert.True(Host.Game.Find("Canvas/WeaponShop/Interface").activeSelf);
+            Press("Tab");
+            Game.Execute("seconds 2");
             Assert.True(Player.IsAlive);
             Assert.Equal(Player.MaxHealth, Player.CurrentHealth);
             Assert.False(Host.Game.Find("Canvas/HUD/_temporaryDeathScreen").activeSelf);

@@ -101,6 +101,11 @@ namespace Game.Tests
                 Assert.True(Bob.GetComponentInChildren<FlashlightController>(true).IsTernOn);
                 Assert.Contains(Object.FindObjectsOfType<GrenadeController>(), g => g.Owner == Bob);
 
+                // Bob's copy far from the flag leaves our bot icons as our own place tints them.
+                Bob.transform.position += new Vector3(100f, 0f, 100f);
+                Game.Execute("frames 5");
+                Assert.Equal(Color.white, Host.Game.Find("Canvas/HUD/BotIcon1").GetComponent<Image>().color);
+
                 // Bob's copy dies on our side: his own client shows his death, and our player goes on.
                 Bob.TakeDamage(new Damage(1000));
                 Assert.False(NetworkGameController.LocalPlayerController.IsControlLocked);
@@ -123,6 +128,30 @@ namespace Game.Tests
             {
                 NetworkMainController.PlayerShot -= Shot;
             }
+        }
+
+        [Fact]
+        public void OurRespawnSendsItsFullArmourAndOnlyOurCopyEarnsOurIncome()
+        {
+            HostARoom();
+            BobJoins();
+            var sent = new List<int[]>();
+            void Sent(int[] state) => sent.Add(state);
+            NetworkMainController.PlayerHealthOrArmorUpgraded += Sent;
+            try
+            {
+                NetworkGameController.LocalPlayerState.TakeDamage(new Damage(1000));
+                for (var i = 0; i < 600 && !NetworkGameController.LocalPlayerState.IsAlive; i++)
+                    Game.Execute("frames 1");
+                Game.Execute("frames 2");
+            }
+            finally
+            {
+                NetworkMainController.PlayerHealthOrArmorUpgraded -= Sent;
+            }
+            Assert.Equal(new[] { NetworkGameController.LocalPlayerPhotonViewID, 100, 100, 200, 200 }, sent.Last());
+            // The income each second is counted once, for our player, not again for Bob's copy.
+            Assert.Equal(NetworkGameController.LocalPlayerState.PlayerMoney, StatisticsManager.AmountEarnedMoneysForGame);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using Host;
 using Solrovik;
 using UnityEngine;
 using UnityEngine.UI;
@@ -88,6 +89,8 @@ namespace Game.Tests
             commander.transform.position = new Vector3(Player.transform.position.x, 0f, Player.transform.position.z + 6f);
             Game.Execute("frames 2");
             Assert.Equal(Color.red, crosshair.color);
+            // A weapon without a muzzle flash shoots all the same.
+            Player.CurrentWeapon.Set("_muzzleFlashEffect", null);
             Press("Mouse0");
             Assert.True(((RectTransform)crosshair.transform).anchoredPosition.x > 10f);
 
@@ -159,6 +162,13 @@ namespace Game.Tests
             Game.Execute("axis Mouse ScrollWheel 0");
             Game.Execute("seconds 1");
             Assert.Equal("Killer", Player.CurrentWeapon.name);
+
+            // With no weapon in hand, as the selector leaves a player whose start weapons are
+            // unknown, its start still wears the secondary weapon.
+            Player.CurrentWeapon.gameObject.SetActive(false);
+            Object.FindObjectOfType<WeaponSelector>().Initialize();
+            Assert.Equal("Samurai", Player.CurrentWeapon.name);
+            Assert.True(Player.CurrentWeapon.gameObject.activeSelf);
         }
 
         [Fact]
