@@ -74,6 +74,7 @@ namespace Host
             Build.Button("Pause", playback, music.PauseMusic);
             Build.Button("Continue", playback, music.ContinueMusic);
             Build.Button("Stop", playback, music.StopMusic);
+            Build.Button("Restart", playback, music.RestartMusic);
             Build.Label("LanguageLabel", settings, 4);
             Build.Switch<LanguageSelection>("Language", settings);
             Build.Label("GraphicsLabel", settings, 6);

@@ -4,13 +4,15 @@ namespace Solrovik
 {
     public static class ArrayExtension
     {
+        // One generator for every call: generators made in the same tick share a time seed.
+        private static readonly Random _rand = new Random();
+
         /// <summary>
-        /// Throws on an empty array; a new generator is created per call.
+        /// Throws on an empty array.
         /// </summary>
         public static T GetRandomElement<T>(this T[] array)
         {
-            Random rand = new Random();
-            int r = rand.Next(0, array.Length);
+            int r = _rand.Next(0, array.Length);
             return array[r];
         }
     }

@@ -32,7 +32,9 @@ namespace Solrovik
                 // Scatters the downward ray within a square of side twice the radius around the
                 // hit.
                 ray.origin = hitPoint + Vector3.forward * Random.Range(-radius, radius) + Vector3.right * Random.Range(-radius, radius);
-                Physics.Raycast(ray, out RaycastHit hit, bloodFollingDistance, usingLayers);
+                // No ground within the fall distance leaves no decal.
+                if (!Physics.Raycast(ray, out RaycastHit hit, bloodFollingDistance, usingLayers))
+                    continue;
 
                 GameObject bloodSpot = Instantiate(bloodData.bloodPointPrefabs
                                                      [Random.Range(0, bloodData.bloodPointPrefabs.Length)],

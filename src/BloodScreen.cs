@@ -41,7 +41,7 @@ namespace Solrovik
         //this function is an Unity Message
         private void OnRenderImage(RenderTexture source, RenderTexture destination)
         {
-            Graphics.Blit(source, bloodMaterial);
+            Graphics.Blit(source, destination, bloodMaterial);
         }
 
         /// <summary>

@@ -72,13 +72,14 @@ namespace Solrovik
 
                 // Typed letters are upper-cased to match KeyCode names, for example "w" becomes W,
                 // a digit becomes its Alpha key and a space Space. Multi-word names are skipped
-                // because "LEFTSHIFT" would not parse. The case-sensitive Enum.Parse throws on any
-                // text that matches no KeyCode name.
+                // because "LEFTSHIFT" would not parse. Text that matches no KeyCode name (Tab, an
+                // arrow key, which type nothing) gives the key that went down this frame.
                 if (keyName != "LeftShift" && keyName != "LeftControl" && keyName != "RightShift" && keyName != "RightControl" &&
                     keyName != "Mouse0" && keyName != "Mouse1" && keyName != "Mouse2")
                     keyName = keyName == " " ? "Space" : keyName.Length == 1 && char.IsDigit(keyName[0]) ? "Alpha" + keyName : keyName.ToUpper();
 
-                KeyCode keyPressed = (KeyCode) Enum.Parse(typeof(KeyCode), keyName);
+                if (!Enum.TryParse(keyName, out KeyCode keyPressed))
+                    keyPressed = ((KeyCode[]) Enum.GetValues(typeof(KeyCode))).First(Input.GetKeyDown);
                 
                 SetupKey(keyPressed);
             }

@@ -41,6 +41,13 @@ namespace Solrovik
             UpdateLightState();
         }
 
+        private void OnDisable()
+        {
+            // Disabling stops the coroutines, so the next enable starts them again.
+            _enabled = false;
+            _disabled = false;
+        }
+
         private void Init()
         {
             // Falls back to a light on the same object when none is assigned.
@@ -55,11 +62,11 @@ namespace Solrovik
             if(_light)
             {
                 // The flags keep Update from starting a second coroutine while one is already
-                // waiting.
+                // waiting, and the off delay from starting between the flashes.
                 if (_light.enabled && !_disabled)
                     StartCoroutine(StopLightByDelay());
 
-                if (!_light.enabled && !_enabled)
+                if (!_light.enabled && !_enabled && !_disabled)
                     StartCoroutine(StartLightByDelay());
             }
         }

@@ -52,8 +52,7 @@ namespace Solrovik {
         }
 
         /// <summary>
-        /// Only the legacy Text is written here; a TMP label keeps its old text until the language
-        /// changes.
+        /// Writes the word of the new ID to whichever label the object has, Text or TMP.
         /// </summary>
         public void UpdateTextLable(int newID)
         {
@@ -63,7 +62,7 @@ namespace Solrovik {
             }
 
             ID = newID;
-            _text.text = LocalizationManager.Instance.GetWordByID(ID);
+            SetActualText();
         }
 
         private void SetActualText()

@@ -48,15 +48,15 @@ namespace Solrovik
 
         public List<LocalizationWordData>       GenerateLocalizationData(TextAsset file, char separator)
         {
-            // Splits only on '\r', so for CRLF files every row after the first still starts with
-            // '\n'; int.TryParse accepts that as whitespace.
-            var data = file.text.Split('\r');
+            // Rows end with CRLF, CR or LF, so a table reads the same whichever line ends it was
+            // saved with.
+            var data = file.text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
             var list = new List<LocalizationWordData>();
         
-            // Skips the first row as a header and the last piece as the trailing empty line; a
-            // table with no final line break loses its last row.
-            for (int i = 1; i < data.Length - 1; i++)
+            // Skips the first row as a header; the empty piece after a final line break has no ID
+            // and is skipped, so a table with no final line break keeps its last row.
+            for (int i = 1; i < data.Length; i++)
             {
                 if (LocalizationWordData.TryCreateLocalizationElement(data[i].Split(separator), out var localization))
                 {

@@ -139,7 +139,9 @@ namespace Solrovik {
         }
         public void RestartMusic()
         {
-            _mainMusicSource.clip = null;
+            // Plays the current clip again from its start, with the full time until the next change.
+            _mainMusicSource.clip = _cachedMusicClip;
+            _timer = _cachedMusicClip.length + _blendOffset;
             _mainMusicSource.Play();
             _blendingMusicSource.clip = null;
             _blendingMusicSource.Stop();

@@ -28,6 +28,12 @@ namespace Solrovik
             UpdateParticleState();
         }
 
+        private void OnDisable()
+        {
+            // Disabling stops the delay coroutine, so the next enable starts it again.
+            _coroutineStarted = false;
+        }
+
         private void Init()
         {
             if (!particleSystem) 

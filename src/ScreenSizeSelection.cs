@@ -35,9 +35,9 @@ namespace Solrovik
         public void SetFullScreen(bool value)
         {
             _fullScreen = value;
-            // Reapplies the current resolution so that only the window mode changes.
-            Resolution resolution = Screen.currentResolution;
-            Screen.SetResolution(resolution.width, resolution.height, _fullScreen);
+            // Reapplies the current size so that only the window mode changes; in a window,
+            // currentResolution would be the desktop's.
+            Screen.SetResolution(Screen.width, Screen.height, _fullScreen);
         }
     }
 }

@@ -21,10 +21,10 @@ namespace Solrovik
         void Update()
         {
             // With singleOpeningWindow set, this window opens only while the default window is the
-            // current one.
+            // current one, or while no window is.
             if (!window.IsOpen && Singleton<WindowManager>.Instance.HasControl && Input.GetKeyDown(openButton))
             {
-                if (!singleOpeningWindow || Singleton<WindowManager>.Instance.currentOpenWindow.defaultWindow)
+                if (!singleOpeningWindow || Singleton<WindowManager>.Instance.currentOpenWindow == null || Singleton<WindowManager>.Instance.currentOpenWindow.defaultWindow)
                 {
                     OpenWindow();
                 }

@@ -51,8 +51,8 @@ namespace Solrovik
 
         private void RemoveSelectionFromAllZoneSelections()
         {
-            // Only finds active objects, so selections on inactive zones are not cleared.
-            foreach (ZoneSelection zoneSelection in FindObjectsOfType<ZoneSelection>())
+            // Inactive zones too, so none keeps a selection to apply again when enabled.
+            foreach (ZoneSelection zoneSelection in FindObjectsOfType<ZoneSelection>(true))
             {
                 zoneSelection.RemoveSelection();
             }

@@ -75,6 +75,8 @@ namespace Game.Tests
 
             Game.Execute("click Canvas/Settings/Playback/Stop");
             Assert.All(sources, s => Assert.False(s.isPlaying));
+            Game.Execute("click Canvas/Settings/Playback/Restart");
+            Assert.Contains(sources, s => s.isPlaying && s.clip == player.Clips[player.CurrentClipIndex]);
         }
 
         [Fact]
@@ -93,6 +95,8 @@ namespace Game.Tests
             ReachMainMenu();
             Assert.Equal("Выход", TextAt("Canvas/Menu/Quit/Label"));
             Assert.Equal("Европа", LocalizationManager.Instance.GetWordByID(237));
+            var table = Resources.Load<TextAsset>("Localization").text.Replace("\r\n", "\n");
+            Assert.Equal("Европа", LocalizationManager.Instance.GenerateLocalizationData(new TextAsset(table), ';').Find(row => row.ID == 237).LocalizationsList[1].Value);
 
             Game.Execute("click Canvas/Menu/Settings");
             Game.Execute("click Canvas/Settings/Language/Previous");
@@ -160,6 +164,12 @@ namespace Game.Tests
                 Game.Execute("click Canvas/Settings/Keys/Interact/Select");
                 Game.Execute("key Space down");
                 Assert.Equal(KeyCode.Space, KeySelection.Keys["Interact"]);
+                Game.Execute("click Canvas/Settings/Keys/Jump/Select");
+                Game.Execute("key Tab down");
+                Assert.Equal(KeyCode.Tab, KeySelection.Keys["Jump"]);
+                Game.Execute("click Canvas/Settings/Keys/Forward/Select");
+                Game.Execute("key UpArrow down");
+                Assert.Equal(KeyCode.UpArrow, KeySelection.Keys["Forward"]);
                 Game.Execute("click Canvas/Settings/Keys/Reload/Select");
                 Game.Execute("key Q down");
                 Assert.Equal(KeyCode.Q, KeySelection.Keys["Reload"]);

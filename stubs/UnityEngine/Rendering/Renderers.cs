@@ -217,6 +217,10 @@ namespace UnityEngine
         public static void Blit(Texture source, Material mat)
         {
         }
+
+        public static void Blit(Texture source, RenderTexture dest, Material mat)
+        {
+        }
     }
 }
 
