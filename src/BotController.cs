@@ -69,8 +69,8 @@ namespace Solrovik
                 if (_currentAttackTarget != value)
                 {
                     // Only unsubscribes here; subscribing to the new target's Died is done by
-                    // SetAttackTarget, so assigning this property directly leaves the new target
-                    // without a death callback.
+                    // SetAttackTarget and TryChangeTargetAfterDamage, so assigning this property
+                    // directly leaves the new target without a death callback.
                     if (_currentAttackTarget != null)
                         CurrentAttackTarget.Died -= OnTargetDied;
 
@@ -224,8 +224,9 @@ namespace Solrovik
             UpdateThoughtsPosition();
 
             UpdateTargetsSqrDistance();
-            // Runs after the distance update, so a target whose transform vanished this frame
-            // still reads its distance here and is cleared before the command logic uses it.
+            // Runs after the distance update, so a target that is destroyed or whose transform
+            // vanished this frame reads distance -1 there and is cleared here before the command
+            // logic uses it.
             CheckCurrentTargetNull();
             UpdateThoughtsVisibility();
 
@@ -286,7 +287,7 @@ namespace Solrovik
 
                     // Friendly fire from the owner's team triggers a 40% roll, reusing the middle
                     // mood constant, before the stupidity chance roll itself.
-                    if (damage.Dealer?.Target.TeamId == _npcModel.Owner?.OwnerTeamId && RandomFloat(0.0f, 1.0f) < MIDDLE_MOOD_HEALTH_PERCENT)
+                    if (damage.Dealer?.Target?.TeamId == _npcModel.Owner?.OwnerTeamId && RandomFloat(0.0f, 1.0f) < MIDDLE_MOOD_HEALTH_PERCENT)
                         TryStupidityAttack();
 
                     TryChangeTargetAfterDamage(damage);
@@ -307,8 +308,12 @@ namespace Solrovik
             {
                 _lastTimeChangedTargetAfterDamage = Time.realtimeSinceStartup;
                 // Assigned through the property, which does not subscribe to the dealer's Died
-                // event.
-                CurrentAttackTarget = damage.Dealer;
+                // event, so a new dealer gets the death callback here.
+                if (CurrentAttackTarget != damage.Dealer)
+                {
+                    CurrentAttackTarget = damage.Dealer;
+                    CurrentAttackTarget.Died += OnTargetDied;
+                }
             }
         }
 
@@ -359,10 +364,7 @@ namespace Solrovik
         {
             if (CurrentAttackTarget != null)
             {
-                if (CurrentAttackTarget.IsDestroyed)
-                    return;
-
-                if (CurrentAttackTarget.Target == null || CurrentAttackTarget.Target.Transform == null)
+                if (CurrentAttackTarget.IsDestroyed || CurrentAttackTarget.Target == null || CurrentAttackTarget.Target.Transform == null)
                     CurrentAttackTarget = null;
             }
         }
@@ -372,7 +374,7 @@ namespace Solrovik
             // -1 stands for no distance; comparisons like TryAutoAttack then treat a missing
             // target as in range, which is why they also test the target for null.
             _sqrDistanceToAttackTarget = CurrentAttackTarget != null 
-                ? !CurrentAttackTarget.IsDestroyed ? (CurrentAttackTarget.Target.Transform.position - transform.position).sqrMagnitude : -1
+                ? !CurrentAttackTarget.IsDestroyed && CurrentAttackTarget.Target?.Transform != null ? (CurrentAttackTarget.Target.Transform.position - transform.position).sqrMagnitude : -1
                 : -1;
 
             _sqrDistanceToOwner = _npcModel.Owner.OwnerTransform != null 
@@ -909,11 +911,11 @@ namespace Solrovik
             if (CurrentAttackTarget == null && IsAlive && !IsDestroyed)
             {
                 // Picks the living enemy nearest the owner, not the bot, so bots defend their
-                // owner. Passing false lets this bypass the guard against replacing a target while
-                // already attacking.
+                // owner; a bot without an owner takes the one nearest itself. Passing false lets
+                // this bypass the guard against replacing a target while already attacking.
                 if (_npcSpawnerController.Enemies.Where(x => x.IsAlive && !x.IsDestroyed).Count() > 0)
                     SetAttackTarget(_npcSpawnerController.Enemies.Where(x => x.IsAlive && !x.IsDestroyed)
-                        .OrderBy(x => (x.Target.Transform.position - _npcModel.Owner.OwnerTransform.position).sqrMagnitude).First(), false);
+                        .OrderBy(x => (x.Target.Transform.position - (_npcModel.Owner.OwnerTransform != null ? _npcModel.Owner.OwnerTransform : transform).position).sqrMagnitude).First(), false);
                 else
                     SetCommand(BotCommandType.FollowOwner);
             }
@@ -942,8 +944,8 @@ namespace Solrovik
 
             CurrentAttackTarget = target;
 
-            // The only place Died is subscribed, so targets set through this method get the death
-            // callback.
+            // Targets set through this method get the death callback; the other place Died is
+            // subscribed is TryChangeTargetAfterDamage.
             if (CurrentAttackTarget != null)
                 CurrentAttackTarget.Died += OnTargetDied;
         }

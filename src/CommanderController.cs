@@ -66,7 +66,8 @@ namespace Solrovik
         public event Action<BotCommandType> BotCommandSent;
         public event Action<int, GameObject> TurretCreateCommand;
 
-        private float _lastTimeChangedTargetAfterDamage;
+        // Far in the past, so no lock on a damage dealer runs before the first one is taken.
+        private float _lastTimeChangedTargetAfterDamage = float.MinValue;
 
         public int Money 
         { 
@@ -146,9 +147,13 @@ namespace Solrovik
                 {
                     _isBuyingBots = value;
                     // The agent is enabled before isStopped is set, because NavMeshAgent reports
-                    // an error when isStopped is set on a disabled agent.
-                    Agent.enabled = true;
-                    Agent.isStopped = _isBuyingBots;
+                    // an error when isStopped is set on a disabled agent. A dead commander's agent
+                    // stays off; TryRessurect turns it on again.
+                    if (IsAlive)
+                    {
+                        Agent.enabled = true;
+                        Agent.isStopped = _isBuyingBots;
+                    }
                 }
             }
         }
@@ -325,6 +330,7 @@ namespace Solrovik
                 case CommanderStates.LookingForFlag:
 
                     EndShooting();
+                    StopCapturingFlag();
                     OnStartLookingForFlag();
 
                     break;
@@ -600,11 +606,16 @@ namespace Solrovik
             _dashTimer = 0.0f;
             _trailRenderer.emitting = false;
             _isDashing = false;
-            Agent.enabled = true;
-            // Re-enabling the agent loses the old path, so the destination cached in Dash is set
-            // again. The reachability check then catches dashes that ended off the navmesh.
-            Agent.SetDestination(_cachedAgentDestination);
-            CheckPathReachable();
+            // A dash ended by death leaves the agent off on the body; TryRessurect turns it on
+            // again.
+            if (IsAlive)
+            {
+                Agent.enabled = true;
+                // Re-enabling the agent loses the old path, so the destination cached in Dash is
+                // set again. The reachability check then catches dashes that ended off the navmesh.
+                Agent.SetDestination(_cachedAgentDestination);
+                CheckPathReachable();
+            }
         }
 
         private void CheckPathReachable()
@@ -840,7 +851,9 @@ namespace Solrovik
 
         private void TryToPlaceTurret()
         {
-            if (_amountOfPlacingTurrets > 0)
+            // With no free place left on the flag there is nothing to place, so the commander goes
+            // on looking for a flag.
+            if (_amountOfPlacingTurrets > 0 && GetAvaliableTurretPlaces().Count > 0)
             {
                 ChooseTurretPlace();
 
@@ -963,7 +976,13 @@ namespace Solrovik
 
             if (_aliveEnemies.Count > 0)
             {
-                _currentAttackTarget = _aliveEnemies.OrderBy(x => (x.DamagableTransform.position - transform.position).sqrMagnitude).First();
+                // A live damage dealer taken by TryChangeTargetAfterDamage stays the target while
+                // its lock runs; otherwise the nearest enemy is taken.
+                if (_currentAttackTarget == null || !_currentAttackTarget.IsAlive || _currentAttackTarget.IsDestroyed
+                    || Time.realtimeSinceStartup - _lastTimeChangedTargetAfterDamage > _timeNotToChangeTargetAfterDamage)
+                {
+                    _currentAttackTarget = _aliveEnemies.OrderBy(x => (x.DamagableTransform.position - transform.position).sqrMagnitude).First();
+                }
 
                 if (_currentAttackTarget == null)
                 {
@@ -1099,9 +1118,8 @@ namespace Solrovik
         {
             Bullet bullet = Instantiate(_bulletPrefab, _bulletSpawnPoint.position, _bulletSpawnPoint.rotation);
 
-            // Without an IK target the bullet looks at the aim transform's forward vector treated
-            // as a point.
-            bullet.transform.LookAt(_currentAttackIkTarget != null ? _currentAttackIkTarget.position + PreemptiveShot() : _aimIk.solver.transform.forward);
+            // Without an IK target the bullet flies along the aim transform's forward.
+            bullet.transform.LookAt(_currentAttackIkTarget != null ? _currentAttackIkTarget.position + PreemptiveShot() : bullet.transform.position + _aimIk.solver.transform.forward);
 
             bullet.bulletDamage = _bulletDamage;
             bullet.Owner = this;

@@ -71,9 +71,9 @@ namespace Solrovik
                 maxOfLocalRight.x = maxOfLocalX * Mathf.Cos(currentAngle * Mathf.Deg2Rad);
                 maxOfLocalRight.y = maxOfLocalX * Mathf.Sin(currentAngle * Mathf.Deg2Rad);
 
-                // Forward is unit length while the offset is scaled by distance, so the cone
-                // widens as distance grows.
-                Vector3 localPointer = eye.eyePoint.forward + eye.eyePoint.up * maxOfLocalRight.y + eye.eyePoint.right * maxOfLocalRight.x;
+                // Forward is scaled by distance like the offset, so the rim lies eye.angle / 2 off
+                // forward whatever the distance.
+                Vector3 localPointer = eye.eyePoint.forward * eye.distance + eye.eyePoint.up * maxOfLocalRight.y + eye.eyePoint.right * maxOfLocalRight.x;
 
                 Debug.DrawRay(eye.eyePoint.position, localPointer.normalized * maxOfVisionDistance, Color.blue, 1);
                 if (Physics.Raycast(new Ray(eye.eyePoint.position, localPointer), out RaycastHit rayHit, maxOfVisionDistance))

@@ -146,9 +146,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABotLeavesATargetThatDiedOrIsGone()
+        {
+            HoldBotKey("Alpha1");
+            var bot = Spawner.Bots[0];
+            var commander = Commanders.Single(c => c.TeamId == 2);
+            // Shot by a commander, the bot turns on him, and leaves him when he dies.
+            bot.TakeDamage(new Damage(5, commander));
+            Assert.Same(commander, bot.CurrentAttackTarget);
+            commander.TakeDamage(new Damage(100000));
+            Assert.True(bot.CurrentAttackTarget == null || bot.CurrentAttackTarget.IsAlive);
+
+            // Shot by the other one right after a scan around the player, it leaves him when the
+            // round's end takes him away.
+            var other = Commanders.Single(c => c.TeamId == 3);
+            var scanned = false;
+            Game.Execute("seconds 2");
+            Spawner.AreaScanned += () => scanned = true;
+            for (var frame = 0; frame < 60 && !scanned; frame++)
+                Game.Execute("frames 1");
+            bot.TakeDamage(new Damage(5, other));
+            Assert.Same(other, bot.CurrentAttackTarget);
+            SetRoundTimeLeft(0f);
+            Game.Execute("frames 3");
+            Assert.True(other == null);
+            Assert.NotSame(other, bot.CurrentAttackTarget);
+        }
+
+        [Fact]
         public void CommandersBuyBotsAndShootThePlayer()
         {
             Assert.Equal(2, Commanders.Length);
+            // Shot by the player, a commander turns on him, though a turret of the player's stands
+            // nearer.
+            var shotCommander = Commanders.Single(c => c.TeamId == 2);
+            shotCommander.TakeDamage(new Damage(10, Player));
+            Assert.True(Vector3.Distance(Player.transform.position, shotCommander.Agent.destination) < 1f);
             var armour = Player.CurrentArmor + Player.CurrentHealth;
             var shot = false;
             for (var second = 0; second < 20; second++)
@@ -209,6 +242,49 @@ namespace Game.Tests
             Assert.Equal(2, flag.TeamId);
             Assert.Equal(2, bought.Count);
             Assert.All(flag.GetComponentsInChildren<BuildingPlace>(), p => Assert.Null(p.Building));
+
+            // Turrets left on the places turn over with the flag: with no place free the commander
+            // places none and goes on.
+            money = 800;
+            flag.OwnerChanged += f =>
+            {
+                foreach (var place in flag.GetComponentsInChildren<BuildingPlace>().Where(p => f.TeamId == 2 && p.Building == null))
+                    typeof(BuildingPlace).GetMethod("CreateBuilding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(place, new object[] { TeamsData.CurrentTeamsData.TurretPrefabs[0].gameObject });
+            };
+            LoseFlag2ToThePlayer(flag, commander);
+            Game.Execute("seconds 90");
+            Assert.Equal(2, flag.TeamId);
+            Assert.Equal(2, bought.Count);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ACommanderLeavingAFlagHeIsTakingMindsItNoMore()
+        {
+            var commander = Commanders.Single(c => c.TeamId == 2);
+            string State() => typeof(CommanderController).GetField("_currentState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(commander).ToString();
+            foreach (var other in Object.FindObjectsOfType<NpcController>().Where(n => n != commander))
+                Object.Destroy(other.gameObject);
+            foreach (var turret in Object.FindObjectsOfType<TurretController>())
+                turret.GetComponent<BuildingState>().TakeDamage(new Damage(100000));
+            MovePlayer(new Vector3(-45f, 1f, -45f));
+            for (var second = 0; second < 40 && State() != "CapturingFlag"; second++)
+                Game.Execute("seconds 0.5");
+            // The player coming near, he stands to defend Flag3; the player gone, he goes for
+            // Flag2, left neutral.
+            MovePlayer(commander.transform.position + new Vector3(-20f, 1f, 0f));
+            Game.Execute("seconds 1.1");
+            Assert.Equal("DefendingFlag", State());
+            GiveFlag(GameObject.Find("Flag2").GetComponent<Flag>(), 0);
+            MovePlayer(new Vector3(-45f, 1f, -45f));
+            Game.Execute("seconds 1.1");
+            Assert.Equal("LookingForFlag", State());
+
+            // Flag3 turning his does not call him back to place turrets there.
+            typeof(CommanderController).GetProperty(nameof(CommanderController.Money)).SetValue(commander, 800);
+            GiveFlag(GameObject.Find("Flag3").GetComponent<Flag>(), 2);
+            Assert.Equal("LookingForFlag", State());
         }
 
         [Fact]
@@ -217,14 +293,25 @@ namespace Game.Tests
             var commander = Commanders.Single(c => c.TeamId == 2);
             var teamOut = -1;
             commander.CommandDied += team => teamOut = team;
+            // With money to spend by his flag he buys bots; dead, he stops, and his agent stays off.
+            typeof(CommanderController).GetProperty(nameof(CommanderController.Money)).SetValue(commander, 1000);
+            Game.Execute("frames 1");
+            Assert.True(commander.IsBuyingBots);
             commander.TakeDamage(new Damage(10000));
+            Game.Execute("frames 2");
+            Assert.False(commander.Agent.enabled);
             Game.Execute("seconds 12");
             Assert.True(commander.IsAlive);
             Assert.Equal(-1, teamOut);
 
+            // Killed in a dash, he ends it with his agent still off.
+            for (var frame = 0; frame < 750 && !commander.GetComponent<TrailRenderer>().emitting; frame++)
+                Game.Execute("frames 1");
+            commander.TakeDamage(new Damage(10000));
+            Game.Execute("seconds 0.5");
+            Assert.False(commander.Agent.enabled);
             var flag = GameObject.Find("Flag2").GetComponent<Flag>();
             GiveFlag(flag, 1);
-            commander.TakeDamage(new Damage(10000));
             Game.Execute("seconds 12");
             Assert.Equal(2, teamOut);
             Assert.Equal(1, flag.TeamId);
