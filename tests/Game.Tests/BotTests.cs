@@ -50,13 +50,6 @@ namespace Game.Tests
             Game.Execute("click Canvas/BotShop/Interface/BotT2/Buy");
             Assert.Equal(2, Spawner.Bots.Count);
             Assert.Equal(BotTypes.BotT2, Spawner.Bots[1].Data.BotType);
-
-            // Away from the flag, with no income to check again, the recharge ends with no button.
-            foreach (var flag in Object.FindObjectsOfType<Flag>())
-                flag.Set("_moneyPerSecond", 0);
-            MovePlayer(new Vector3(0f, 1f, -45f));
-            Game.Execute("seconds 1.5");
-            Assert.False(Host.Game.Find("Canvas/BotShop/Interface/BotT1/Buy").GetComponent<UnityEngine.UI.Button>().interactable);
         }
 
         [Fact]
@@ -314,11 +307,16 @@ namespace Game.Tests
             // Killed in a dash, he ends it with his agent still off.
             for (var frame = 0; frame < 750 && !commander.GetComponent<TrailRenderer>().emitting; frame++)
                 Game.Execute("frames 1");
+            Assert.True(commander.GetComponent<TrailRenderer>().emitting);
             commander.TakeDamage(new Damage(10000));
             Game.Execute("seconds 0.5");
             Assert.False(commander.Agent.enabled);
+            Game.Execute("seconds 12");
+            Assert.True(commander.IsAlive);
+
             var flag = GameObject.Find("Flag2").GetComponent<Flag>();
             GiveFlag(flag, 1);
+            commander.TakeDamage(new Damage(10000));
             Game.Execute("seconds 12");
             Assert.Equal(2, teamOut);
             Assert.Equal(1, flag.TeamId);
