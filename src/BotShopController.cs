@@ -95,8 +95,10 @@ namespace Solrovik
 
         public void OpenShop()
         {
+            // A dead player's shop stays shut, so a later open is a change.
             if (!_isPlayerAlive)
             {
+                _isOpen = false;
                 return;
             }
 

@@ -154,13 +154,15 @@ namespace Solrovik
         }
 
         /// <summary>
-        /// A dead player gets nothing. With no ready place the window is closed at once, but
-        /// _isOpen stays true, so IsOpen = true will not retry until it has been set false.
+        /// A dead player gets nothing, and the shop stays shut, so a later open is a change. With
+        /// no ready place the window is closed at once, but _isOpen stays true, so IsOpen = true
+        /// will not retry until it has been set false.
         /// </summary>
         public void OpenShop()
         {
             if (!_isPlayerAlive)
             {
+                _isOpen = false;
                 return;
             }
 
