@@ -293,7 +293,7 @@ namespace Solrovik
         private void MoveFlagUp(bool doMoveWithoutUnits)
         {
             _flagPosition.Set(0, Mathf.Clamp(_flagPosition.y + Time.deltaTime * _speedPerUnitUp *
-                (doMoveWithoutUnits ? 1 : Mathf.Max(_unitsPrevailDelta, 0)), 0, TOP_FLAG_POINT_Y), 0);
+                (doMoveWithoutUnits ? 1 : _unitsPrevailDelta), 0, TOP_FLAG_POINT_Y), 0);
             _flagObject.transform.localPosition = _flagPosition;
             SetFlagProgress();
         }
@@ -301,7 +301,7 @@ namespace Solrovik
         private void MoveFlagDown(bool doMoveWithoutUnits)
         {
             _flagPosition.Set(0, Mathf.Clamp(_flagPosition.y - Time.deltaTime * _speedPerUnitDown *
-                (doMoveWithoutUnits ? 1 : Mathf.Max(_unitsPrevailDelta, 0)), 0, TOP_FLAG_POINT_Y), 0);
+                (doMoveWithoutUnits ? 1 : _unitsPrevailDelta), 0, TOP_FLAG_POINT_Y), 0);
             _flagObject.transform.localPosition = _flagPosition;
             SetFlagProgress();
         }
@@ -336,6 +336,9 @@ namespace Solrovik
             {
                 _unitsPrevailDelta -= _sortedTeams[i].Value;
             }
+
+            // Fewer than all the others together is no lead, so the flag stays where it is.
+            _unitsPrevailDelta = Mathf.Max(_unitsPrevailDelta, 0);
 
             if (_unitsPrevailDelta > 0)
             {

@@ -223,7 +223,7 @@ namespace Game.Tests
             flag.OwnerChanged += f =>
             {
                 if (f.TeamId == 2)
-                    typeof(CommanderController).GetProperty(nameof(CommanderController.Money)).SetValue(commander, money);
+                    commander.Set("_money", money);
             };
             var bought = new System.Collections.Generic.List<(int cost, int money)>();
             commander.TurretCreateCommand += (place, turret) => bought.Add((turret.GetComponent<BuildingState>().Cost, commander.Money));
@@ -282,7 +282,7 @@ namespace Game.Tests
             Assert.Equal("LookingForFlag", State());
 
             // Flag3 turning his does not call him back to place turrets there.
-            typeof(CommanderController).GetProperty(nameof(CommanderController.Money)).SetValue(commander, 800);
+            commander.Set("_money", 800);
             GiveFlag(GameObject.Find("Flag3").GetComponent<Flag>(), 2);
             Assert.Equal("LookingForFlag", State());
         }
@@ -294,7 +294,7 @@ namespace Game.Tests
             var teamOut = -1;
             commander.CommandDied += team => teamOut = team;
             // With money to spend by his flag he buys bots; dead, he stops, and his agent stays off.
-            typeof(CommanderController).GetProperty(nameof(CommanderController.Money)).SetValue(commander, 1000);
+            commander.Set("_money", 1000);
             Game.Execute("frames 1");
             Assert.True(commander.IsBuyingBots);
             commander.TakeDamage(new Damage(10000));
