@@ -119,7 +119,7 @@ namespace Solrovik
         private float _healthRegainSecondTimer;
 
         private float _updateCommandsTimer;
-        private float _distanceToTargetSqrt;
+        private float _sqrDistanceToTarget;
         private float _distanceToAttackingTarget;
         private float _deathTimer;
         private float _timeStampWhenBorn;
@@ -912,11 +912,11 @@ namespace Solrovik
                 Agent.SetDestination(_currentBuildingPlaceTarget.transform.position);
             }
 
-            _distanceToTargetSqrt = (_currentBuildingPlaceTarget.Transform.position - transform.position).sqrMagnitude;
+            _sqrDistanceToTarget = (_currentBuildingPlaceTarget.Transform.position - transform.position).sqrMagnitude;
 
             // The squared distance is compared, so a turret is placed within 3 units of the
             // building place (3 * 3 = 9).
-            if (_distanceToTargetSqrt <= DISTANCE_TO_PLACE_TURRET)
+            if (_sqrDistanceToTarget <= DISTANCE_TO_PLACE_TURRET)
             {
                 PlaceTurret();
             }
@@ -1016,11 +1016,11 @@ namespace Solrovik
                 return false;
             }
 
-            _distanceToTargetSqrt = (_currentAttackTarget.DamagableTransform.position - transform.position).sqrMagnitude;
+            _sqrDistanceToTarget = (_currentAttackTarget.DamagableTransform.position - transform.position).sqrMagnitude;
 
             // The squared distance is compared, so shooting starts within about 31.6 units (31.6 *
             // 31.6 ≈ 1000).
-            return _distanceToTargetSqrt <= DISTANCE_TO_START_SHOOTING;
+            return _sqrDistanceToTarget <= DISTANCE_TO_START_SHOOTING;
         }
 
         private bool CanSeeTarget()
