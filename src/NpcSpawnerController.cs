@@ -331,7 +331,7 @@ namespace Solrovik
         {
             // The Body hitbox under the root is stored, not the bot itself; First throws if the
             // bot has no Body hitbox.
-            HitBoxController findedHitbox = ((Transform)bot.Transform.root).GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
+            HitBoxController findedHitbox = bot.Transform.root.GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
 
             // The same hitbox can be seen through several colliders in one scan, so it is added
             // and subscribed only once.
@@ -344,7 +344,7 @@ namespace Solrovik
 
         private void AddCommanderEnemy(ITargetable commander)
         {
-            HitBoxController findedHitbox = ((Transform)commander.Transform.root).GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
+            HitBoxController findedHitbox = commander.Transform.root.GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
 
             if (!_enemyContainer.Contains(findedHitbox))
             {
@@ -356,7 +356,7 @@ namespace Solrovik
         private void AddTurretEnemy(ITargetable turret)
         {
             // Searches under the turret's own transform, not its root.
-            HitBoxController findedHitbox = ((Transform)turret.Transform).GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
+            HitBoxController findedHitbox = turret.Transform.GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
 
             if (!_turretContainer.Contains(findedHitbox))
             {
