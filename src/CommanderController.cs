@@ -198,7 +198,7 @@ namespace Solrovik
             // taken while dead.
             if (IsAlive)
             {
-                PlayAudioClip(3);
+                PlayAudioClip(GET_HIT_SFX_ID);
 
                 _npcModel.SetCurrentHealth(CurrentHealth - damage.DamageValue);
                 if (!IsAlive)
@@ -1097,7 +1097,7 @@ namespace Solrovik
         {
             CreateBullet();
 
-            PlayAudioClip(2);
+            PlayAudioClip(SHOOT_SFX_ID);
         }
 
         private void OnShootEnd()
@@ -1142,7 +1142,7 @@ namespace Solrovik
 
         private void OnDie()
         {
-            PlayAudioClip(4);
+            PlayAudioClip(DEAD_SFX_ID);
 
             Agent.enabled = false;
 
