@@ -709,7 +709,7 @@ namespace Solrovik
         {
             // Normalising drops speed, so the lead is always 4 units whatever the target's
             // velocity; a target that did not move gives a zero lead.
-            Vector3 result = (_currentAttackTargetPosition - _lastAttackTargetPosition).normalized * 4.0f;
+            Vector3 result = (_currentAttackTargetPosition - _lastAttackTargetPosition).normalized * PREEMPTIVE_SHOT_DISTANCE;
             result = RandomFloat(0.0f, 1.0f) < GetPreemptiveShotChance() ? result : Vector3.zero;
             return result;
         }

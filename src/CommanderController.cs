@@ -498,7 +498,7 @@ namespace Solrovik
             // The lead points 4 units along the target's movement between the last two frames.
             // Only the direction is used, not the speed. If the target has not moved, the
             // normalized zero vector adds no lead.
-            return (_currentAttackTargetPosition - _lastAttackTargetPosition).normalized * 4;
+            return (_currentAttackTargetPosition - _lastAttackTargetPosition).normalized * PREEMPTIVE_SHOT_DISTANCE;
         }
 
         private void UpdateAttackTargetPosition()
