@@ -1109,7 +1109,7 @@ namespace Solrovik
         {
             // The bullet itself is created by the animation event OnShootStart. _isShooting is
             // cleared by OnShootEnd, so a new shot waits for the animation.
-            _animatorController.SetBool("IsShot", true);
+            _animatorController.SetBool(CommanderAnimatorController.WEAPON_SHOT, true);
 
             _isShooting = true;
         }
@@ -1128,7 +1128,7 @@ namespace Solrovik
 
         private void EndShooting()
         {
-            _animatorController.SetBool("IsShot", false);
+            _animatorController.SetBool(CommanderAnimatorController.WEAPON_SHOT, false);
 
             _isShooting = false;
 
