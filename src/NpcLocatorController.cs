@@ -12,8 +12,7 @@ namespace Solrovik
         /// </summary>
         public List<Collider> ScanLocation(Vector3 position, LayerMask layerMask)
         {
-            var colliders = Physics.OverlapSphere(position, 50, layerMask.value).ToList();
-            return colliders;
+            return Physics.OverlapSphere(position, 50, layerMask.value).ToList();
         }
     }
 }
