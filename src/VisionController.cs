@@ -33,9 +33,9 @@ namespace Solrovik
             // The step is in radians; 0.075 gives about 21 rays for a 90° fan.
             for (float angle = startingAngle; angle < Mathf.PI - startingAngle; angle += visionStep)
             {
-                float zAxis = eye.distance * Mathf.Cos(angle);
-                float xAxis = eye.distance * Mathf.Sin(angle);
-                Vector3 starting = new Vector3(zAxis, 0, xAxis);
+                float xAxis = eye.distance * Mathf.Cos(angle);
+                float zAxis = eye.distance * Mathf.Sin(angle);
+                Vector3 starting = new Vector3(xAxis, 0, zAxis);
                 starting = eye.eyePoint.TransformDirection(starting);
 
                 Ray forwardRay = new Ray(eye.eyePoint.position, starting);
