@@ -599,15 +599,14 @@ namespace Solrovik
             if (CurrentAttackTarget == null || CurrentAttackTarget.IsDestroyed || !CurrentAttackTarget.IsAlive)
             {
                 // With no usable target the bot takes the first live target any bot in the shared
-                // list is attacking. Despite the variable name, this is the first match in list
-                // order, not the nearest.
-                var nearestEnemyTarget = _botsContainer.Where(x => x.CurrentAttackTarget != null 
+                // list is attacking. This is the first match in list order, not the nearest.
+                var attackingBot = _botsContainer.Where(x => x.CurrentAttackTarget != null 
                     && !x.CurrentAttackTarget.IsDestroyed 
                     && x.CurrentAttackTarget.IsAlive).FirstOrDefault();
 
-                if (nearestEnemyTarget != null)
+                if (attackingBot != null)
                 {
-                    CurrentAttackTarget = nearestEnemyTarget.CurrentAttackTarget;
+                    CurrentAttackTarget = attackingBot.CurrentAttackTarget;
                 }
                 else
                 {
