@@ -198,7 +198,7 @@ namespace Solrovik
             CreateNewNpc(TeamsData.CurrentTeamsData.BotPrefabs[(int)botType - 1].gameObject, (int)botType - 1);
         }
 
-        private void CreateNewNpc(GameObject gameObject, int botIndex)
+        private void CreateNewNpc(GameObject botPrefab, int botIndex)
         {
             if (_botsContainer.Count >= MAX_BOTS_COUNT) return;
 
@@ -213,7 +213,7 @@ namespace Solrovik
 
                 // Needs _ownFlag from a previous scan; the position is a random point within
                 // _distanceToSpawnNear of the flag on X and Z, at the flag's height.
-                var newBot = Instantiate(gameObject, GetOffsetPosition(_ownFlag.Transform.position), transform.rotation, transform.root).GetComponent<BotController>();
+                var newBot = Instantiate(botPrefab, GetOffsetPosition(_ownFlag.Transform.position), transform.rotation, transform.root).GetComponent<BotController>();
                 newBot.SkinnedMeshRenderer.material = TeamsData.CurrentTeamsData.TeamDatas[_self.TeamId].BotMaterials[botIndex];
                 newBot.SetNpcSpawnerController(this, _botsContainer.Count, _botsContainer);
                 // New bots start with the last command sent, so they match the existing squad.
