@@ -119,7 +119,7 @@ namespace Solrovik
         private float _healthRegainSecondTimer;
 
         private float _updateCommandsTimer;
-        private float _distanceToTargetSqrt;
+        private float _sqrDistanceToTarget;
         private float _distanceToAttackingTarget;
         private float _deathTimer;
         private float _timeStampWhenBorn;
@@ -198,7 +198,7 @@ namespace Solrovik
             // taken while dead.
             if (IsAlive)
             {
-                PlayAudioClip(3);
+                PlayAudioClip(GET_HIT_SFX_ID);
 
                 _npcModel.SetCurrentHealth(CurrentHealth - damage.DamageValue);
                 if (!IsAlive)
@@ -498,7 +498,7 @@ namespace Solrovik
             // The lead points 4 units along the target's movement between the last two frames.
             // Only the direction is used, not the speed. If the target has not moved, the
             // normalized zero vector adds no lead.
-            return (_currentAttackTargetPosition - _lastAttackTargetPosition).normalized * 4;
+            return (_currentAttackTargetPosition - _lastAttackTargetPosition).normalized * PREEMPTIVE_SHOT_DISTANCE;
         }
 
         private void UpdateAttackTargetPosition()
@@ -912,11 +912,11 @@ namespace Solrovik
                 Agent.SetDestination(_currentBuildingPlaceTarget.transform.position);
             }
 
-            _distanceToTargetSqrt = (_currentBuildingPlaceTarget.Transform.position - transform.position).sqrMagnitude;
+            _sqrDistanceToTarget = (_currentBuildingPlaceTarget.Transform.position - transform.position).sqrMagnitude;
 
             // The squared distance is compared, so a turret is placed within 3 units of the
             // building place (3 * 3 = 9).
-            if (_distanceToTargetSqrt <= DISTANCE_TO_PLACE_TURRET)
+            if (_sqrDistanceToTarget <= DISTANCE_TO_PLACE_TURRET)
             {
                 PlaceTurret();
             }
@@ -1016,11 +1016,11 @@ namespace Solrovik
                 return false;
             }
 
-            _distanceToTargetSqrt = (_currentAttackTarget.DamagableTransform.position - transform.position).sqrMagnitude;
+            _sqrDistanceToTarget = (_currentAttackTarget.DamagableTransform.position - transform.position).sqrMagnitude;
 
             // The squared distance is compared, so shooting starts within about 31.6 units (31.6 *
             // 31.6 ≈ 1000).
-            return _distanceToTargetSqrt <= DISTANCE_TO_START_SHOOTING;
+            return _sqrDistanceToTarget <= DISTANCE_TO_START_SHOOTING;
         }
 
         private bool CanSeeTarget()
@@ -1097,7 +1097,7 @@ namespace Solrovik
         {
             CreateBullet();
 
-            PlayAudioClip(2);
+            PlayAudioClip(SHOOT_SFX_ID);
         }
 
         private void OnShootEnd()
@@ -1109,7 +1109,7 @@ namespace Solrovik
         {
             // The bullet itself is created by the animation event OnShootStart. _isShooting is
             // cleared by OnShootEnd, so a new shot waits for the animation.
-            _animatorController.SetBool("IsShot", true);
+            _animatorController.SetBool(CommanderAnimatorController.WEAPON_SHOT, true);
 
             _isShooting = true;
         }
@@ -1128,7 +1128,7 @@ namespace Solrovik
 
         private void EndShooting()
         {
-            _animatorController.SetBool("IsShot", false);
+            _animatorController.SetBool(CommanderAnimatorController.WEAPON_SHOT, false);
 
             _isShooting = false;
 
@@ -1142,7 +1142,7 @@ namespace Solrovik
 
         private void OnDie()
         {
-            PlayAudioClip(4);
+            PlayAudioClip(DEAD_SFX_ID);
 
             Agent.enabled = false;
 

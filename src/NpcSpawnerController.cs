@@ -198,7 +198,7 @@ namespace Solrovik
             CreateNewNpc(TeamsData.CurrentTeamsData.BotPrefabs[(int)botType - 1].gameObject, (int)botType - 1);
         }
 
-        private void CreateNewNpc(GameObject gameObject, int botIndex)
+        private void CreateNewNpc(GameObject botPrefab, int botIndex)
         {
             if (_botsContainer.Count >= MAX_BOTS_COUNT) return;
 
@@ -213,7 +213,7 @@ namespace Solrovik
 
                 // Needs _ownFlag from a previous scan; the position is a random point within
                 // _distanceToSpawnNear of the flag on X and Z, at the flag's height.
-                var newBot = Instantiate(gameObject, GetOffsetPosition(_ownFlag.Transform.position), transform.rotation, transform.root).GetComponent<BotController>();
+                var newBot = Instantiate(botPrefab, GetOffsetPosition(_ownFlag.Transform.position), transform.rotation, transform.root).GetComponent<BotController>();
                 newBot.SkinnedMeshRenderer.material = TeamsData.CurrentTeamsData.TeamDatas[_self.TeamId].BotMaterials[botIndex];
                 newBot.SetNpcSpawnerController(this, _botsContainer.Count, _botsContainer);
                 // New bots start with the last command sent, so they match the existing squad.
@@ -331,7 +331,7 @@ namespace Solrovik
         {
             // The Body hitbox under the root is stored, not the bot itself; First throws if the
             // bot has no Body hitbox.
-            HitBoxController findedHitbox = ((Transform)bot.Transform.root).GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
+            HitBoxController findedHitbox = bot.Transform.root.GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
 
             // The same hitbox can be seen through several colliders in one scan, so it is added
             // and subscribed only once.
@@ -344,7 +344,7 @@ namespace Solrovik
 
         private void AddCommanderEnemy(ITargetable commander)
         {
-            HitBoxController findedHitbox = ((Transform)commander.Transform.root).GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
+            HitBoxController findedHitbox = commander.Transform.root.GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
 
             if (!_enemyContainer.Contains(findedHitbox))
             {
@@ -356,7 +356,7 @@ namespace Solrovik
         private void AddTurretEnemy(ITargetable turret)
         {
             // Searches under the turret's own transform, not its root.
-            HitBoxController findedHitbox = ((Transform)turret.Transform).GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
+            HitBoxController findedHitbox = turret.Transform.GetComponentsInChildren<HitBoxController>(true).Where(x => x.HitDamagePart == HitBoxController.DamagePart.Body).First();
 
             if (!_turretContainer.Contains(findedHitbox))
             {
