@@ -49,8 +49,8 @@ namespace Solrovik
                     // Damage falls off linearly with distance from the root's position: with
                     // radius 5, a body 2 away gets 1 - 2/5 = 0.6 of the damage; beyond the radius
                     // it clamps to 0.
-                    float distance = 1.0f - (Vector3.Distance(body.position, explosionPosition) / explosionRadius);
-                    distance = Mathf.Clamp(distance, 0.0f, 1.0f);
+                    float damageFactor = 1.0f - (Vector3.Distance(body.position, explosionPosition) / explosionRadius);
+                    damageFactor = Mathf.Clamp(damageFactor, 0.0f, 1.0f);
 
                     var takeDamage = body.GetComponent<ITakeDamage>();
                     if (takeDamage == null)
@@ -60,7 +60,7 @@ namespace Solrovik
 
                     // Bodies on the owner's team take half damage, rounded down by the int cast:
                     // 10 damage at factor 0.6 gives 6 to enemies and 3 to allies.
-                    var explosionDamage = new Damage(takeDamage.Target.TeamId == owner.Target.TeamId  ? (int)((damage * distance) / 2) : (int)(damage * distance), owner);
+                    var explosionDamage = new Damage(takeDamage.Target.TeamId == owner.Target.TeamId  ? (int)((damage * damageFactor) / 2) : (int)(damage * damageFactor), owner);
 
                     takeDamage.TakeDamage(explosionDamage);
                 }
