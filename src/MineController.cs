@@ -53,12 +53,12 @@ namespace Solrovik
                 _buildingState.owner);
 
             // The sound is optional here; when present it is detached so it outlives the mine.
-            var burelSFX = GetComponentInChildren<AudioSource>();
-            if (burelSFX != null)
+            var mineSFX = GetComponentInChildren<AudioSource>();
+            if (mineSFX != null)
             {
-                burelSFX.transform.SetParent(null);
-                burelSFX.Play();
-                Destroy(burelSFX.gameObject, effectLifeTime);
+                mineSFX.transform.SetParent(null);
+                mineSFX.Play();
+                Destroy(mineSFX.gameObject, effectLifeTime);
             }
         }
     }
