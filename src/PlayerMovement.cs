@@ -362,7 +362,7 @@ namespace Solrovik
                         isJump = true;
                         _defaultCameraRotationY = cameraRoot.RotationY;
                         _heightBeforeJump = transform.position.y;
-                        fullBodyAnimatorController.SetBool("IsJump", true);
+                        fullBodyAnimatorController.SetBool(CharacterAnimatorController.JUMP, true);
                         return;
                     }
                 }
@@ -373,7 +373,7 @@ namespace Solrovik
                     movementY = 0;
                 }
 
-                fullBodyAnimatorController.SetBool("IsJump", false);
+                fullBodyAnimatorController.SetBool(CharacterAnimatorController.JUMP, false);
             }
             else
             {

@@ -446,18 +446,18 @@ namespace Solrovik
 
             // The reverse of HiddenStateStart; the three flags must stay paired so that shooting
             // and reloading are allowed again.
-            FullBodyAnimatorController.SetBool("IsHide", false);
-            FullBodyAnimatorController.SetBool("CanShoot", true);
-            FullBodyAnimatorController.SetBool("CanReload", true);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_HIDE, false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_CAN_SHOOT, true);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_CAN_RELOAD, true);
         }
 
         private void HiddenStateStart()
         {
             Debug.Log("Hidden state start");
 
-            FullBodyAnimatorController.SetBool("IsHide", true);
-            FullBodyAnimatorController.SetBool("CanShoot", false);
-            FullBodyAnimatorController.SetBool("CanReload", false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_HIDE, true);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_CAN_SHOOT, false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_CAN_RELOAD, false);
         }
 
         #endregion
@@ -502,7 +502,7 @@ namespace Solrovik
                 return;
             }
 
-            FullBodyAnimatorController.SetBool("IsShooting", true);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_SHOOTING, true);
         }
 
         private void ShootingStateEnd()
@@ -510,8 +510,8 @@ namespace Solrovik
             // The spread step starts again at index 1, not 0, once a burst ends.
             _spreadCount = 1;
             StartStabilization(new Vector3(PlayerMouseLook.RotationX, CameraMouseLook.RotationY, 0f));
-            FullBodyAnimatorController.SetBool("IsShooting", false);
-            FullBodyAnimatorController.SetBool("IsShot", false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_SHOOTING, false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_SHOT, false);
         }
 
         private void AimShootingStateEnd()
@@ -529,7 +529,7 @@ namespace Solrovik
         private void ShootStart()
         {
             WeaponSoundManager.PlayShotClip();
-            FullBodyAnimatorController.SetBool("IsShot", true);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_SHOT, true);
             // Ammo is spent here, on the animation event, not on the button press, so an animation
             // that never fires this event never uses ammunition.
             CurrentAmmunition--;
@@ -599,7 +599,7 @@ namespace Solrovik
 
         private void ShootEnd()
         {
-            FullBodyAnimatorController.SetBool("IsShot", false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_SHOT, false);
 
             // Checked before the burst logic so that an empty clip always goes to Reloading, even
             // when the trigger is still held.
@@ -611,7 +611,7 @@ namespace Solrovik
 
             if (!_input.IsLeftMousePressed)
             {
-                FullBodyAnimatorController.SetBool("IsShooting", false);
+                FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_SHOOTING, false);
             }
 
             // Only the Auto type keeps firing while the button is held. Every other type falls
@@ -677,12 +677,12 @@ namespace Solrovik
                 return;
             }
             WeaponSoundManager.PlayReloadClip();
-            FullBodyAnimatorController.SetBool("IsReload", true);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_RELOAD, true);
         }
 
         private void ReloadStart()
         {
-            FullBodyAnimatorController.SetBool("CanReload", false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_CAN_RELOAD, false);
         }
 
         private void ReloadEnd()
@@ -692,8 +692,8 @@ namespace Solrovik
                 ReloadClip();
             }
 
-            FullBodyAnimatorController.SetBool("IsReload", false);
-            FullBodyAnimatorController.SetBool("CanReload", true);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_RELOAD, false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_CAN_RELOAD, true);
 
             // Holding fire as a reload ends goes straight to shooting, because the release was
             // swallowed while reloading.
@@ -735,7 +735,7 @@ namespace Solrovik
                 return;
             }
 
-            FullBodyAnimatorController.SetBool("IsAim", true);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_AIM, true);
             OnStartAiming();
         }
 
@@ -748,7 +748,7 @@ namespace Solrovik
                 return;
             }
 
-            FullBodyAnimatorController.SetBool("IsAim", false);
+            FullBodyAnimatorController.SetBool(CharacterAnimatorController.WEAPON_AIM, false);
             OnEndAiming();
         }
 
