@@ -593,7 +593,7 @@ namespace Solrovik
                 NetDebug.Log($"Calling player shoot event with id {NetworkGameController.LocalPlayerPhotonViewID}");
                 // Event code 1 with the shooter's view id; receivers replay the shot through
                 // OnShootOverNet.
-                NetworkMainController.CallSimplePhotonEvent(1, NetworkGameController.LocalPlayerPhotonViewID);
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_SHOOT_EVENT_CODE, NetworkGameController.LocalPlayerPhotonViewID);
             }
         }
 
