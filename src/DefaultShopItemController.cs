@@ -128,7 +128,7 @@ namespace Solrovik
 
                     // The 100f literal makes this a float division promoted to double; the result
                     // is truncated by the int cast.
-                    double coof = ((double)from / 100f) * percent;
+                    double coof = (from / 100f) * percent;
                     recoveryValueHandler?.Invoke((int)coof);
                 }
 
