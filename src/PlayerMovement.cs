@@ -142,12 +142,12 @@ namespace Solrovik
             {
                 Ray ray = new Ray(transform.position, -transform.up);
                 RaycastHit hit;
-                float distance = characterController.radius;
-                float maxDistance = characterController.height / 2 - distance / 2;
+                float radius = characterController.radius;
+                float maxDistance = characterController.height / 2 - radius / 2;
                 int layerMask = 1 << 15;
                 layerMask = ~layerMask;
 
-                return Physics.SphereCast(ray, distance, out hit, maxDistance, layerMask) && !hit.collider.isTrigger;
+                return Physics.SphereCast(ray, radius, out hit, maxDistance, layerMask) && !hit.collider.isTrigger;
             }
         }
 
