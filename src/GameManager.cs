@@ -92,7 +92,7 @@ namespace Solrovik
             // The host sends event 27 to announce victory; clients receive it through OnWin and
             // run OnWinOverNet.
             if (NetworkMainController.IsPlayingNet && NetworkMainController.IsHost && isVictory)
-                NetworkMainController.CallSimplePhotonEvent(27, "");
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.WIN_CODE, "");
         }
 
         private void                    OnWinOverNet()
