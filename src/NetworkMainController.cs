@@ -315,7 +315,7 @@ namespace Solrovik
 		public static void UpdateCurrentRoomWave(int waveIndex)
 		{
 			var roomSettings = CurrentRoom.CustomProperties;
-			roomSettings["wave"] = waveIndex;
+			roomSettings[NetworkLobbyContoller.GAME_WAVE_KEY] = waveIndex;
 			CurrentRoom.SetCustomProperties(roomSettings);
 		}
 		#endregion
@@ -717,7 +717,7 @@ namespace Solrovik
 			// room must carry a "map" property holding a scene index.
 			if (IsHost)
 			{
-				if (CurrentRoom.CustomProperties.TryGetValue("map", out var scene))
+				if (CurrentRoom.CustomProperties.TryGetValue(NetworkLobbyContoller.GAME_SCENE_KEY, out var scene))
 				{
 					Singleton<SceneLoadingManager>.Instance.LoadNetworkLevelAsync(int.Parse(scene.ToString()));
 				}

@@ -66,12 +66,12 @@ namespace Solrovik
                 
                 // Room properties must be listed as lobby-visible to appear here. Missing ones
                 // leave the prefab text unchanged.
-                if (roomInfos[i].CustomProperties.TryGetValue("map", out var scene))
+                if (roomInfos[i].CustomProperties.TryGetValue(NetworkLobbyContoller.GAME_SCENE_KEY, out var scene))
                 {
                     roomRowTexts[2].text = Singleton<SceneLoadingManager>.Instance.GetSceneNameByIndex(int.Parse(scene.ToString()));
                 }
 
-                if(roomInfos[i].CustomProperties.TryGetValue("psw", out var psw))
+                if(roomInfos[i].CustomProperties.TryGetValue(NetworkLobbyContoller.PASSWORD_KEY, out var psw))
                 {
                     // Only a non-empty password shows the lock icon.
                     if(psw.ToString() != string.Empty)
@@ -80,14 +80,14 @@ namespace Solrovik
                     }
                 }
 
-                if (roomInfos[i].CustomProperties.TryGetValue("wave", out var waveNow))
+                if (roomInfos[i].CustomProperties.TryGetValue(NetworkLobbyContoller.GAME_WAVE_KEY, out var waveNow))
                 {
                     roomRowTexts[3].text = waveNow.ToString();
                 }
 
                 roomRowTexts[4].text = $"{roomInfos[i].PlayerCount}/{roomInfos[i].MaxPlayers}";
 
-                if (roomInfos[i].CustomProperties.TryGetValue("reg", out var region))
+                if (roomInfos[i].CustomProperties.TryGetValue(NetworkLobbyContoller.REGION_KEY, out var region))
                 {
                     // "reg" holds a localization word id, not a region code.
                     roomRowTexts[5].text = Singleton<LocalizationManager>.Instance.GetWordByID(int.Parse(region.ToString()));
