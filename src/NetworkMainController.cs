@@ -376,7 +376,7 @@ namespace Solrovik
 			else 
 			{
 				NetDebug.Log($"Prefab pool is null");
-				if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == 0)
+				if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == (int)SceneNames.Preload)
 					Singleton<SceneLoadingManager>.Instance.LoadLevel(SceneNames.MainMenu);
 			}
 		}
@@ -402,7 +402,7 @@ namespace Solrovik
 			yield return new WaitUntil(FillPhotonPool);
             NetDebug.Log("Created prefab pool");
             // The main menu is loaded only when still on the first scene.
-            if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == 0)
+            if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == (int)SceneNames.Preload)
                 Singleton<SceneLoadingManager>.Instance.LoadLevel(SceneNames.MainMenu);
 		}
 
@@ -694,7 +694,7 @@ namespace Solrovik
 			}
 			// A DNS failure on the first scene goes offline to the main menu instead of retrying
 			// forever.
-			if (cause == DisconnectCause.DnsExceptionOnConnect && Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == 0)
+			if (cause == DisconnectCause.DnsExceptionOnConnect && Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == (int)SceneNames.Preload)
 			{
 				Singleton<SceneLoadingManager>.Instance.LoadLevelAsync(SceneNames.MainMenu);
 				return;

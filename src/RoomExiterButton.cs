@@ -44,7 +44,7 @@ namespace Solrovik
                 NetworkMainController.LeaveRoom();
             }
             else 
-                Singleton<SceneLoadingManager>.Instance.LoadLevelAsync(0);
+                Singleton<SceneLoadingManager>.Instance.LoadLevelAsync(SceneNames.Preload);
         }
     }
 }
