@@ -167,8 +167,8 @@ namespace Solrovik
 		{
 			NetDebug.Log("Initializing local player");
 			// Includes inactive children so disabled parts of the player are initialized too.
-			var initt = LocalPlayer.GetComponentsInChildren<IInitialize>(true);
-			foreach (var init in initt)
+			var initializers = LocalPlayer.GetComponentsInChildren<IInitialize>(true);
+			foreach (var init in initializers)
 				init.Initialize();
 
             StartIinitialize?.Invoke();

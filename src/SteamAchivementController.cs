@@ -48,118 +48,118 @@ namespace Solrovik
                 {
                     tempAchive = achive;
 #pragma warning disable IDE0054
-                    bool cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 1;
+                    bool isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 1;
                     // Kill
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill" ? true : false;
-                    if (cv_1)
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("kill", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 10;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill10" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 10;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill10" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("kill10", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 50;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill50" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 50;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill50" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("kill50", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 100;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill100" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 100;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill100" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("kill100", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountKilledEnemies >= 250;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "kill250" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 250;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill250" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("kill250", AchivementState.SET);
                     }
 
                     // Money
 
-                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 1000;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "money1000" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 1000;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "money1000" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("money1000", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 10000;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "money10000" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 10000;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "money10000" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("money10000", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 50000;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "money50000" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 50000;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "money50000" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("money50000", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 100000;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "money100000" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 100000;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "money100000" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("money100000", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountEarnedMoneys >= 500000;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "money500000" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 500000;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "money500000" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("money500000", AchivementState.SET);
                     }
 
                     // Headshot
-                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 1;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountHeadshots >= 1;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("sniper", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 10;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper10" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountHeadshots >= 10;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper10" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("sniper10", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 50;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper50" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountHeadshots >= 50;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper50" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("sniper50", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 100;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper100" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountHeadshots >= 100;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper100" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("sniper100", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 200;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper200" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountHeadshots >= 200;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper200" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("sniper200", AchivementState.SET);
                     }
 
-                    cv_1 = StatisticsManager.TotalAmountHeadshots >= 500;
-                    cv_1 = !cv_1 ? false : tempAchive.Name == "sniper500" ? true : false;
-                    if (cv_1)
+                    isAchieved = StatisticsManager.TotalAmountHeadshots >= 500;
+                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper500" ? true : false;
+                    if (isAchieved)
                     {
                         SetAchivementState("sniper500", AchivementState.SET);
                     }
