@@ -97,8 +97,7 @@ namespace Solrovik
 
         private void                    OnWinOverNet()
         {
-            var time = delayBeforeVictoryScreen;
-            StartCoroutine(StartTimerBeforeWinScreen(time, true));
+            StartCoroutine(StartTimerBeforeWinScreen(delayBeforeVictoryScreen, true));
         }
         
         /// <summary>

@@ -40,45 +40,42 @@ namespace Solrovik
 
         private void SetAchivesByStatistics()
         {
-            Achive tempAchive = default;
-
             _achives.ForEach((achive) =>
             {
                 if (!achive.State)
                 {
-                    tempAchive = achive;
 #pragma warning disable IDE0054
                     bool isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 1;
                     // Kill
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "kill" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("kill", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 10;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill10" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "kill10" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("kill10", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 50;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill50" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "kill50" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("kill50", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 100;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill100" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "kill100" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("kill100", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountKilledEnemies >= 250;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "kill250" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "kill250" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("kill250", AchivementState.SET);
@@ -87,35 +84,35 @@ namespace Solrovik
                     // Money
 
                     isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 1000;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "money1000" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "money1000" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("money1000", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 10000;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "money10000" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "money10000" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("money10000", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 50000;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "money50000" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "money50000" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("money50000", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 100000;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "money100000" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "money100000" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("money100000", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountEarnedMoneys >= 500000;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "money500000" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "money500000" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("money500000", AchivementState.SET);
@@ -123,42 +120,42 @@ namespace Solrovik
 
                     // Headshot
                     isAchieved = StatisticsManager.TotalAmountHeadshots >= 1;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "sniper" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("sniper", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountHeadshots >= 10;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper10" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "sniper10" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("sniper10", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountHeadshots >= 50;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper50" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "sniper50" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("sniper50", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountHeadshots >= 100;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper100" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "sniper100" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("sniper100", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountHeadshots >= 200;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper200" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "sniper200" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("sniper200", AchivementState.SET);
                     }
 
                     isAchieved = StatisticsManager.TotalAmountHeadshots >= 500;
-                    isAchieved = !isAchieved ? false : tempAchive.Name == "sniper500" ? true : false;
+                    isAchieved = !isAchieved ? false : achive.Name == "sniper500" ? true : false;
                     if (isAchieved)
                     {
                         SetAchivementState("sniper500", AchivementState.SET);
