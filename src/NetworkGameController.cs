@@ -300,7 +300,7 @@ namespace Solrovik
                 _gameOverCountDownTween.Kill();
         }
 
-        private void TryExitGameIfAllDead(float timeLeft)
+        private void TryExitGameIfAllDead(float timePassed)
         {
             // Called every tween update, so a revival at any point within the countdown stops the
             // exit.
