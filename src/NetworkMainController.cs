@@ -118,7 +118,7 @@ namespace Solrovik
 		/// The summary is semicolon-separated and the part before the first ';' is taken. For
 		/// example "eu;12;..." gives "eu". Null until a first connection has found the best region.
 		/// </summary>
-		public static string BestRegion => BestRegionSummary?.Split($";".ToCharArray())[0].ToString();
+		public static string BestRegion => BestRegionSummary?.Split($";".ToCharArray())[0];
 		public static string CurrentNetNickname => PhotonNetwork.NickName;
 		public static bool IsConnectedToMaster => PhotonNetwork.IsConnected;
 		public static bool IsConnectingToRoom => CurrentNetStatus == NetStatuses.ConnectingToRoom;
