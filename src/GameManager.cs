@@ -92,13 +92,12 @@ namespace Solrovik
             // The host sends event 27 to announce victory; clients receive it through OnWin and
             // run OnWinOverNet.
             if (NetworkMainController.IsPlayingNet && NetworkMainController.IsHost && isVictory)
-                NetworkMainController.CallSimplePhotonEvent(27, "");
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.WIN_CODE, "");
         }
 
         private void                    OnWinOverNet()
         {
-            var time = delayBeforeVictoryScreen;
-            StartCoroutine(StartTimerBeforeWinScreen(time, true));
+            StartCoroutine(StartTimerBeforeWinScreen(delayBeforeVictoryScreen, true));
         }
         
         /// <summary>

@@ -167,8 +167,8 @@ namespace Solrovik
 		{
 			NetDebug.Log("Initializing local player");
 			// Includes inactive children so disabled parts of the player are initialized too.
-			var initt = LocalPlayer.GetComponentsInChildren<IInitialize>(true);
-			foreach (var init in initt)
+			var initializers = LocalPlayer.GetComponentsInChildren<IInitialize>(true);
+			foreach (var init in initializers)
 				init.Initialize();
 
             StartIinitialize?.Invoke();
@@ -300,7 +300,7 @@ namespace Solrovik
                 _gameOverCountDownTween.Kill();
         }
 
-        private void TryExitGameIfAllDead(float timeLeft)
+        private void TryExitGameIfAllDead(float timePassed)
         {
             // Called every tween update, so a revival at any point within the countdown stops the
             // exit.

@@ -118,7 +118,7 @@ namespace Solrovik
 		/// The summary is semicolon-separated and the part before the first ';' is taken. For
 		/// example "eu;12;..." gives "eu". Null until a first connection has found the best region.
 		/// </summary>
-		public static string BestRegion => BestRegionSummary?.Split($";".ToCharArray())[0].ToString();
+		public static string BestRegion => BestRegionSummary?.Split($";".ToCharArray())[0];
 		public static string CurrentNetNickname => PhotonNetwork.NickName;
 		public static bool IsConnectedToMaster => PhotonNetwork.IsConnected;
 		public static bool IsConnectingToRoom => CurrentNetStatus == NetStatuses.ConnectingToRoom;
@@ -315,7 +315,7 @@ namespace Solrovik
 		public static void UpdateCurrentRoomWave(int waveIndex)
 		{
 			var roomSettings = CurrentRoom.CustomProperties;
-			roomSettings["wave"] = waveIndex;
+			roomSettings[NetworkLobbyContoller.GAME_WAVE_KEY] = waveIndex;
 			CurrentRoom.SetCustomProperties(roomSettings);
 		}
 		#endregion
@@ -376,7 +376,7 @@ namespace Solrovik
 			else 
 			{
 				NetDebug.Log($"Prefab pool is null");
-				if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == 0)
+				if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == (int)SceneNames.Preload)
 					Singleton<SceneLoadingManager>.Instance.LoadLevel(SceneNames.MainMenu);
 			}
 		}
@@ -402,7 +402,7 @@ namespace Solrovik
 			yield return new WaitUntil(FillPhotonPool);
             NetDebug.Log("Created prefab pool");
             // The main menu is loaded only when still on the first scene.
-            if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == 0)
+            if (Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == (int)SceneNames.Preload)
                 Singleton<SceneLoadingManager>.Instance.LoadLevel(SceneNames.MainMenu);
 		}
 
@@ -694,7 +694,7 @@ namespace Solrovik
 			}
 			// A DNS failure on the first scene goes offline to the main menu instead of retrying
 			// forever.
-			if (cause == DisconnectCause.DnsExceptionOnConnect && Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == 0)
+			if (cause == DisconnectCause.DnsExceptionOnConnect && Singleton<SceneLoadingManager>.Instance.GetCurrentSceneIndex() == (int)SceneNames.Preload)
 			{
 				Singleton<SceneLoadingManager>.Instance.LoadLevelAsync(SceneNames.MainMenu);
 				return;
@@ -717,7 +717,7 @@ namespace Solrovik
 			// room must carry a "map" property holding a scene index.
 			if (IsHost)
 			{
-				if (CurrentRoom.CustomProperties.TryGetValue("map", out var scene))
+				if (CurrentRoom.CustomProperties.TryGetValue(NetworkLobbyContoller.GAME_SCENE_KEY, out var scene))
 				{
 					Singleton<SceneLoadingManager>.Instance.LoadNetworkLevelAsync(int.Parse(scene.ToString()));
 				}
