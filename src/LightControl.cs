@@ -76,8 +76,8 @@ namespace Solrovik
             _disabled = true;
             // Float Range is inclusive, so the +1 widens the upper bound by a second: 2 and 5 give
             // 2 to 6.
-            float minute = Random.Range(_minLightEnable, _maxLightEnable + 1);
-            yield return new WaitForSeconds(minute);
+            float delay = Random.Range(_minLightEnable, _maxLightEnable + 1);
+            yield return new WaitForSeconds(delay);
             // Upper bound is re-rolled each iteration and is exclusive for integers.
             for (int i = 0; i < Random.Range(_minFlashLightCount, _maxFlashLightCount); i++)
             {
@@ -101,9 +101,9 @@ namespace Solrovik
         private IEnumerator StartLightByDelay()
         {
             _enabled = true;
-            float minute = Random.Range(_minLightDisable, 
+            float delay = Random.Range(_minLightDisable, 
                             _maxLightDisable + 1);
-            yield return new WaitForSeconds(minute);
+            yield return new WaitForSeconds(delay);
             _light.enabled = true;
             _enabled = false;
         }
