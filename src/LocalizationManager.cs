@@ -79,13 +79,13 @@ namespace Solrovik
         {
             if (LocalizationData != null && LocalizationData.Count > 0)
             {
-                var temp = LocalizationData.Find((LocalizationWordData item) => { return item.ID == ID; });
+                var wordData = LocalizationData.Find((LocalizationWordData item) => { return item.ID == ID; });
 
-                if (temp != null)
+                if (wordData != null)
                 {
                     // If no column exists for the current language, Find returns a default Word
                     // and the result is null.
-                    return temp.LocalizationsList.Find((LocalizationWordData.Word item) => { return item.Language == CurrentLanguage; }).Value;
+                    return wordData.LocalizationsList.Find((LocalizationWordData.Word item) => { return item.Language == CurrentLanguage; }).Value;
                 }
                 else
                 {
