@@ -105,10 +105,10 @@ namespace Host
             .State("RootResurrect", 1.5f).Event(0f, "OnResurrectStart").Event(1.5f, "OnResurrectEnd").Then("Idle"));
         public AnimatorController DefeatController { get; } = Controller("Defeat", c => c.State("AnimationDead", 1f).State("AnimationResurrect", 1f));
         public AnimatorController ArmsController { get; } = Controller("Arms", c => c
-            .State("Idle", 1f, loop: true).When("IsShooting", false).When("IsReload", false)
-            .State("Shoot", 0.12f, loop: true).When("IsShooting", true).When("IsReload", false).Event(0.02f, "ShootStart").Event(0.1f, "ShootEnd")
-            .State("Reload", 1.5f).When("IsReload", true).Event(0.05f, "ReloadStart").Event(1.4f, "ReloadEnd").Then("Idle")
-            .State("Hide", 0.4f).When("IsHide", true).Event(0.3f, "HideWeapon").Then("Get")
+            .State("Idle", 1f, loop: true).When(CharacterAnimatorController.WEAPON_SHOOTING, false).When(CharacterAnimatorController.WEAPON_RELOAD, false)
+            .State("Shoot", 0.12f, loop: true).When(CharacterAnimatorController.WEAPON_SHOOTING, true).When(CharacterAnimatorController.WEAPON_RELOAD, false).Event(0.02f, "ShootStart").Event(0.1f, "ShootEnd")
+            .State("Reload", 1.5f).When(CharacterAnimatorController.WEAPON_RELOAD, true).Event(0.05f, "ReloadStart").Event(1.4f, "ReloadEnd").Then("Idle")
+            .State("Hide", 0.4f).When(CharacterAnimatorController.WEAPON_HIDE, true).Event(0.3f, "HideWeapon").Then("Get")
             .State("Get", 0.3f).Event(0.2f, "GetWeapon").Then("Idle"));
         public AnimatorController ThrowController { get; } = Controller("Throw", c => c
             .State("Throw", 1.2f).Event(0.1f, "OnGrenadeActivate").Event(0.5f, "OnGrenadeTrowing").Event(0.6f, "GenerateGrenade").Event(1.1f, "EndThrowing"));
