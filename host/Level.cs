@@ -119,7 +119,7 @@ namespace Host
             hud.GetComponent<HUDController>().Set("_miniMap", miniMap);
             BuildingShop(canvas, assets);
 
-            var network = Host.Build.Add<NetworkGameController>("NetworkGameController")
+            Host.Build.Add<NetworkGameController>("NetworkGameController")
                 .Set("_baseNetworkGameDifficulty", assets.Difficulties[1])
                 .Set("_cooperatibeNetworkGameDifficulty", assets.Difficulties[2])
                 .Set("_playerPrefabJohnson", assets.Players[0]);

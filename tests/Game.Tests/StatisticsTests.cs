@@ -71,7 +71,7 @@ namespace Game.Tests
         [Fact]
         public void TheResultsWindowShowsTheMatchsKillsAndMoney()
         {
-            var commander = WeakEnemyAhead();
+            WeakEnemyAhead();
             Game.Execute("frames 2");
             Game.Execute("key Mouse0 down");
             Game.Execute("key Mouse0 up");
@@ -88,7 +88,7 @@ namespace Game.Tests
         [Fact]
         public void TotalsPastAThresholdUnlockTheirAchievementOnce()
         {
-            var commander = WeakEnemyAhead();
+            WeakEnemyAhead();
             Game.Execute("frames 2");
             Game.Execute("key Mouse0 down");
             Game.Execute("key Mouse0 up");
