@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// The level scene and the player prefab, with what the level's jobs use of them.
+    /// The level scene and the player prefab.
     /// </summary>
     public static class Level
     {
