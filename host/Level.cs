@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// The level scene and the player prefab, with what the level's jobs use of them.
+    /// The level scene and the player prefab.
     /// </summary>
     public static class Level
     {
@@ -119,7 +119,7 @@ namespace Host
             hud.GetComponent<HUDController>().Set("_miniMap", miniMap);
             BuildingShop(canvas, assets);
 
-            var network = Host.Build.Add<NetworkGameController>("NetworkGameController")
+            Host.Build.Add<NetworkGameController>("NetworkGameController")
                 .Set("_baseNetworkGameDifficulty", assets.Difficulties[1])
                 .Set("_cooperatibeNetworkGameDifficulty", assets.Difficulties[2])
                 .Set("_playerPrefabJohnson", assets.Players[0]);
