@@ -149,9 +149,9 @@ namespace Solrovik
             DisplayCurrentMoneyAmount();
         }
 
-        private void CheckIsAlivePlayer(bool obj)
+        private void CheckIsAlivePlayer(bool isAlive)
         {
-            _isPlayerAlive = obj;
+            _isPlayerAlive = isAlive;
 
             if (!_isPlayerAlive)
             {

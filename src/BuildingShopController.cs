@@ -143,9 +143,9 @@ namespace Solrovik
             _canOpen = isReady;
         }
 
-        private void CheckIsAlivePlayer(bool obj)
+        private void CheckIsAlivePlayer(bool isAlive)
         {
-            _isPlayerAlive = obj;
+            _isPlayerAlive = isAlive;
 
             if (!_isPlayerAlive)
             {

@@ -173,9 +173,9 @@ namespace Solrovik
             DisplayCurrentMoneyAmount();
         }
 
-        private void CheckIsAlivePlayer(bool obj)
+        private void CheckIsAlivePlayer(bool isAlive)
         {
-            _isPlayerAlive = obj;
+            _isPlayerAlive = isAlive;
             // Goes through IsOpen so a shop open at death runs CloseShop.
             if (!_isPlayerAlive) IsOpen = false;
         }
