@@ -42,7 +42,7 @@ namespace Solrovik
         private Color _defaultTextColor = Color.clear;
         public int buyedCategory = 0;
         public int buyedCount = 0;
-        private UnityEngine.Events.UnityAction OnClickFoo;
+        private UnityEngine.Events.UnityAction OnClickAction;
 
         private void Awake()
         {
@@ -104,9 +104,9 @@ namespace Solrovik
             // sprite, overriding UpdateUIState.
             if (PlayerState.Instance.PlayerMoney < cost)
             {
-                if (OnClickFoo != null)
+                if (OnClickAction != null)
                 {
-                    button.onClick.RemoveListener(OnClickFoo);
+                    button.onClick.RemoveListener(OnClickAction);
                 }
 
                 buttonImage.sprite = WeaponShopController.Instance.buttonSprites.cannotBuySprite;
@@ -195,13 +195,13 @@ namespace Solrovik
                 // Shows the next step's percent, or +0% when none remains.
                 UpdateTextLable(BuyLable, string.Format("+{0}%", percentValues.ElementAtOrDefault(buyedCategory)));
 
-                if (OnClickFoo != null)
+                if (OnClickAction != null)
                 {
-                    button.onClick.RemoveListener(OnClickFoo);
+                    button.onClick.RemoveListener(OnClickAction);
                 }
 
-                OnClickFoo = BuyItem;
-                button.onClick.AddListener(OnClickFoo);
+                OnClickAction = BuyItem;
+                button.onClick.AddListener(OnClickAction);
                 
                 if(buttonImage)
                 {
@@ -215,9 +215,9 @@ namespace Solrovik
             }
             else
             {
-                if (OnClickFoo != null)
+                if (OnClickAction != null)
                 {
-                    button.onClick.RemoveListener(OnClickFoo);
+                    button.onClick.RemoveListener(OnClickAction);
                 }
                 
                 if(buttonImage)

@@ -39,7 +39,7 @@ namespace Solrovik
         public bool IsBought { get; set; }
         public bool IsSelected { get; set; }
 
-        private UnityEngine.Events.UnityAction OnClickFoo = null;
+        private UnityEngine.Events.UnityAction OnClickAction = null;
         private bool _isInit = false;
         private bool _isAvaliable = false;
 
@@ -118,9 +118,9 @@ namespace Solrovik
             
             if (PlayerState.Instance.PlayerMoney < cost && !IsBought)
             {
-                if (OnClickFoo != null)
+                if (OnClickAction != null)
                 {
-                    button.onClick.RemoveListener(OnClickFoo);
+                    button.onClick.RemoveListener(OnClickAction);
                 }
 
                 return;
@@ -141,21 +141,21 @@ namespace Solrovik
                 button.image.sprite = _avaliableSprite;
                 _isAvaliable = true;
                 priceText.gameObject.SetActive(false);
-                if (OnClickFoo != null)
-                    button.onClick.RemoveListener(OnClickFoo);
+                if (OnClickAction != null)
+                    button.onClick.RemoveListener(OnClickAction);
 
-                OnClickFoo = SelectItem;
-                button.onClick.AddListener(OnClickFoo);
+                OnClickAction = SelectItem;
+                button.onClick.AddListener(OnClickAction);
                 return;
             }
 
             // Affordable and not owned: the click becomes a purchase.
             button.interactable = true;
-            if (OnClickFoo != null)
-                button.onClick.RemoveListener(OnClickFoo);
+            if (OnClickAction != null)
+                button.onClick.RemoveListener(OnClickAction);
 
-            OnClickFoo = BuyItem;
-            button.onClick.AddListener(OnClickFoo);
+            OnClickAction = BuyItem;
+            button.onClick.AddListener(OnClickAction);
         }
 
         /// <summary>
