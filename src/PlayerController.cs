@@ -231,22 +231,22 @@ namespace Solrovik
                 gameObject.name = "[RemotePlayer]";
                 
                 NetworkGameController.AddPlayer(gameObject);
-                int[] data1 = { NetworkGameController.LocalPlayerPhotonViewID, NetworkGameController.LocalPlayerController.CurrentWeapon.WeaponIndex };
-                NetDebug.Log($"Calling player weapon change event with id {data1[0]} and weapon index {data1[1]}");
-                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_WEAPON_CHANGE_EVENT_CODE, data1);
-                int[] data2 = { NetworkGameController.LocalPlayerPhotonViewID, NetworkGameController.LocalPlayerController.Flashlight.IsTernOn ? 1 : 0 };
-                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_ACTIVATED_FLASHLIGHT, data2);
+                int[] weaponData = { NetworkGameController.LocalPlayerPhotonViewID, NetworkGameController.LocalPlayerController.CurrentWeapon.WeaponIndex };
+                NetDebug.Log($"Calling player weapon change event with id {weaponData[0]} and weapon index {weaponData[1]}");
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_WEAPON_CHANGE_EVENT_CODE, weaponData);
+                int[] flashlightData = { NetworkGameController.LocalPlayerPhotonViewID, NetworkGameController.LocalPlayerController.Flashlight.IsTernOn ? 1 : 0 };
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_ACTIVATED_FLASHLIGHT, flashlightData);
                 // Order is viewID, max health, current health, max armor, current armor; receivers
                 // must read it in that order.
-                int[] data3 = { NetworkGameController.LocalPlayerPhotonViewID, 
+                int[] healthAndArmorData = { NetworkGameController.LocalPlayerPhotonViewID, 
                     NetworkGameController.LocalPlayerState.MaxHealth, 
                     NetworkGameController.LocalPlayerState.CurrentHealth,
                     NetworkGameController.LocalPlayerState.MaxArmor,
                     NetworkGameController.LocalPlayerState.CurrentArmor, };
-                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_START_HEALTH_AND_ARMOR, data3);
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_START_HEALTH_AND_ARMOR, healthAndArmorData);
                 // A string array is sent here, so the view ID is sent as text.
-                string[] data4 = { NetworkGameController.LocalPlayerPhotonViewID.ToString(), NetworkMainController.CurrentNetNickname };
-                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_START_NAME, data4);
+                string[] nameData = { NetworkGameController.LocalPlayerPhotonViewID.ToString(), NetworkMainController.CurrentNetNickname };
+                NetworkMainController.CallSimplePhotonEvent(NetworkMainController.PLAYER_START_NAME, nameData);
                 GrenadeThrower grenadeThrower = GetComponentInChildren<GrenadeThrower>(true);
                 grenadeThrower.Initialize();
             }
