@@ -128,8 +128,8 @@ namespace Solrovik
 
                     // The 100f literal makes this a float division promoted to double; the result
                     // is truncated by the int cast.
-                    double coof = (from / 100f) * percent;
-                    recoveryValueHandler?.Invoke((int)coof);
+                    double recoveryValue = (from / 100f) * percent;
+                    recoveryValueHandler?.Invoke((int)recoveryValue);
                 }
 
                 buyedCategory++;
