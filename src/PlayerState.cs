@@ -719,7 +719,7 @@ namespace Solrovik
         
         private void ExitGame()
         {
-            SceneLoadingManager.Instance.LoadLevel(0);
+            SceneLoadingManager.Instance.LoadLevel(SceneNames.Preload);
         }
 
         private void RepeatGame()
